@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace MimeTro.Core
+{
+    public class CustomFridgeLayout : AbsoluteLayout
+    {
+        public CustomFridgeLayout()
+        {
+
+        }
+    }
+}

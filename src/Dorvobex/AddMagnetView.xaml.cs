@@ -1,0 +1,9 @@
+using Xamarin.Forms;
+
+namespace MimeTro.Core
+{
+    public class AddMagnetViewModel : XLabs.Forms.Mvvm.ViewModel
+    {
+    
+    }
+}

@@ -1,0 +1,9 @@
+namespace MimeTro.Core
+{
+	public enum UserType
+	{
+		Parent,
+		Children,
+		Pet
+	}
+}

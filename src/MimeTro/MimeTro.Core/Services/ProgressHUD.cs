@@ -1,0 +1,6 @@
+namespace MimeTro.Core {
+    public interface IProgressHudService {
+        void Show(string message);
+        void Hide();
+    }
+}

@@ -1,0 +1,143 @@
+using System;
+using System.Threading.Tasks;
+
+using Xamarin.Forms;
+
+namespace MimeTro.Core
+{
+    public class StraightJacket
+    {
+        /// <summary>
+        /// Command interceptor (no extra parameter passed).
+        /// </summary>
+        public static Command PrimaryUIAction(Action action) {
+            return new Command (() => {
+                if (!BeginPrimaryUIAction ()) {
+                    return;
+                }
+                action.Invoke ();
+                EndPrimaryUIAction ();
+            });
+        }
+
+        /// <summary>
+        /// Command interceptor (with extra parameter).
+        /// </summary>
+        public static Command<T> PrimaryUIAction<T>(Action<T> action) {
+            return new Command<T> ((T obj) => {
+                if (!BeginPrimaryUIAction ()) {
+                    return;
+                }
+                action.Invoke (obj);
+                EndPrimaryUIAction ();
+            });
+        }
+
+        /// <summary>
+        /// Async Command interceptor
+        /// </summary>
+        public static Command PrimaryUIAction(Func<Task> action, bool showWaiting = false) {
+            return new Command (async () => {
+                if ( !BeginPrimaryUIAction () ) {
+                    return;
+                }
+                if (showWaiting) {
+                    await ShowLoading ();
+                }
+
+                await action.Invoke();
+
+                if (showWaiting) {
+                    await EndLoading ();
+                }
+
+                EndPrimaryUIAction ();
+            });
+        }
+
+        /// <summary>
+        /// Async Command interceptor (with extra parameter)
+        /// </summary>
+        public static Command<T> PrimaryUIAction<T>(Func<T, Task> action, bool showWaiting = false) {
+            return new Command<T> (async (T obj) => {
+                if ( !BeginPrimaryUIAction () ) {
+                    return;
+                }
+                if (showWaiting) {
+                    await ShowLoading ();
+                }
+
+                await action.Invoke(obj);
+
+                if (showWaiting) {
+                    await EndLoading ();
+                }
+            
+                EndPrimaryUIAction ();
+            });
+        }
+
+        /// <summary>
+        /// Async Command interceptor for commands that can be run multiple times.
+        /// </summary>
+        public static Command PrimaryUIAction(Func<Task> action, Func<bool> canExecute) {
+            return new Command (async () => {
+                if ( !BeginPrimaryUIAction () ) {
+                    return;
+                }
+
+                await action.Invoke ();
+                EndPrimaryUIAction ();
+            }, canExecute);
+        }
+
+        /// <summary>
+        /// Async Command interceptor for commands that can be run multiple times.
+        /// </summary>
+        public static Command<T> PrimaryUIAction<T>(Func<T, Task> action, Func<T, bool> canExecute) {
+            return new Command<T> (async (T obj) => {
+                if ( !BeginPrimaryUIAction () ) {
+                    return;
+                }
+                await action.Invoke (obj);
+                EndPrimaryUIAction ();
+            }, canExecute);
+        }
+
+        // We use this to introduce a small delay between screens
+        private static long busy = 0;
+
+        private static object monitor = new object ();
+
+        private static bool BeginPrimaryUIAction() {
+
+            lock (monitor) {
+                
+                long now = DateTime.Now.Ticks;
+
+                if (busy > (now - (5000 * TimeSpan.TicksPerMillisecond))) {
+                    return false;
+                }
+
+                busy = now;
+            }
+
+            return true;
+        }
+
+        private static LoadingPage loadingPage;
+
+        public static async Task ShowLoading() {
+        }
+
+        public static async Task EndLoading() {
+            await Task.Delay(250);
+        }
+
+        private static void EndPrimaryUIAction() {
+            lock (monitor) {
+                busy = 0;
+            }
+        }
+    }
+}

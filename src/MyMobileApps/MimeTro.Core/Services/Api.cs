@@ -22,19 +22,19 @@ namespace MimeTro.Core
             return String.Format("{0}api/{1}", BaseUri.AbsoluteUri, segment);
         }
 
-        public static FlurlClient UrlWithToken(string segment)
+        public static IFlurlRequest UrlWithToken(string segment)
         {
             return Url(segment).WithUserToken();
         }
 
-        public static FlurlClient UrlWithToken(string segmentFormat, params object[] args)
+        public static IFlurlRequest UrlWithToken(string segmentFormat, params object[] args)
         {
             return UrlWithToken (String.Format (segmentFormat, args));
         }
 
-        public static FlurlClient WithUserToken(this Url url)
+        public static IFlurlRequest WithUserToken(this Url url)
         {
-            return url.WithHeader("Token", AppContext.Current.Token) as FlurlClient;
+            return url.WithHeader("Token", AppContext.Current.Token);
         }
 
         public static string ContentUrl(string segment)

@@ -42,13 +42,13 @@ namespace MimeTro.Core
 
         public async Task HandleAPIError(ILogger logger, FlurlHttpException fex)
         {
-            logger.Error("{0} {1}", fex.Message, fex.Call.ErrorResponseBody);
+            logger.Error("{0} {1}", fex.Message, await fex.GetResponseStringAsync());
 
             if  (fex.Call.Response !=null) {
                 if  (fex.Call.Response.StatusCode==HttpStatusCode.Forbidden||fex.Call.Response.StatusCode==HttpStatusCode.Unauthorized) {
                     if (App.Instance.MainPage!=null) {
 
-                        if (AppContext.Current.State != AppContext.AppState.NONE) {
+                        if (AppContext.Current.State != AppContextState.Unknown) {
                             await App.Instance.MainPage.DisplayAlert("Network Error", "You are no longer logged in.", "OK");
                         }
 
@@ -93,14 +93,14 @@ namespace MimeTro.Core
 
             logger.Error ("Server response: {0}", fex.Call.Response.ToString());
 
-            string errorResponse = fex.Call.ErrorResponseBody;
+            string errorResponse = fex.GetResponseStringAsync().Result;
 
             if (!string.IsNullOrEmpty(errorResponse) && errorResponse != "[]")
             {
                 logger.Error ("Error response: {0}", errorResponse);
 
                 try {
-                    JsonError jsonError = JsonConvert.DeserializeObject<JsonError>(fex.Call.ErrorResponseBody);
+                    JsonError jsonError = JsonConvert.DeserializeObject<JsonError>(errorResponse);
 
                     if (!string.IsNullOrEmpty(jsonError.message))
                         return jsonError.message;

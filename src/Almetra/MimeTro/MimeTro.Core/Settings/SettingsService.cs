@@ -28,7 +28,7 @@ namespace MimeTro.Core
             }
             catch (FlurlHttpException fe)
             {
-                logger.Error("{0}", fe.Call.ErrorResponseBody);
+                logger.Error("{0}", await fe.GetResponseStringAsync());
             }
             if (Settings.About.Count < 1 || Settings.Banners.Count < 1 || Settings.Profanity.Count < 1 || Settings.Roles.Count < 1)
             {

@@ -1,0 +1,12 @@
+// Stand-in for Xam.Plugins.Settings: the settings abstraction.
+namespace Plugin.Settings.Abstractions
+{
+    public interface ISettings
+    {
+        T GetValueOrDefault<T>(string key, T defaultValue = default(T));
+
+        bool AddOrUpdateValue<T>(string key, T value);
+
+        void Remove(string key);
+    }
+}

@@ -173,7 +173,7 @@ namespace MimeTro.Core
 
                 if (Enum.TryParse(Repeat.Trim().Replace(" ", ""), true, out recurring))
                 {
-                    if (recurring == HousingRecurringType.None)
+                    if (recurring == HousingRecurringType.Never)
                     {
                         var page = App.Instance.Navigation;
                         await page.DisplayAlert("", "Select a different repeat value.", "OK");

@@ -89,7 +89,7 @@ namespace MimeTro.Core
                 {
                     State = AppContextState.TokenValid;
                     await LoadMobsters();
-                    State = IsMobster && !disableMobsterSelection ? AppContextState.MobsterSelection : AppContextState.Ready;
+                    State = IsMobster && !disableMobsterSelection ? AppContextState.SelectMobster : AppContextState.Ready;
                     await LoadUser(false);
                     if (User != null)
                         return;
@@ -212,7 +212,7 @@ namespace MimeTro.Core
                     AppSettings.SaveUserTokenValues(user.id, user.token);
                     Token = user.token;
                     await LoadMobsters();
-                    State = IsMobster && !disableMobsterSelection ? AppContextState.MobsterSelection : AppContextState.Ready;
+                    State = IsMobster && !disableMobsterSelection ? AppContextState.SelectMobster : AppContextState.Ready;
                     await LoadUser(true);
                     if (User != null)
                     {
@@ -253,7 +253,7 @@ namespace MimeTro.Core
             {
                 if (e.Call.Completed && e.Call.HttpStatus.HasValue)
                 {
-                    if ((int)e.Call.HttpStatus.Value == 400 && !String.IsNullOrWhiteSpace(e.Call.ErrorResponseBody) && e.Call.ErrorResponseBody.Contains("email address is already in use"))
+                    if ((int)e.Call.HttpStatus.Value == 400 && (await e.GetResponseStringAsync() ?? "").Contains("email address is already in use"))
                     {
                         Api.ErrorMessage = "This email address is already signed up to MimeTro. You can login with it or sign up with a different email.";
                     }

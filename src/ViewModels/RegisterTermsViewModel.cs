@@ -36,7 +36,7 @@ namespace MimeTro.Core
             {
                 App.Instance.Analytics.TrackEvent ("register", "agree-terms");
 
-                var createdAccount = await AppContext.Current.Register (FirstName, LastName, Username, Password);
+                var createdAccount = await AppContext.Current.Register (FirstName, LastName, Username, Password, "parent");
 
                 if (createdAccount)
                 {

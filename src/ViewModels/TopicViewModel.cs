@@ -54,7 +54,7 @@ namespace MimeTro.Core
             {
                 if (shouldReloadData) // if we should reload from the server
                 {
-                    await manager.FetchTopics(showStale: false);
+                    await manager.FetchTopics(force: true);
                     ReloadTopics();
                 }
             }

@@ -1,9 +1,6 @@
 using System;
 using Xamarin.Forms;
-using MyMob.Logic;
-using MyMob.Images;
 
-using MyMob.Data;
 using Newtonsoft.Json;
 
 

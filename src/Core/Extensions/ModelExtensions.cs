@@ -74,7 +74,7 @@ namespace MimeTro.Core
             return value + adjust;
         }
 
-        public static bool TryParseRepeatOccurences(DiaryEventItemModel item, DateTime start, DateTime end, out List<DateTime> result)
+        public static bool TryParseRepeatOccurences(this DiaryEventItemModel item, DateTime start, DateTime end, out List<DateTime> result)
         {
             result = new List<DateTime>();
 

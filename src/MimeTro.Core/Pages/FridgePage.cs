@@ -443,7 +443,7 @@ namespace MimeTro.Core
                                    WidthRequest = 200
                                };
 
-            var caption = new MimeTroExtendedEntry
+            var caption = new ExtendedEntry
                           {
                               Placeholder = "Add a caption",
                               BackgroundColor = Color.Gray.WithLuminosity(0.9),

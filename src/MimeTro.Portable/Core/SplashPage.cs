@@ -101,7 +101,7 @@ namespace MimeTro.Core
         {
             base.OnAppearing();
 
-            App.Instance.Platform.SetStatusBarHidden(hidden:true);
+            App.Instance.Platform.SetStatusBarHidden(state:true);
 
             if (ViewModel.IsConfigured)
                 return;

@@ -34,7 +34,7 @@ namespace MimeTro.Core
 
         public static ExtendedEntry EntryTextField(string placeholder, string binding, bool isPassword = false, Keyboard keyboard = null)
         {
-            var entry  = new MimeTroExtendedEntry {
+            var entry  = new ExtendedEntry {
                 Placeholder = placeholder,
                 PlaceholderTextColor = Colours.LightGrey,
                 HasBorder = false,

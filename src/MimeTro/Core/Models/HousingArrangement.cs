@@ -40,7 +40,7 @@ namespace MimeTro.Core
 
 		public bool IsRecurring
 		{
-			get { return (RecurringID.HasValue && Recurring != HousingRecurringType.None); }
+			get { return (RecurringID.HasValue && Recurring != HousingRecurringType.Never); }
 		}
 	}
 }

@@ -4,10 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using MimeTro.Common.Framework.Logging;
-using MimeTro.Core.ViewModels;
-using MimeTro.Interfaces.ServiceAgent;
-using MimeTro.Interfaces.ViewModels;
 using Xamarin.Forms;
 using XLabs.Forms.Mvvm;
 

@@ -100,12 +100,12 @@ namespace MimeTro.Core
 		        FontSize = FontSize.Small
 		    };
             
-            leftPickerLayout.Children.Add(leftDescLabel, xConstraint: () => 10, yConstraint: () => 10);
+            leftPickerLayout.Children.Add(leftDescLabel, x: () => 10, y: () => 10);
             leftPickerLayout.Children.Add(leftAvatarLabel, 
                 xConstraint: Constraint.RelativeToParent(p => 10),
                 yConstraint: Constraint.RelativeToView(leftDescLabel, (p, v) => v.Y + v.Height + 5));
 
-            rightPickerLayout.Children.Add(rightDescLabel, xConstraint: () => 10, yConstraint: () => 10);
+            rightPickerLayout.Children.Add(rightDescLabel, x: () => 10, y: () => 10);
             rightPickerLayout.Children.Add(rightAvatarLabel,
                 xConstraint: Constraint.RelativeToParent(p => 10),
                 yConstraint: Constraint.RelativeToView(rightDescLabel, (p, v) => v.Y + v.Height + 5));
@@ -436,7 +436,7 @@ namespace MimeTro.Core
 
             if (enableHousing)
             {
-                if (AppContext.Current.User.UserType != ParentType.GrandParent)
+                if (AppContext.Current.User.UserType != UserType.Children)
                 {
                     var editHousingToolbarButton = new ToolbarItem { Icon = "edit_pencil.png" };
                     editHousingToolbarButton.SetBinding<DiaryViewModel>(MenuItem.CommandProperty, vm => vm.NavigateToEditHousing);

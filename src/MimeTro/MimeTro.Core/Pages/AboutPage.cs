@@ -10,7 +10,7 @@ namespace MimeTro.Core
 		{
 			BackgroundColor = Color.White;
 
-			SetBinding(Page.TitleProperty, nameof(AboutViewModel.Title));
+			this.SetBinding(Page.TitleProperty, nameof(AboutViewModel.Title));
 
 			var image = new Image { WidthRequest = 180};
 			image.SetBinding(Image.SourceProperty, nameof(AboutViewModel.ImageUri));

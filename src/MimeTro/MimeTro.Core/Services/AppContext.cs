@@ -97,7 +97,7 @@ namespace MimeTro.Core {
 		Task Clear(bool clearAll = true);
 		UserModel GetUserModel(int id);
 		List<CalendarEventCategory> CalendarEventCategories { get; }
-        void QueueModules(List<AppContextModules> modules);
+        void QueueModules(List<AppContextModules> modules = null);
 		Task<bool> TryProcessQueue(CancellationToken token);
 		Task ChangeState(AppContextState nextState);
         AppContextHints PresentedHints { get; }

@@ -8,9 +8,9 @@ namespace MimeTro.Core {
 		List<HousingArrangement> Housing { get; }
 		void Clear();
 		Task Load();
-		Task FetchEvents(bool force);
+		Task FetchEvents(bool force = false);
 		Task FetchCategories ();
-		Task FetchHousing (List<User> children, bool force);
+		Task FetchHousing (List<User> children, bool force = false);
 		Task<CalendarEvent> AddEvent(CalendarEvent model);
 		Task<CalendarEvent> UpdateEvent(CalendarEvent model);
 		Task DeleteEvent(int eventID);

@@ -1,3 +1,4 @@
+using System;
 using Xamarin.Forms;
 
 namespace MimeTro.Core
@@ -45,6 +46,24 @@ namespace MimeTro.Core
             var boxView = new BoxView ();
             boxView.HeightRequest = height;
             return boxView;
+        }
+
+        /// <summary>
+        /// Adds a view to a RelativeLayout with constraints measured from the parent layout.
+        /// </summary>
+        public static void Add(this RelativeLayout.IRelativeList<View> children, View view,
+            Func<RelativeLayout, double> x, Func<RelativeLayout, double> y,
+            Func<RelativeLayout, double> width = null, Func<RelativeLayout, double> height = null)
+        {
+            children.Add(view, Constraint.RelativeToParent(x), Constraint.RelativeToParent(y), width, height);
+        }
+
+        public static void Add(this RelativeLayout.IRelativeList<View> children, View view,
+            Constraint x, Constraint y, Func<RelativeLayout, double> width, Func<RelativeLayout, double> height)
+        {
+            children.Add(view, x, y,
+                width == null ? null : Constraint.RelativeToParent(width),
+                height == null ? null : Constraint.RelativeToParent(height));
         }
     }
 }

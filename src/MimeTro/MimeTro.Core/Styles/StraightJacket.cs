@@ -36,7 +36,8 @@ namespace MimeTro.Core
         /// <summary>
         /// Async Command interceptor
         /// </summary>
-        public static Command PrimaryUIAction(Func<Task> action, bool showWaiting = false) {
+        /// <param name="suppressIsBusy">The jacket never sets a view model's IsBusy, so there is nothing to suppress.</param>
+        public static Command PrimaryUIAction(Func<Task> action, bool showWaiting = false, bool suppressIsBusy = false) {
             return new Command (async () => {
                 if ( !BeginPrimaryUIAction () ) {
                     return;
@@ -58,7 +59,8 @@ namespace MimeTro.Core
         /// <summary>
         /// Async Command interceptor (with extra parameter)
         /// </summary>
-        public static Command<T> PrimaryUIAction<T>(Func<T, Task> action, bool showWaiting = false) {
+        /// <param name="suppressIsBusy">The jacket never sets a view model's IsBusy, so there is nothing to suppress.</param>
+        public static Command<T> PrimaryUIAction<T>(Func<T, Task> action, bool showWaiting = false, bool suppressIsBusy = false) {
             return new Command<T> (async (T obj) => {
                 if ( !BeginPrimaryUIAction () ) {
                     return;

@@ -168,7 +168,7 @@ public class HamburgerMenuPage : BaseView<HamburgerMenuViewModel> {
 	}
 
 	static Button HamButton(string text, string bindCommand) {
-		var b = new MyMobExtendedButton() {
+		var b = new MimeTroExtendedButton() {
 			BackgroundColor = Color.Transparent,
 			Text = text.ToUpper(),
 			TextColor = Colours.DarkText,

@@ -5,12 +5,8 @@ namespace MimeTro.Core
     using System.Collections.ObjectModel;
     using System.Linq;
     using System.Threading.Tasks;
-    using Attributes;
-    using Extensions;
     using Helpers;
-    using Interfaces;
     using MvvmHelpers;
-    using Services;
     using Xamarin.Forms;
     using XLabs.Forms.Mvvm;
 

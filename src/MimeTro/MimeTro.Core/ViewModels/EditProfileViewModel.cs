@@ -318,7 +318,7 @@ namespace MimeTro.Core
 			try
 			{
 				// validate email of parent
-				if (SelectedUser.UserType == UserType.Adult && !Email.IsValidEmail())
+				if (SelectedUser.UserType == UserType.Parent && !Email.IsValidEmail())
 				{
 					IsBusy = false;
 					return;

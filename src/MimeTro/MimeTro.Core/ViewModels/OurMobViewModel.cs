@@ -142,7 +142,7 @@ namespace MimeTro.Core
 
 			if (AppContext.Current.User.IsParent)
 			{
-				UserType addType = (action == buttons[0] ? UserType.Adult : action == buttons[1] ? UserType.Children : UserType.Pet);
+				UserType addType = (action == buttons[0] ? UserType.Parent : action == buttons[1] ? UserType.Children : UserType.Pet);
 				await NavigateToAddUserAsync(addType);
 			} else
 			{

@@ -14,7 +14,7 @@ namespace MimeTro.Core
 {
    public class ThingViewCell : ViewCell
    	{
-   		private CustomImageGallery gallery;
+   		private ImageGallery gallery;
    		private readonly RelativeLayout layout;
    		private StackLayout imagesLayout;
    		private double lastScrollX;
@@ -67,7 +67,7 @@ namespace MimeTro.Core
    			editFav.SetBinding (VisualElement.IsVisibleProperty, "ShowEditFav");
    			editFav.Clicked += Pencil_Clicked;
 
-   			gallery = new CustomImageGallery () {
+   			gallery = new ImageGallery () {
 				BackgroundColor = Colours.AlternateBackgroundCell
    			};
    			gallery.SetBinding (ImageGallery.ItemsSourceProperty, "GalleryImages");

@@ -12,7 +12,7 @@ namespace MimeTro.Core
 			NavigationPage.SetHasNavigationBar (this, false);
 
 			RelativeLayout header = HeaderLayout("Sign Up", Colours.UserOrange, "Close");
-			MyMobExtendedButton next = new MyMobExtendedButton { 
+			MimeTroExtendedButton next = new MimeTroExtendedButton { 
 				BackgroundColor = Color.Transparent,
 				Text = "NEXT",
 				TextColor = Color.White,

@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using System.Threading.Tasks;
 using System.Linq;
 using System.Net.Http;
-using XLabs.Forms.Messages;
 
 namespace MimeTro.Core
 {
@@ -34,7 +33,7 @@ namespace MimeTro.Core
 
             App.Instance.Analytics.TrackEvent("home.hamburger", "logout");
             await AppContext.Current.Logout();
-            if (!result) await AppContext.Current.Clear(notify: true);
+            if (!result) await AppContext.Current.Clear(clearAll: true);
             App.Instance.SwitchSplashPage();
         }
 

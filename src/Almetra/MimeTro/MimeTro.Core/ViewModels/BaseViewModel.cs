@@ -46,6 +46,27 @@ namespace MimeTro.Core
         public Command NavigateToMaps { get; private set; }
         public Command NavigateToEditTopic { get; private set; }
 
+        /// <summary>
+        /// Async command through the StraightJacket; when shouldConsiderBusy is set it does nothing while IsBusy.
+        /// </summary>
+        public Command PrimaryUIAction(Func<Task> action, bool shouldConsiderBusy = true)
+        {
+            return StraightJacket.PrimaryUIAction(async () =>
+            {
+                if (!shouldConsiderBusy || !IsBusy)
+                    await action();
+            });
+        }
+
+        public Command<T> PrimaryUIAction<T>(Func<T, Task> action, bool shouldConsiderBusy = true)
+        {
+            return StraightJacket.PrimaryUIAction<T>(async (T obj) =>
+            {
+                if (!shouldConsiderBusy || !IsBusy)
+                    await action(obj);
+            });
+        }
+
         bool _showBanner;
         public bool ShowBanner
         {

@@ -5,6 +5,7 @@ using XLabs.Platform.Services.Geolocation;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using System.Linq;
+using Position = Xamarin.Forms.Maps.Position;
 
 namespace MimeTro.Core
 {

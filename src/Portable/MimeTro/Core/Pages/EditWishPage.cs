@@ -12,7 +12,7 @@ namespace MimeTro.Core
 
 			var headerLayout = HeaderLayout("Add a wish", Color.White, "Close");
 			headerLayout.SetBinding(BackgroundColorProperty, "ItemColour");
-			var next = new MyMobExtendedButton{
+			var next = new MimeTroExtendedButton{
 				Image = (FileImageSource)"save.png",
 				WidthRequest = 60,
 				HeightRequest = 60,

@@ -17,11 +17,11 @@ namespace MimeTro.Core
 
         public MessagePage()
         {
-            SetBinding(TitleProperty, "Subject");
+            this.SetBinding(TitleProperty, "Subject");
 
             BackgroundColor = Colours.MessageBoardConversationPurple;
 
-            listView = new CustomListView
+            listView = new ListView
             {
                 BackgroundColor = Color.Transparent,
                 HasUnevenRows = true,

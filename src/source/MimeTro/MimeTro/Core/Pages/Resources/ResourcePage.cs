@@ -3,7 +3,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using XLabs.Forms.Controls;
-using MimeTro.Core.Extensions;
 
 namespace MimeTro.Core
 {
@@ -28,12 +27,12 @@ namespace MimeTro.Core
 			BackgroundColor = Colours.LightBackgroundForGamesPattern;
 
 			quickTipsRepeater = new RepeaterView<ResourceItemModel>();
-			quickTipsRepeater.SetBinding(RepeaterView<ResourceItemModel>.ItemsSourceProperty, vm => vm.QuickTips);
+			quickTipsRepeater.SetBinding<ResourceViewModel>(RepeaterView<ResourceItemModel>.ItemsSourceProperty, vm => vm.QuickTips);
 			quickTipsRepeater.ItemTemplate = new DataTemplate(typeof(ResourceTipViewCell));
-			quickTipsRepeater.SetBinding(RepeaterView<ResourceItemModel>.ItemClickCommandProperty, vm => vm.ItemClick);
+			quickTipsRepeater.SetBinding<ResourceViewModel>(RepeaterView<ResourceItemModel>.ItemClickCommandProperty, vm => vm.ItemClick);
 
 			linksRepeater = new RepeaterView<ResourceItemModel>();
-			linksRepeater.SetBinding(RepeaterView<ResourceItemModel>.ItemsSourceProperty, vm => vm.Links);
+			linksRepeater.SetBinding<ResourceViewModel>(RepeaterView<ResourceItemModel>.ItemsSourceProperty, vm => vm.Links);
 			linksRepeater.ItemTemplate = new DataTemplate(typeof(ResourceLinkViewCell));
 
 			var activity = new ActivityIndicator { IsRunning = true };
@@ -86,7 +85,7 @@ namespace MimeTro.Core
 				ConfigureBarBackgroundColor();
 				ConfigureToolbar();
 			}
-			Title = string.Format("{0}Resources", userType == UserType.Organiser ? string.Empty : "Kids ");
+			Title = string.Format("{0}Resources", userType == UserType.Parent ? string.Empty : "Kids ");
 			ToggleButtons(enableToggle);
 		}
 
@@ -141,7 +140,7 @@ namespace MimeTro.Core
 
 		void ConfigureBarBackgroundColor()
 		{
-			var color = toggleUserType == UserType.Organiser ?
+			var color = toggleUserType == UserType.Parent ?
 				Colours.ResourcesToggleActiveBackground :
 				Colours.KidsResourcesToggleActiveBackground;
 
@@ -152,7 +151,7 @@ namespace MimeTro.Core
 
 		void ConfigureToolbar()
 		{
-			if (AppContext.Current.User.UserType != UserType.Organiser)
+			if (AppContext.Current.User.UserType != UserType.Parent)
 				return;
 
 			ToolbarItems.Clear();
@@ -164,10 +163,10 @@ namespace MimeTro.Core
 
 			item.Clicked += (sender, e) =>
 			{
-				toggleUserType = (toggleUserType == UserType.Organiser) ? UserType.Kid : UserType.Organiser;
+				toggleUserType = (toggleUserType == UserType.Parent) ? UserType.Children : UserType.Parent;
 				item.Icon = string.Format("resources_{0}.png", toggleUserType.ToString().ToLower());
 				ViewModel.Configure(toggleUserType);
-				Title = string.Format("{0}Resources", toggleUserType == UserType.Organiser ? string.Empty : "Kids ");
+				Title = string.Format("{0}Resources", toggleUserType == UserType.Parent ? string.Empty : "Kids ");
 				ConfigureBarBackgroundColor();
 				ToggleButtons(false);
 			};
@@ -217,7 +216,7 @@ namespace MimeTro.Core
 
 		Color ToggleBackgroundColor(bool enable)
 		{
-			if (toggleUserType == UserType.Organiser)
+			if (toggleUserType == UserType.Parent)
 			{
 				if(enable)
 					return Colours.ResourcesToggleActiveBackground;

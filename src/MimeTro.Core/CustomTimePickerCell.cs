@@ -1,0 +1,46 @@
+using System;
+using Xamarin.Forms;
+
+namespace MimeTro.Core
+{
+    /// <summary>
+    /// A table row with a caption and a time picker.
+    /// </summary>
+    public class CustomTimePickerCell : BaseCustomViewCell
+    {
+        public static readonly BindableProperty TimeProperty =
+            BindableProperty.Create(nameof(Time), typeof(TimeSpan), typeof(CustomTimePickerCell), TimeSpan.Zero, BindingMode.TwoWay);
+
+        readonly TimePicker picker;
+
+        public CustomTimePickerCell()
+        {
+            picker = new TimePicker { TextColor = Colours.DarkText, HorizontalOptions = LayoutOptions.End };
+            picker.SetBinding(TimePicker.TimeProperty, new Binding(nameof(Time), BindingMode.TwoWay, source: this));
+
+            Layout.Children.Add(LblPlaceHolder, Constraint.Constant(20), Constraint.Constant(10));
+            Layout.Children.Add(picker,
+                Constraint.RelativeToParent(p => p.Width * 0.4),
+                Constraint.Constant(0),
+                Constraint.RelativeToParent(p => p.Width * 0.6 - 20),
+                Constraint.RelativeToParent(p => p.Height));
+        }
+
+        public string Placeholder
+        {
+            get { return Label; }
+            set { Label = value; }
+        }
+
+        public TimeSpan Time
+        {
+            get { return (TimeSpan)GetValue(TimeProperty); }
+            set { SetValue(TimeProperty, value); }
+        }
+
+        public override void Unfocus()
+        {
+            picker.Unfocus();
+        }
+    }
+}

@@ -1,9 +1,0 @@
-namespace MimeTro.Core
-{
-	public enum UserType
-	{
-		Parent,
-		Children,
-		Pet
-	}
-}

@@ -221,7 +221,7 @@ namespace MimeTro.Core
                 var inRange = date >= MinDate.Date && date <= MaxDate.Date;
                 var isSelected = SelectedDate != default(DateTime) && date == SelectedDate.Date;
                 var inSelectedDates = selectedDates.Contains(date);
-                var isMarked = IsDayMarkedDelegate != null && IsDayMarkedDelegate(date);
+                var isMarked = IsDayMarkedDelegate != null && BindingContext != null && IsDayMarkedDelegate(date);
 
                 if (isSelected)
                     Paint(day, SelectedDateBackgroundColor, SelectedDateForegroundColor);

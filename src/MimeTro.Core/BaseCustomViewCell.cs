@@ -27,6 +27,17 @@ namespace MimeTro.Core
             set { LblPlaceHolder.Text = value; }
         }
 
+        // the caption on the left, the control holding the value on the rest of the row
+        protected void AddValueView(View view, double left)
+        {
+            Layout.Children.Add(LblPlaceHolder, Constraint.Constant(20), Constraint.Constant(10));
+            Layout.Children.Add(view,
+                Constraint.RelativeToParent(p => p.Width * left),
+                Constraint.Constant(0),
+                Constraint.RelativeToParent(p => p.Width * (1 - left) - 20),
+                Constraint.RelativeToParent(p => p.Height));
+        }
+
         public abstract void Unfocus();
     }
 }

@@ -27,12 +27,7 @@ namespace MimeTro.Core
                     entry.Placeholder = Label;
             };
 
-            Layout.Children.Add(LblPlaceHolder, Constraint.Constant(20), Constraint.Constant(10));
-            Layout.Children.Add(entry,
-                Constraint.RelativeToParent(p => p.Width * 0.35),
-                Constraint.Constant(0),
-                Constraint.RelativeToParent(p => p.Width * 0.65 - 20),
-                Constraint.RelativeToParent(p => p.Height));
+            AddValueView(entry, 0.35);
         }
 
         public string Text

@@ -18,12 +18,7 @@ namespace MimeTro.Core
             picker = new TimePicker { TextColor = Colours.DarkText, HorizontalOptions = LayoutOptions.End };
             picker.SetBinding(TimePicker.TimeProperty, new Binding(nameof(Time), BindingMode.TwoWay, source: this));
 
-            Layout.Children.Add(LblPlaceHolder, Constraint.Constant(20), Constraint.Constant(10));
-            Layout.Children.Add(picker,
-                Constraint.RelativeToParent(p => p.Width * 0.4),
-                Constraint.Constant(0),
-                Constraint.RelativeToParent(p => p.Width * 0.6 - 20),
-                Constraint.RelativeToParent(p => p.Height));
+            AddValueView(picker, 0.4);
         }
 
         public string Placeholder

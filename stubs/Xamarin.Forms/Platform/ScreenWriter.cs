@@ -143,16 +143,23 @@ namespace Xamarin.Forms.Platform.Console
                 Add(e, indent, "tap", around, null, "(around) " + around, tap);
                 indent += 4;
             }
-            // Runs of short texts (a calendar's day names and days) are drawn side by side, seven to a line.
+            // Runs of short texts (a calendar's day names and days) are drawn side by side: a grid's by its rows
+            // and columns, others seven to a line.
             var run = new List<Element>();
+            var grid = e as Grid;
             foreach (var child in children.Where(Shown).Append(null))
             {
                 if (child != null && IsShort(child)) { run.Add(child); continue; }
                 if (run.Count < 3) run.ForEach(r => Walk(r, indent));
-                for (int i = 0; run.Count >= 3 && i < run.Count; i += 7)
-                    Line(indent, string.Join("  ", run.Skip(i).Take(7).Where(drawn.Add).Select(r => r is Button b
-                        ? "[" + Add(b, -1, "tap", b.Text, null, null, () => { if (b.IsEnabled) b.SendClicked(); }).Number + "] " + b.Text
-                        : ((Label)r).Text)));
+                foreach (var row in run.Count < 3 ? Enumerable.Empty<IGrouping<int, Element>>() : run.GroupBy(r => grid != null ? Grid.GetRow(r) : run.IndexOf(r) / 7))
+                {
+                    var text = "";
+                    foreach (var r in row.Where(drawn.Add))
+                        text = (grid != null ? text.PadRight(Grid.GetColumn(r) * 10) : text) + (r is Button b
+                            ? "[" + Add(b, -1, "tap", b.Text, null, null, () => { if (b.IsEnabled) b.SendClicked(); }).Number + "] " + b.Text
+                            : ((Label)r).Text) + "  ";
+                    Line(indent, text.TrimEnd());
+                }
                 run.Clear();
                 Walk(child, indent);
             }

@@ -360,7 +360,6 @@ namespace Xamarin.Forms.Platform.Console
                 page = page is NavigationPage nav ? nav.CurrentPage
                     : page is MasterDetailPage md ? (md.IsPresented ? md.Master : md.Detail)
                     : page is CarouselPage carousel ? carousel.CurrentPage
-                    : page is TabbedPage tabs ? tabs.CurrentPage
                     : null;
             }
             return chain;

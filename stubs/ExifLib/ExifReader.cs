@@ -1,5 +1,4 @@
 // Stand-in for ExifLib.PCL: reads the size and orientation of a JPEG.
-using System;
 using System.IO;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.Metadata.Profiles.Exif;

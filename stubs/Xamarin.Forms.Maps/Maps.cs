@@ -29,18 +29,14 @@ namespace Xamarin.Forms.Maps
 
     public struct Distance : IEquatable<Distance>
     {
-        const double MetersPerMile = 1609.344;
         const double MetersPerKilometer = 1000.0;
 
         public Distance(double meters) { Meters = meters; }
 
         public double Meters { get; }
         public double Kilometers => Meters / MetersPerKilometer;
-        public double Miles => Meters / MetersPerMile;
 
-        public static Distance FromMeters(double meters) => new Distance(meters);
         public static Distance FromKilometers(double kilometers) => new Distance(kilometers * MetersPerKilometer);
-        public static Distance FromMiles(double miles) => new Distance(miles * MetersPerMile);
 
         // The great-circle distance between two positions.
         public static Distance BetweenPositions(Position a, Position b)
@@ -55,8 +51,6 @@ namespace Xamarin.Forms.Maps
         public bool Equals(Distance other) => Meters.Equals(other.Meters);
         public override bool Equals(object obj) => obj is Distance d && Equals(d);
         public override int GetHashCode() => Meters.GetHashCode();
-        public static bool operator ==(Distance left, Distance right) => left.Equals(right);
-        public static bool operator !=(Distance left, Distance right) => !left.Equals(right);
     }
 
     public sealed class MapSpan
@@ -93,9 +87,6 @@ namespace Xamarin.Forms.Maps
             return new MapSpan(center, lat, lat / cos);
         }
 
-        public MapSpan WithZoom(double zoomFactor)
-            => new MapSpan(Center, Math.Min(90, LatitudeDegrees / zoomFactor), LongitudeDegrees / zoomFactor);
-
         public override bool Equals(object obj)
             => obj is MapSpan s && Center == s.Center && LatitudeDegrees == s.LatitudeDegrees && LongitudeDegrees == s.LongitudeDegrees;
         public override int GetHashCode() => (Center, LatitudeDegrees, LongitudeDegrees).GetHashCode();
@@ -103,9 +94,7 @@ namespace Xamarin.Forms.Maps
         public static bool operator !=(MapSpan left, MapSpan right) => !Equals(left, right);
     }
 
-    public enum PinType { Generic = 0, Place = 1, SavedPin = 2, SearchResult = 3 }
-
-    public enum MapType { Street = 0, Satellite = 1, Hybrid = 2 }
+    public enum PinType { Generic = 0 }
 
     public sealed class Pin : BindableObject
     {
@@ -139,7 +128,6 @@ namespace Xamarin.Forms.Maps
 
     public class Map : View, IEnumerable<Pin>
     {
-        public static readonly BindableProperty MapTypeProperty = BindableProperty.Create("MapType", typeof(MapType), typeof(Map), MapType.Street);
         public static readonly BindableProperty IsShowingUserProperty = BindableProperty.Create("IsShowingUser", typeof(bool), typeof(Map), false);
         public static readonly BindableProperty HasScrollEnabledProperty = BindableProperty.Create("HasScrollEnabled", typeof(bool), typeof(Map), true);
         public static readonly BindableProperty HasZoomEnabledProperty = BindableProperty.Create("HasZoomEnabled", typeof(bool), typeof(Map), true);
@@ -150,7 +138,6 @@ namespace Xamarin.Forms.Maps
         public Map(MapSpan region)
         {
             visibleRegion = region ?? throw new ArgumentNullException(nameof(region));
-            LastMoveToRegion = region;
             VerticalOptions = HorizontalOptions = LayoutOptions.FillAndExpand;
             pins.CollectionChanged += (s, e) =>
             {
@@ -160,16 +147,11 @@ namespace Xamarin.Forms.Maps
             };
         }
 
-        public Map() : this(new MapSpan(new Position(41.890202, 12.492049), 0.1, 0.1)) { }
-
-        public MapType MapType { get => (MapType)GetValue(MapTypeProperty); set => SetValue(MapTypeProperty, value); }
         public bool IsShowingUser { get => (bool)GetValue(IsShowingUserProperty); set => SetValue(IsShowingUserProperty, value); }
         public bool HasScrollEnabled { get => (bool)GetValue(HasScrollEnabledProperty); set => SetValue(HasScrollEnabledProperty, value); }
         public bool HasZoomEnabled { get => (bool)GetValue(HasZoomEnabledProperty); set => SetValue(HasZoomEnabledProperty, value); }
 
         public IList<Pin> Pins => pins;
-
-        public MapSpan LastMoveToRegion { get; private set; }
 
         // With no renderer to report it, the visible region is the region last moved to.
         public MapSpan VisibleRegion
@@ -186,7 +168,6 @@ namespace Xamarin.Forms.Maps
 
         public void MoveToRegion(MapSpan mapSpan)
         {
-            LastMoveToRegion = mapSpan ?? throw new ArgumentNullException(nameof(mapSpan));
             VisibleRegion = mapSpan;
         }
 

@@ -13,8 +13,6 @@ namespace Xamarin.Forms
             propertyChanged: (b, o, n) => ((Button)b).OnCanExecuteChanged(b, EventArgs.Empty));
         public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(Button), null);
         public static readonly BindableProperty TextColorProperty = BindableProperty.Create("TextColor", typeof(Color), typeof(Button), Color.Default);
-        public static readonly BindableProperty FontProperty = BindableProperty.Create("Font", typeof(Font), typeof(Button), default(Font),
-            propertyChanged: (b, o, n) => ((Button)b).ApplyFont((Font)n));
         public static readonly BindableProperty FontFamilyProperty = BindableProperty.Create("FontFamily", typeof(string), typeof(Button), null);
         public static readonly BindableProperty FontSizeProperty = BindableProperty.Create("FontSize", typeof(double), typeof(Button), -1d);
         public static readonly BindableProperty FontAttributesProperty = BindableProperty.Create("FontAttributes", typeof(FontAttributes), typeof(Button), FontAttributes.None);
@@ -27,7 +25,6 @@ namespace Xamarin.Forms
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public Color TextColor { get => (Color)GetValue(TextColorProperty); set => SetValue(TextColorProperty, value); }
-        public Font Font { get => (Font)GetValue(FontProperty); set => SetValue(FontProperty, value); }
         public string FontFamily { get => (string)GetValue(FontFamilyProperty); set => SetValue(FontFamilyProperty, value); }
         public double FontSize { get => (double)GetValue(FontSizeProperty); set => SetValue(FontSizeProperty, value); }
         public FontAttributes FontAttributes { get => (FontAttributes)GetValue(FontAttributesProperty); set => SetValue(FontAttributesProperty, value); }
@@ -61,13 +58,6 @@ namespace Xamarin.Forms
             var cmd = Command;
             if (cmd != null) IsEnabled = cmd.CanExecute(CommandParameter);
         }
-
-        void ApplyFont(Font font)
-        {
-            FontFamily = font.FontFamily;
-            FontSize = font.UseNamedSize ? Device.GetNamedSize(font.NamedSize, typeof(Button)) : font.FontSize;
-            FontAttributes = font.FontAttributes;
-        }
     }
 
     public class ToggledEventArgs : EventArgs
@@ -97,8 +87,5 @@ namespace Xamarin.Forms
 
     public class BoxView : View
     {
-        public static readonly BindableProperty ColorProperty = BindableProperty.Create("Color", typeof(Color), typeof(BoxView), Color.Default);
-
-        public Color Color { get => (Color)GetValue(ColorProperty); set => SetValue(ColorProperty, value); }
     }
 }

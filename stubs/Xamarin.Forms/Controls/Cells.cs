@@ -33,8 +33,6 @@ namespace Xamarin.Forms
         }
 
         public event EventHandler Tapped;
-        public event EventHandler Appearing;
-        public event EventHandler Disappearing;
 
         // A tap on the row (the console platform calls it, and ListView does when a row is tapped).
         public void SendTapped() => OnTapped();
@@ -44,14 +42,8 @@ namespace Xamarin.Forms
         public void SendDisappearing() => OnDisappearing();
 
         protected virtual void OnTapped() => Tapped?.Invoke(this, EventArgs.Empty);
-        protected virtual void OnAppearing() => Appearing?.Invoke(this, EventArgs.Empty);
-        protected virtual void OnDisappearing() => Disappearing?.Invoke(this, EventArgs.Empty);
-
-        public void ForceUpdateSize()
-        {
-            if (Parent is ListView lv) lv.LayoutRows();
-            else if (Parent is TableView tv) tv.LayoutRows();
-        }
+        protected virtual void OnAppearing() { }
+        protected virtual void OnDisappearing() { }
 
         // Stacks the rows' views one under the other across the given width; uneven rows take their own height.
         internal static void LayoutRows(IEnumerable<Cell> cells, double width, bool unevenRows)
@@ -79,7 +71,6 @@ namespace Xamarin.Forms
             set
             {
                 if (view == value) return;
-                OnPropertyChanging();
                 if (view != null) RemoveChild(view);
                 view = value;
                 if (view != null) AddChild(view);

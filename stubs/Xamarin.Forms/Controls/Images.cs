@@ -27,36 +27,22 @@ namespace Xamarin.Forms
         public static implicit operator ImageSource(string source)
             => source == null ? null
                 : Uri.TryCreate(source, UriKind.Absolute, out var uri) && uri.Scheme != "file" ? FromUri(uri) : FromFile(source);
-
-        public static implicit operator ImageSource(Uri uri)
-        {
-            if (uri == null) return null;
-            if (!uri.IsAbsoluteUri) throw new ArgumentException("uri is relative");
-            return FromUri(uri);
-        }
-
-        public event EventHandler SourceChanged;
-
-        protected void OnSourceChanged() => SourceChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public sealed class FileImageSource : ImageSource
     {
-        public static readonly BindableProperty FileProperty = BindableProperty.Create("File", typeof(string), typeof(FileImageSource), null,
-            propertyChanged: (b, o, n) => ((FileImageSource)b).OnSourceChanged());
+        public static readonly BindableProperty FileProperty = BindableProperty.Create("File", typeof(string), typeof(FileImageSource), null);
 
         public string File { get => (string)GetValue(FileProperty); set => SetValue(FileProperty, value); }
 
         public static implicit operator FileImageSource(string file) => file == null ? null : (FileImageSource)FromFile(file);
-        public static implicit operator string(FileImageSource file) => file?.File;
 
         public override string ToString() => File;
     }
 
     public class StreamImageSource : ImageSource
     {
-        public static readonly BindableProperty StreamProperty = BindableProperty.Create("Stream", typeof(Func<CancellationToken, Task<Stream>>), typeof(StreamImageSource), null,
-            propertyChanged: (b, o, n) => ((StreamImageSource)b).OnSourceChanged());
+        public static readonly BindableProperty StreamProperty = BindableProperty.Create("Stream", typeof(Func<CancellationToken, Task<Stream>>), typeof(StreamImageSource), null);
 
         public virtual Func<CancellationToken, Task<Stream>> Stream
         {
@@ -70,12 +56,9 @@ namespace Xamarin.Forms
     public sealed class UriImageSource : ImageSource
     {
         public static readonly BindableProperty UriProperty = BindableProperty.Create("Uri", typeof(Uri), typeof(UriImageSource), null,
-            validateValue: (b, v) => v == null || ((Uri)v).IsAbsoluteUri,
-            propertyChanged: (b, o, n) => ((UriImageSource)b).OnSourceChanged());
+            validateValue: (b, v) => v == null || ((Uri)v).IsAbsoluteUri);
 
         public Uri Uri { get => (Uri)GetValue(UriProperty); set => SetValue(UriProperty, value); }
-        public bool CachingEnabled { get; set; } = true;
-        public TimeSpan CacheValidity { get; set; } = TimeSpan.FromDays(1);
 
         public override string ToString() => Uri?.ToString();
     }
@@ -84,10 +67,8 @@ namespace Xamarin.Forms
     {
         public static readonly BindableProperty SourceProperty = BindableProperty.Create("Source", typeof(ImageSource), typeof(Image), null);
         public static readonly BindableProperty AspectProperty = BindableProperty.Create("Aspect", typeof(Aspect), typeof(Image), Aspect.AspectFit);
-        public static readonly BindableProperty IsOpaqueProperty = BindableProperty.Create("IsOpaque", typeof(bool), typeof(Image), false);
 
         public ImageSource Source { get => (ImageSource)GetValue(SourceProperty); set => SetValue(SourceProperty, value); }
         public Aspect Aspect { get => (Aspect)GetValue(AspectProperty); set => SetValue(AspectProperty, value); }
-        public bool IsOpaque { get => (bool)GetValue(IsOpaqueProperty); set => SetValue(IsOpaqueProperty, value); }
     }
 }

@@ -15,13 +15,6 @@ namespace Xamarin.Forms
         public object SelectedItem { get; }
     }
 
-    public sealed class ItemTappedEventArgs : EventArgs
-    {
-        public ItemTappedEventArgs(object group, object item) { Group = group; Item = item; }
-        public object Group { get; }
-        public object Item { get; }
-    }
-
     public abstract class ItemsView<TVisual> : View where TVisual : Element
     {
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create("ItemsSource", typeof(IEnumerable), typeof(ItemsView<TVisual>), null,
@@ -112,7 +105,6 @@ namespace Xamarin.Forms
         public static readonly BindableProperty HasUnevenRowsProperty = BindableProperty.Create("HasUnevenRows", typeof(bool), typeof(ListView), false,
             propertyChanged: (b, o, n) => ((ListView)b).LayoutRows());
         public static readonly BindableProperty SeparatorVisibilityProperty = BindableProperty.Create("SeparatorVisibility", typeof(SeparatorVisibility), typeof(ListView), SeparatorVisibility.Default);
-        public static readonly BindableProperty SeparatorColorProperty = BindableProperty.Create("SeparatorColor", typeof(Color), typeof(ListView), Color.Default);
 
         public ListView()
         {
@@ -123,19 +115,16 @@ namespace Xamarin.Forms
         public int RowHeight { get => (int)GetValue(RowHeightProperty); set => SetValue(RowHeightProperty, value); }
         public bool HasUnevenRows { get => (bool)GetValue(HasUnevenRowsProperty); set => SetValue(HasUnevenRowsProperty, value); }
         public SeparatorVisibility SeparatorVisibility { get => (SeparatorVisibility)GetValue(SeparatorVisibilityProperty); set => SetValue(SeparatorVisibilityProperty, value); }
-        public Color SeparatorColor { get => (Color)GetValue(SeparatorColorProperty); set => SetValue(SeparatorColorProperty, value); }
 
         public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
-        public event EventHandler<ItemTappedEventArgs> ItemTapped;
 
         // A tap on the row of an item (the console platform calls it): selects the item (raising ItemSelected when the
-        // selection changes), lets the row's cell handle the tap, then raises ItemTapped.
+        // selection changes) and lets the row's cell handle the tap.
         public void NotifyRowTapped(object item)
         {
             var cell = Rows.FirstOrDefault(c => Equals(c.BindingContext, item));
             SelectedItem = item;
             cell?.SendTapped();
-            ItemTapped?.Invoke(this, new ItemTappedEventArgs(ItemsSource, item));
         }
 
         // Every row is always on the console's screen, so there is no viewport to move.

@@ -1,5 +1,4 @@
 // Stand-in for Xamarin.Forms: the table view with its root and sections of cells.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -8,7 +7,7 @@ using System.Linq;
 
 namespace Xamarin.Forms
 {
-    public enum TableIntent { Menu = 0, Settings = 1, Form = 2, Data = 3 }
+    public enum TableIntent { Form = 2, Data = 3 }
 
     public abstract class TableSectionBase : BindableObject
     {
@@ -64,7 +63,6 @@ namespace Xamarin.Forms
     public sealed class TableRoot : TableSectionBase<TableSection>
     {
         public TableRoot() { }
-        public TableRoot(string title) : base(title) { }
     }
 
     public class TableView : View
@@ -96,7 +94,6 @@ namespace Xamarin.Forms
             set
             {
                 if (root == value) return;
-                OnPropertyChanging();
                 if (root != null) root.CollectionChanged -= OnRootChanged;
                 root = value;
                 if (root != null)

@@ -23,14 +23,13 @@ namespace Xamarin.Forms
         public delegate TPropertyType CoerceValueDelegate<TPropertyType>(BindableObject bindable, TPropertyType value);
         public delegate TPropertyType CreateDefaultValueDelegate<in TDeclarer, out TPropertyType>(TDeclarer bindable);
 
-        BindableProperty(string propertyName, Type returnType, Type declaringType, object defaultValue, BindingMode defaultBindingMode,
+        BindableProperty(string propertyName, Type returnType, object defaultValue, BindingMode defaultBindingMode,
             ValidateValueDelegate validateValue, BindingPropertyChangedDelegate propertyChanged, BindingPropertyChangingDelegate propertyChanging,
             CoerceValueDelegate coerceValue, CreateDefaultValueDelegate defaultValueCreator, bool isReadOnly = false)
         {
             if (propertyName == null) throw new ArgumentNullException(nameof(propertyName));
             PropertyName = propertyName;
             ReturnType = returnType ?? throw new ArgumentNullException(nameof(returnType));
-            DeclaringType = declaringType;
             if (defaultValue == null && returnType.GetTypeInfo().IsValueType && Nullable.GetUnderlyingType(returnType) == null)
                 defaultValue = Activator.CreateInstance(returnType);
             DefaultValue = defaultValue;
@@ -45,7 +44,6 @@ namespace Xamarin.Forms
 
         public string PropertyName { get; }
         public Type ReturnType { get; }
-        public Type DeclaringType { get; }
         public object DefaultValue { get; }
         public BindingMode DefaultBindingMode { get; }
         public bool IsReadOnly { get; }
@@ -60,7 +58,7 @@ namespace Xamarin.Forms
             BindingMode defaultBindingMode = BindingMode.OneWay, ValidateValueDelegate validateValue = null,
             BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
-            => new BindableProperty(propertyName, returnType, declaringType, defaultValue, defaultBindingMode, validateValue,
+            => new BindableProperty(propertyName, returnType, defaultValue, defaultBindingMode, validateValue,
                 propertyChanged, propertyChanging, coerceValue, defaultValueCreator);
 
         public static BindableProperty CreateAttached(string propertyName, Type returnType, Type declaringType, object defaultValue,
@@ -74,7 +72,7 @@ namespace Xamarin.Forms
             BindingMode defaultBindingMode = BindingMode.OneWayToSource, ValidateValueDelegate validateValue = null,
             BindingPropertyChangedDelegate propertyChanged = null, BindingPropertyChangingDelegate propertyChanging = null,
             CoerceValueDelegate coerceValue = null, CreateDefaultValueDelegate defaultValueCreator = null)
-            => new BindablePropertyKey(new BindableProperty(propertyName, returnType, declaringType, defaultValue, defaultBindingMode,
+            => new BindablePropertyKey(new BindableProperty(propertyName, returnType, defaultValue, defaultBindingMode,
                 validateValue, propertyChanged, propertyChanging, coerceValue, defaultValueCreator, true));
 
         [Obsolete("Create<> (generic) is obsolete as of version 2.1.0 and is no longer supported.")]
@@ -85,7 +83,7 @@ namespace Xamarin.Forms
             where TDeclarer : BindableObject
         {
             var member = getter.Body as MemberExpression ?? throw new ArgumentException("getter must be a MemberExpression", nameof(getter));
-            return new BindableProperty(member.Member.Name, typeof(TPropertyType), typeof(TDeclarer), defaultValue, defaultBindingMode,
+            return new BindableProperty(member.Member.Name, typeof(TPropertyType), defaultValue, defaultBindingMode,
                 validateValue == null ? null : (ValidateValueDelegate)((b, v) => validateValue(b, (TPropertyType)v)),
                 propertyChanged == null ? null : (BindingPropertyChangedDelegate)((b, o, n) => propertyChanged(b, (TPropertyType)o, (TPropertyType)n)),
                 propertyChanging == null ? null : (BindingPropertyChangingDelegate)((b, o, n) => propertyChanging(b, (TPropertyType)o, (TPropertyType)n)),
@@ -109,7 +107,6 @@ namespace Xamarin.Forms
         sealed class Slot
         {
             public object Value;
-            public bool IsSet;
             public BindingBase Binding;
         }
 
@@ -121,7 +118,6 @@ namespace Xamarin.Forms
             propertyChanged: (b, o, n) => b.OnBindingContextPropertyChanged());
 
         public event PropertyChangedEventHandler PropertyChanged;
-        public event PropertyChangingEventHandler PropertyChanging;
         public event EventHandler BindingContextChanged;
 
         public object BindingContext
@@ -168,11 +164,9 @@ namespace Xamarin.Forms
             var slot = GetSlot(property, true);
             var old = slot.Value;
             bool same = Equals(old, value);
-            slot.IsSet = true;
             if (!same)
             {
                 property.PropertyChanging?.Invoke(this, old, value);
-                OnPropertyChanging(property.PropertyName);
                 slot.Value = value;
                 OnPropertyChanged(property.PropertyName);
                 property.PropertyChanged?.Invoke(this, old, value);
@@ -183,28 +177,6 @@ namespace Xamarin.Forms
             if (mode == BindingMode.OneWay || mode == BindingMode.OneTime) RemoveBinding(property);
             else slot.Binding.OnTargetChanged(this, property);
         }
-
-        public void ClearValue(BindableProperty property)
-        {
-            if (property == null) throw new ArgumentNullException(nameof(property));
-            var slot = GetSlot(property, false);
-            if (slot == null) return;
-            if (property == BindingContextProperty)
-            {
-                contextSetLocally = false;
-                SetValueCore(property, inheritedContext, true);
-                return;
-            }
-            var binding = slot.Binding;
-            slot.Binding = null;
-            SetValueCore(property, property.GetDefault(this), true);
-            slot.IsSet = false;
-            slot.Binding = binding;
-        }
-
-        public void ClearValue(BindablePropertyKey propertyKey) => ClearValue(propertyKey.BindableProperty);
-
-        public bool IsSet(BindableProperty targetProperty) => GetSlot(targetProperty, false)?.IsSet == true;
 
         public void SetBinding(BindableProperty targetProperty, BindingBase binding)
         {
@@ -265,14 +237,6 @@ namespace Xamarin.Forms
 
         protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
             => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-
-        protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null)
-            => PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
-
-        protected void UnapplyBindings()
-        {
-            foreach (var pair in slots) pair.Value.Binding?.Unapply(this, pair.Key);
-        }
     }
 
     public static class BindableObjectExtensions

@@ -64,8 +64,6 @@ namespace Xamarin.Forms
         object source;
         readonly Dictionary<(BindableObject, BindableProperty), BindingExpression> expressions = new Dictionary<(BindableObject, BindableProperty), BindingExpression>();
 
-        public Binding() { }
-
         public Binding(string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null, object converterParameter = null,
             string stringFormat = null, object source = null)
         {

@@ -1,12 +1,10 @@
-// Stand-in for Xamarin.Forms: Device (platform, main thread, timers, named sizes, opening addresses).
+// Stand-in for Xamarin.Forms: Device (platform, main thread, named sizes, opening addresses).
 using System;
 using System.Threading;
 
 namespace Xamarin.Forms
 {
     public enum TargetPlatform { Other = 0, iOS = 1, Android = 2, WinPhone = 3, Windows = 4 }
-
-    public enum TargetIdiom { Unsupported = 0, Phone = 1, Tablet = 2, Desktop = 3 }
 
     public static class Device
     {
@@ -33,8 +31,6 @@ namespace Xamarin.Forms
             }
         }
 
-        public static TargetIdiom Idiom { get; set; } = TargetIdiom.Phone;
-
         // The size pages are laid out with until the platform lays them out itself.
         public static Size ScreenSize { get; set; } = new Size(360, 640);
 
@@ -54,23 +50,6 @@ namespace Xamarin.Forms
             var context = MainThreadContext;
             if (context == null) action();
             else context.Post(_ => action(), null);
-        }
-
-        static readonly System.Collections.Generic.HashSet<Timer> timers = new System.Collections.Generic.HashSet<Timer>();
-
-        // Calls the callback every interval on the main thread while it returns true.
-        public static void StartTimer(TimeSpan interval, Func<bool> callback)
-        {
-            if (callback == null) throw new ArgumentNullException(nameof(callback));
-            Timer timer = null;
-            timer = new Timer(_ => BeginInvokeOnMainThread(() =>
-            {
-                if (callback()) { timer.Change(interval, Timeout.InfiniteTimeSpan); return; }
-                lock (timers) timers.Remove(timer);
-                timer.Dispose();
-            }), null, Timeout.InfiniteTimeSpan, Timeout.InfiniteTimeSpan);
-            lock (timers) timers.Add(timer);
-            timer.Change(interval, Timeout.InfiniteTimeSpan);
         }
 
         public static T OnPlatform<T>(T iOS, T Android, T WinPhone)
@@ -111,7 +90,5 @@ namespace Xamarin.Forms
                 default: return 14;
             }
         }
-
-        public static double GetNamedSize(NamedSize size, Element targetElement) => GetNamedSize(size, targetElement?.GetType());
     }
 }

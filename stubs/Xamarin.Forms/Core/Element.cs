@@ -2,34 +2,18 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 
 namespace Xamarin.Forms
 {
-    public class ElementEventArgs : EventArgs
-    {
-        public ElementEventArgs(Element element) { Element = element; }
-        public Element Element { get; }
-    }
-
     public abstract class Element : BindableObject
     {
         Element parent;
         Guid? id;
 
-        public static readonly BindableProperty ClassIdProperty = BindableProperty.Create("ClassId", typeof(string), typeof(Element), null);
-        public static readonly BindableProperty AutomationIdProperty = BindableProperty.Create("AutomationId", typeof(string), typeof(Element), null);
-
         public Guid Id => id ?? (id = Guid.NewGuid()).Value;
-        public string StyleId { get; set; }
-        public string ClassId { get => (string)GetValue(ClassIdProperty); set => SetValue(ClassIdProperty, value); }
-        public string AutomationId { get => (string)GetValue(AutomationIdProperty); set => SetValue(AutomationIdProperty, value); }
-
-        public event EventHandler<ElementEventArgs> ChildAdded;
-        public event EventHandler<ElementEventArgs> ChildRemoved;
 
         public Element Parent
         {
@@ -37,7 +21,6 @@ namespace Xamarin.Forms
             set
             {
                 if (parent == value) return;
-                OnPropertyChanging();
                 parent = value;
                 SetInheritedBindingContext(this, value?.BindingContext);
                 OnParentSet();
@@ -51,30 +34,18 @@ namespace Xamarin.Forms
         // Elements that take the binding context from this one besides the logical children (toolbar items, gesture recognisers).
         internal virtual IEnumerable<Element> ContextChildren => LogicalChildren;
 
-        public IEnumerable<Element> Descendants()
-        {
-            foreach (var child in LogicalChildren)
-            {
-                if (child == null) continue;
-                yield return child;
-                foreach (var d in child.Descendants()) yield return d;
-            }
-        }
-
         protected virtual void OnParentSet() { }
 
         protected virtual void OnChildAdded(Element child)
         {
             if (child == null) return;
             child.Parent = this;
-            ChildAdded?.Invoke(this, new ElementEventArgs(child));
         }
 
         protected virtual void OnChildRemoved(Element child)
         {
             if (child == null) return;
             if (child.Parent == this) child.Parent = null;
-            ChildRemoved?.Invoke(this, new ElementEventArgs(child));
         }
 
         internal void AddChild(Element child) => OnChildAdded(child);
@@ -87,15 +58,10 @@ namespace Xamarin.Forms
                 if (child != null) SetInheritedBindingContext(child, context);
             base.OnBindingContextChanged();
         }
-
-        public Element FindByName(string name) => Descendants().FirstOrDefault(e => e.StyleId == name);
     }
 
     public class FocusEventArgs : EventArgs
     {
-        public FocusEventArgs(VisualElement visualElement, bool isFocused) { VisualElement = visualElement; IsFocused = isFocused; }
-        public bool IsFocused { get; }
-        public VisualElement VisualElement { get; }
     }
 
     public class VisualElement : Element
@@ -107,17 +73,9 @@ namespace Xamarin.Forms
         public static readonly BindableProperty BackgroundColorProperty = BindableProperty.Create("BackgroundColor", typeof(Color), typeof(VisualElement), Color.Default);
         public static readonly BindableProperty WidthRequestProperty = BindableProperty.Create("WidthRequest", typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty HeightRequestProperty = BindableProperty.Create("HeightRequest", typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty MinimumWidthRequestProperty = BindableProperty.Create("MinimumWidthRequest", typeof(double), typeof(VisualElement), -1d);
-        public static readonly BindableProperty MinimumHeightRequestProperty = BindableProperty.Create("MinimumHeightRequest", typeof(double), typeof(VisualElement), -1d);
         public static readonly BindableProperty InputTransparentProperty = BindableProperty.Create("InputTransparent", typeof(bool), typeof(VisualElement), false);
         public static readonly BindableProperty ScaleProperty = BindableProperty.Create("Scale", typeof(double), typeof(VisualElement), 1d);
-        public static readonly BindableProperty RotationProperty = BindableProperty.Create("Rotation", typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty RotationXProperty = BindableProperty.Create("RotationX", typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty RotationYProperty = BindableProperty.Create("RotationY", typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty TranslationXProperty = BindableProperty.Create("TranslationX", typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty TranslationYProperty = BindableProperty.Create("TranslationY", typeof(double), typeof(VisualElement), 0d);
-        public static readonly BindableProperty AnchorXProperty = BindableProperty.Create("AnchorX", typeof(double), typeof(VisualElement), .5d);
-        public static readonly BindableProperty AnchorYProperty = BindableProperty.Create("AnchorY", typeof(double), typeof(VisualElement), .5d);
         public static readonly BindableProperty XProperty = BindableProperty.Create("X", typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty YProperty = BindableProperty.Create("Y", typeof(double), typeof(VisualElement), 0d);
         public static readonly BindableProperty WidthProperty = BindableProperty.Create("Width", typeof(double), typeof(VisualElement), -1d);
@@ -132,17 +90,9 @@ namespace Xamarin.Forms
         public Color BackgroundColor { get => (Color)GetValue(BackgroundColorProperty); set => SetValue(BackgroundColorProperty, value); }
         public double WidthRequest { get => (double)GetValue(WidthRequestProperty); set => SetValue(WidthRequestProperty, value); }
         public double HeightRequest { get => (double)GetValue(HeightRequestProperty); set => SetValue(HeightRequestProperty, value); }
-        public double MinimumWidthRequest { get => (double)GetValue(MinimumWidthRequestProperty); set => SetValue(MinimumWidthRequestProperty, value); }
-        public double MinimumHeightRequest { get => (double)GetValue(MinimumHeightRequestProperty); set => SetValue(MinimumHeightRequestProperty, value); }
         public bool InputTransparent { get => (bool)GetValue(InputTransparentProperty); set => SetValue(InputTransparentProperty, value); }
         public double Scale { get => (double)GetValue(ScaleProperty); set => SetValue(ScaleProperty, value); }
-        public double Rotation { get => (double)GetValue(RotationProperty); set => SetValue(RotationProperty, value); }
-        public double RotationX { get => (double)GetValue(RotationXProperty); set => SetValue(RotationXProperty, value); }
-        public double RotationY { get => (double)GetValue(RotationYProperty); set => SetValue(RotationYProperty, value); }
         public double TranslationX { get => (double)GetValue(TranslationXProperty); set => SetValue(TranslationXProperty, value); }
-        public double TranslationY { get => (double)GetValue(TranslationYProperty); set => SetValue(TranslationYProperty, value); }
-        public double AnchorX { get => (double)GetValue(AnchorXProperty); set => SetValue(AnchorXProperty, value); }
-        public double AnchorY { get => (double)GetValue(AnchorYProperty); set => SetValue(AnchorYProperty, value); }
         public double X => (double)GetValue(XProperty);
         public double Y => (double)GetValue(YProperty);
         public double Width => (double)GetValue(WidthProperty);
@@ -163,7 +113,6 @@ namespace Xamarin.Forms
                 if (sizeChanged)
                 {
                     OnSizeAllocated(value.Width, value.Height);
-                    SizeChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
         }
@@ -171,15 +120,9 @@ namespace Xamarin.Forms
         public INavigation Navigation => navigation ?? (navigation = new NavigationProxy(this));
 
         public event EventHandler<FocusEventArgs> Focused;
-        public event EventHandler<FocusEventArgs> Unfocused;
-        public event EventHandler SizeChanged;
-        public event EventHandler ChildrenReordered;
         public event EventHandler MeasureInvalidated;
 
         public void Layout(Rectangle bounds) => Bounds = bounds;
-
-        public void BatchBegin() { }
-        public void BatchCommit() { }
 
         // Asks for focus; the platform's FocusChangeRequested decides, and a visible enabled element is focused when no platform answers.
         public bool Focus()
@@ -195,13 +138,12 @@ namespace Xamarin.Forms
             if (IsFocused) SetFocused(false);
         }
 
-        // Sets the focus state and raises Focused/Unfocused; the console platform calls it when a person moves to an element.
+        // Sets the focus state and raises Focused; the console platform calls it when a person moves to an element.
         public void SetFocused(bool focused)
         {
             if (focused == IsFocused) return;
             SetValue(IsFocusedProperty, focused);
-            if (focused) Focused?.Invoke(this, new FocusEventArgs(this, true));
-            else Unfocused?.Invoke(this, new FocusEventArgs(this, false));
+            if (focused) Focused?.Invoke(this, new FocusEventArgs());
         }
 
         // Measures the element: its own size (OnMeasure) overridden by WidthRequest/HeightRequest; nothing when hidden.
@@ -225,8 +167,6 @@ namespace Xamarin.Forms
 
         protected virtual void OnSizeAllocated(double width, double height) { }
 
-        protected virtual void OnChildrenReordered() => ChildrenReordered?.Invoke(this, EventArgs.Empty);
-
         protected void InvalidateMeasure() => MeasureInvalidated?.Invoke(this, EventArgs.Empty);
 
         protected virtual void InvalidateLayout() => InvalidateMeasure();
@@ -241,10 +181,8 @@ namespace Xamarin.Forms
 
     public struct SizeRequest
     {
-        public SizeRequest(Size request, Size minimum) { Request = request; Minimum = minimum; }
-        public SizeRequest(Size request) : this(request, request) { }
+        public SizeRequest(Size request) { Request = request; }
         public Size Request { get; set; }
-        public Size Minimum { get; set; }
     }
 
     public class View : VisualElement
@@ -291,8 +229,6 @@ namespace Xamarin.Forms
 
         public TapGestureRecognizer() { }
 
-        public TapGestureRecognizer(Action<View> tappedCallback) { if (tappedCallback != null) Tapped += (s, e) => tappedCallback((View)s); }
-
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public int NumberOfTapsRequired { get => (int)GetValue(NumberOfTapsRequiredProperty); set => SetValue(NumberOfTapsRequiredProperty, value); }
@@ -305,14 +241,8 @@ namespace Xamarin.Forms
             var cmd = Command;
             var parameter = CommandParameter;
             if (cmd != null && cmd.CanExecute(parameter)) cmd.Execute(parameter);
-            Tapped?.Invoke(sender, new TappedEventArgs(parameter));
+            Tapped?.Invoke(sender, EventArgs.Empty);
         }
-    }
-
-    public class TappedEventArgs : EventArgs
-    {
-        public TappedEventArgs(object parameter) { Parameter = parameter; }
-        public object Parameter { get; }
     }
 
     // Animations complete at once: the final values are set and the task reports that the animation ran to its end.
@@ -332,12 +262,9 @@ namespace Xamarin.Forms
             return Done;
         }
 
-        public static Task<bool> RelScaleTo(this VisualElement view, double dscale, uint length = 250, Easing easing = null) => view.ScaleTo(view.Scale + dscale, length, easing);
-
         public static Task<bool> TranslateTo(this VisualElement view, double x, double y, uint length = 250, Easing easing = null)
         {
             view.TranslationX = x;
-            view.TranslationY = y;
             return Done;
         }
 
@@ -346,15 +273,5 @@ namespace Xamarin.Forms
             view.Layout(bounds);
             return Done;
         }
-
-        public static Task<bool> RotateTo(this VisualElement view, double rotation, uint length = 250, Easing easing = null)
-        {
-            view.Rotation = rotation;
-            return Done;
-        }
-
-        public static Task<bool> RelRotateTo(this VisualElement view, double drotation, uint length = 250, Easing easing = null) => view.RotateTo(view.Rotation + drotation, length, easing);
-
-        public static void CancelAnimations(VisualElement view) { }
     }
 }

@@ -110,11 +110,6 @@ namespace Xamarin.Forms
         public interface IGridList<T> : IList<T> where T : View
         {
             void Add(View view, int left, int top);
-            void Add(View view, int left, int right, int top, int bottom);
-            void AddHorizontal(IEnumerable<View> views);
-            void AddHorizontal(View view);
-            void AddVertical(IEnumerable<View> views);
-            void AddVertical(View view);
         }
 
         sealed class GridList : ElementList<View>, IGridList<View>
@@ -132,14 +127,6 @@ namespace Xamarin.Forms
                 SetColumnSpan(view, right - left);
                 base.Add(view);
             }
-
-            int Rows => this.Any() ? this.Max(v => GetRow(v) + GetRowSpan(v)) : 0;
-            int Columns => this.Any() ? this.Max(v => GetColumn(v) + GetColumnSpan(v)) : 0;
-
-            public void AddHorizontal(IEnumerable<View> views) { foreach (var v in views.ToList()) AddHorizontal(v); }
-            public void AddHorizontal(View view) { int c = Columns; Add(view, c, c + 1, 0, Math.Max(1, Rows)); }
-            public void AddVertical(IEnumerable<View> views) { foreach (var v in views.ToList()) AddVertical(v); }
-            public void AddVertical(View view) { int r = Rows; Add(view, 0, Math.Max(1, Columns), r, r + 1); }
         }
 
         public new IGridList<View> Children => (IGridList<View>)base.Children;

@@ -30,8 +30,6 @@ namespace Xamarin.Forms
 
         public override IEnumerable<Element> LogicalChildren => InternalChildren;
 
-        public event EventHandler LayoutChanged;
-
         void OnInternalChildrenChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (e.OldItems != null)
@@ -70,7 +68,6 @@ namespace Xamarin.Forms
                 LayoutChildren(p.Left, p.Top, Math.Max(0, Width - p.HorizontalThickness), Math.Max(0, Height - p.VerticalThickness));
             }
             finally { inLayout = false; }
-            LayoutChanged?.Invoke(this, EventArgs.Empty);
         }
 
         protected override void OnSizeAllocated(double width, double height)
@@ -82,20 +79,6 @@ namespace Xamarin.Forms
         protected abstract void LayoutChildren(double x, double y, double width, double height);
 
         internal IEnumerable<View> VisibleViews => InternalChildren.OfType<View>().Where(v => v.IsVisible);
-
-        public void RaiseChild(View view)
-        {
-            if (!InternalChildren.Contains(view)) return;
-            InternalChildren.Move(InternalChildren.IndexOf(view), InternalChildren.Count - 1);
-            OnChildrenReordered();
-        }
-
-        public void LowerChild(View view)
-        {
-            if (!InternalChildren.Contains(view)) return;
-            InternalChildren.Move(InternalChildren.IndexOf(view), 0);
-            OnChildrenReordered();
-        }
 
         // Places a child in a region following its layout options and margin.
         public static void LayoutChildIntoBoundingRegion(VisualElement child, Rectangle region)
@@ -260,9 +243,9 @@ namespace Xamarin.Forms
         }
     }
 
-    public enum ScrollOrientation { Vertical = 0, Horizontal = 1, Both = 2 }
+    public enum ScrollOrientation { Vertical = 0, Horizontal = 1 }
 
-    public enum ScrollToPosition { MakeVisible = 0, Start = 1, Center = 2, End = 3 }
+    public enum ScrollToPosition { Start = 1, Center = 2, End = 3 }
 
     public class ScrolledEventArgs : EventArgs
     {
@@ -276,15 +259,11 @@ namespace Xamarin.Forms
         public static readonly BindableProperty ContentProperty = BindableProperty.Create("Content", typeof(View), typeof(ScrollView), null,
             propertyChanged: (b, o, n) => ((ScrollView)b).ReplaceChild((View)o, (View)n));
         public static readonly BindableProperty OrientationProperty = BindableProperty.Create("Orientation", typeof(ScrollOrientation), typeof(ScrollView), ScrollOrientation.Vertical);
-        public static readonly BindableProperty ScrollXProperty = BindableProperty.Create("ScrollX", typeof(double), typeof(ScrollView), 0d);
         public static readonly BindableProperty ScrollYProperty = BindableProperty.Create("ScrollY", typeof(double), typeof(ScrollView), 0d);
-        public static readonly BindableProperty ContentSizeProperty = BindableProperty.Create("ContentSize", typeof(Size), typeof(ScrollView), default(Size));
 
         public View Content { get => (View)GetValue(ContentProperty); set => SetValue(ContentProperty, value); }
         public ScrollOrientation Orientation { get => (ScrollOrientation)GetValue(OrientationProperty); set => SetValue(OrientationProperty, value); }
-        public double ScrollX => (double)GetValue(ScrollXProperty);
         public double ScrollY => (double)GetValue(ScrollYProperty);
-        public Size ContentSize => (Size)GetValue(ContentSizeProperty);
 
         public event EventHandler<ScrolledEventArgs> Scrolled;
 
@@ -317,7 +296,6 @@ namespace Xamarin.Forms
         // Records a scroll position and raises Scrolled; the console platform calls it when a person scrolls.
         public void SetScrolled(double x, double y)
         {
-            SetValue(ScrollXProperty, x);
             SetValue(ScrollYProperty, y);
             Scrolled?.Invoke(this, new ScrolledEventArgs(x, y));
         }
@@ -327,8 +305,7 @@ namespace Xamarin.Forms
             var c = Content;
             if (c == null) return Size.Zero;
             var s = Orientation == ScrollOrientation.Vertical ? c.Measure(width, double.PositiveInfinity).Request
-                : Orientation == ScrollOrientation.Horizontal ? c.Measure(double.PositiveInfinity, height).Request
-                : c.Measure(double.PositiveInfinity, double.PositiveInfinity).Request;
+                : c.Measure(double.PositiveInfinity, height).Request;
             return new Size(double.IsInfinity(width) ? s.Width : Math.Min(width, s.Width), double.IsInfinity(height) ? s.Height : Math.Min(height, s.Height));
         }
 
@@ -340,7 +317,6 @@ namespace Xamarin.Forms
                 Orientation == ScrollOrientation.Horizontal ? height : double.PositiveInfinity).Request;
             double w = Orientation == ScrollOrientation.Vertical ? width : Math.Max(width, s.Width);
             double h = Orientation == ScrollOrientation.Horizontal ? height : Math.Max(height, s.Height);
-            SetValue(ContentSizeProperty, new Size(w, h));
             LayoutChildIntoBoundingRegion(c, new Rectangle(x, y, w, h));
         }
     }
@@ -365,12 +341,10 @@ namespace Xamarin.Forms
 
     public class Frame : ContentView
     {
-        public static readonly BindableProperty OutlineColorProperty = BindableProperty.Create("OutlineColor", typeof(Color), typeof(Frame), Color.Default);
         public static readonly BindableProperty HasShadowProperty = BindableProperty.Create("HasShadow", typeof(bool), typeof(Frame), true);
 
         public Frame() { Padding = new Thickness(20); }
 
-        public Color OutlineColor { get => (Color)GetValue(OutlineColorProperty); set => SetValue(OutlineColorProperty, value); }
         public bool HasShadow { get => (bool)GetValue(HasShadowProperty); set => SetValue(HasShadowProperty, value); }
     }
 
@@ -393,7 +367,6 @@ namespace Xamarin.Forms
         public interface IAbsoluteList<T> : IList<T> where T : View
         {
             void Add(View view, Rectangle bounds, AbsoluteLayoutFlags flags = AbsoluteLayoutFlags.None);
-            void Add(View view, Point position);
         }
 
         sealed class AbsoluteList : ElementList<View>, IAbsoluteList<View>
@@ -404,12 +377,6 @@ namespace Xamarin.Forms
             {
                 SetLayoutBounds(view, bounds);
                 SetLayoutFlags(view, flags);
-                base.Add(view);
-            }
-
-            public void Add(View view, Point position)
-            {
-                SetLayoutBounds(view, new Rectangle(position.X, position.Y, AutoSize, AutoSize));
                 base.Add(view);
             }
         }
@@ -518,7 +485,6 @@ namespace Xamarin.Forms
 
         public interface IRelativeList<T> : IList<T> where T : View
         {
-            void Add(T view, Expression<Func<Rectangle>> bounds);
             void Add(T view, Expression<Func<double>> x = null, Expression<Func<double>> y = null, Expression<Func<double>> width = null, Expression<Func<double>> height = null);
             void Add(T view, Constraint xConstraint = null, Constraint yConstraint = null, Constraint widthConstraint = null, Constraint heightConstraint = null);
         }
@@ -526,18 +492,6 @@ namespace Xamarin.Forms
         sealed class RelativeList : ElementList<View>, IRelativeList<View>
         {
             public RelativeList(RelativeLayout owner) : base(owner) { }
-
-            public void Add(View view, Expression<Func<Rectangle>> bounds)
-            {
-                if (bounds == null) throw new ArgumentNullException(nameof(bounds));
-                var body = bounds.Body;
-                var p = bounds.Parameters;
-                Add(view,
-                    Constraint.FromExpression(Expression.Lambda<Func<double>>(Expression.Property(body, "X"), p)),
-                    Constraint.FromExpression(Expression.Lambda<Func<double>>(Expression.Property(body, "Y"), p)),
-                    Constraint.FromExpression(Expression.Lambda<Func<double>>(Expression.Property(body, "Width"), p)),
-                    Constraint.FromExpression(Expression.Lambda<Func<double>>(Expression.Property(body, "Height"), p)));
-            }
 
             public void Add(View view, Expression<Func<double>> x = null, Expression<Func<double>> y = null, Expression<Func<double>> width = null, Expression<Func<double>> height = null)
                 => Add(view, x == null ? null : Constraint.FromExpression(x), y == null ? null : Constraint.FromExpression(y),

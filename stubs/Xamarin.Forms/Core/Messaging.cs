@@ -95,11 +95,6 @@ namespace Xamarin.Forms
                 if (list.Count == 0) subscriptions.Remove(key);
             }
         }
-
-        internal static void ClearSubscribers()
-        {
-            lock (gate) subscriptions.Clear();
-        }
     }
 
     public class Command : ICommand
@@ -151,8 +146,6 @@ namespace Xamarin.Forms
     {
         readonly Func<object> loadTemplate;
 
-        internal ElementTemplate() { }
-
         internal ElementTemplate(Type type) : this(() => Activator.CreateInstance(type))
         {
             if (type == null) throw new ArgumentNullException(nameof(type));
@@ -166,40 +159,12 @@ namespace Xamarin.Forms
         public object CreateContent()
         {
             if (loadTemplate == null) throw new InvalidOperationException("LoadTemplate should not be null");
-            var item = loadTemplate();
-            if (this is DataTemplate dt && item is BindableObject b) dt.ApplyTo(b);
-            return item;
+            return loadTemplate();
         }
     }
 
     public class DataTemplate : ElementTemplate
     {
-        public DataTemplate() { }
         public DataTemplate(Type type) : base(type) { }
-        public DataTemplate(Func<object> loadTemplate) : base(loadTemplate) { }
-
-        public IDictionary<BindableProperty, BindingBase> Bindings { get; } = new Dictionary<BindableProperty, BindingBase>();
-        public IDictionary<BindableProperty, object> Values { get; } = new Dictionary<BindableProperty, object>();
-
-        public void SetBinding(BindableProperty property, BindingBase binding)
-        {
-            if (property == null) throw new ArgumentNullException(nameof(property));
-            if (binding == null) throw new ArgumentNullException(nameof(binding));
-            Values.Remove(property);
-            Bindings[property] = binding;
-        }
-
-        public void SetValue(BindableProperty property, object value)
-        {
-            if (property == null) throw new ArgumentNullException(nameof(property));
-            Bindings.Remove(property);
-            Values[property] = value;
-        }
-
-        internal void ApplyTo(BindableObject item)
-        {
-            foreach (var v in Values) item.SetValue(v.Key, v.Value);
-            foreach (var b in Bindings) item.SetBinding(b.Key, b.Value is Binding bb ? new Binding(bb.Path, bb.Mode, bb.Converter, bb.ConverterParameter, bb.StringFormat, bb.Source) : b.Value);
-        }
     }
 }

@@ -10,14 +10,9 @@ namespace Xamarin.Forms
     {
         IReadOnlyList<Page> ModalStack { get; }
         IReadOnlyList<Page> NavigationStack { get; }
-        void InsertPageBefore(Page page, Page before);
-        Task<Page> PopAsync();
         Task<Page> PopAsync(bool animated);
         Task<Page> PopModalAsync();
         Task<Page> PopModalAsync(bool animated);
-        Task PopToRootAsync();
-        Task PopToRootAsync(bool animated);
-        Task PushAsync(Page page);
         Task PushAsync(Page page, bool animated);
         Task PushModalAsync(Page page);
         Task PushModalAsync(Page page, bool animated);
@@ -45,14 +40,9 @@ namespace Xamarin.Forms
         public IReadOnlyList<Page> ModalStack => ModalHost.Stack;
         public IReadOnlyList<Page> NavigationStack => FindNavigationPage()?.Stack ?? new List<Page>();
 
-        public void InsertPageBefore(Page page, Page before) => Required("InsertPageBefore").InsertPageBefore(page, before);
-        public Task<Page> PopAsync() => PopAsync(true);
         public Task<Page> PopAsync(bool animated) => Required("PopAsync").PopAsync(animated);
         public Task<Page> PopModalAsync() => PopModalAsync(true);
         public Task<Page> PopModalAsync(bool animated) => Task.FromResult(ModalHost.Pop());
-        public Task PopToRootAsync() => PopToRootAsync(true);
-        public Task PopToRootAsync(bool animated) => Required("PopToRootAsync").PopToRootAsync(animated);
-        public Task PushAsync(Page page) => PushAsync(page, true);
         public Task PushAsync(Page page, bool animated) => Required("PushAsync").PushAsync(page, animated);
         public Task PushModalAsync(Page page) => PushModalAsync(page, true);
         public Task PushModalAsync(Page page, bool animated) { ModalHost.Push(page); return Task.CompletedTask; }
@@ -85,7 +75,6 @@ namespace Xamarin.Forms
                 covered?.SendDisappearing();
                 page.SendAppearing();
             }
-            app?.OnModalPushed(page);
         }
 
         public static Page Pop()
@@ -101,25 +90,14 @@ namespace Xamarin.Forms
                 Top?.SendAppearing();
             }
             if (page.Parent == Application.Current) page.Parent = null;
-            Application.Current?.OnModalPopped(page);
             return page;
         }
     }
-
-    public class ModalEventArgs : EventArgs
-    {
-        public ModalEventArgs(Page modal) { Modal = modal; }
-        public Page Modal { get; }
-    }
-
-    public class ModalPushedEventArgs : ModalEventArgs { public ModalPushedEventArgs(Page modal) : base(modal) { } }
-    public class ModalPoppedEventArgs : ModalEventArgs { public ModalPoppedEventArgs(Page modal) : base(modal) { } }
 
     public class Application : Element
     {
         static Application current;
         Page mainPage;
-        IDictionary<string, object> properties;
 
         internal readonly List<Page> Modals = new List<Page>();
 
@@ -141,7 +119,6 @@ namespace Xamarin.Forms
             {
                 if (value == null) throw new ArgumentNullException(nameof(value));
                 if (mainPage == value) return;
-                OnPropertyChanging();
                 var old = mainPage;
                 var top = ModalHost.Top;
                 bool visible = top == null || top.HasAppeared;
@@ -165,17 +142,7 @@ namespace Xamarin.Forms
             }
         }
 
-        public IDictionary<string, object> Properties => properties ?? (properties = new Dictionary<string, object>());
-
-        public Task SavePropertiesAsync() => Task.CompletedTask;
-
         public override IEnumerable<Element> LogicalChildren => mainPage == null ? Enumerable.Empty<Element>() : new Element[] { mainPage };
-
-        public event EventHandler<ModalPushedEventArgs> ModalPushed;
-        public event EventHandler<ModalPoppedEventArgs> ModalPopped;
-
-        internal void OnModalPushed(Page page) => ModalPushed?.Invoke(this, new ModalPushedEventArgs(page));
-        internal void OnModalPopped(Page page) => ModalPopped?.Invoke(this, new ModalPoppedEventArgs(page));
 
         protected virtual void OnStart() { }
         protected virtual void OnSleep() { }

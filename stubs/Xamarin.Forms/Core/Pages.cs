@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -86,7 +85,6 @@ namespace Xamarin.Forms
 
         public event EventHandler Appearing;
         public event EventHandler Disappearing;
-        public event EventHandler LayoutChanged;
 
         internal override IEnumerable<Element> ContextChildren => base.ContextChildren.Concat(toolbarItems);
 
@@ -163,7 +161,6 @@ namespace Xamarin.Forms
             if (Width < 0 || Height < 0) return;
             var p = Padding;
             LayoutChildren(p.Left, p.Top, Math.Max(0, Width - p.HorizontalThickness), Math.Max(0, Height - p.VerticalThickness));
-            LayoutChanged?.Invoke(this, EventArgs.Empty);
         }
 
         protected virtual void LayoutChildren(double x, double y, double width, double height)
@@ -199,30 +196,19 @@ namespace Xamarin.Forms
         public override IEnumerable<Element> LogicalChildren => Content == null ? Enumerable.Empty<Element>() : new Element[] { Content };
     }
 
-    public enum ToolbarItemOrder { Default = 0, Primary = 1, Secondary = 2 }
-
     public class MenuItem : Element
     {
         public static readonly BindableProperty TextProperty = BindableProperty.Create("Text", typeof(string), typeof(MenuItem), null);
         public static readonly BindableProperty IconProperty = BindableProperty.Create("Icon", typeof(FileImageSource), typeof(MenuItem), null);
-        public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(ICommand), typeof(MenuItem), null,
-            propertyChanging: (b, o, n) => { if (o is ICommand c) c.CanExecuteChanged -= ((MenuItem)b).OnCanExecuteChanged; },
-            propertyChanged: (b, o, n) => { var m = (MenuItem)b; if (n is ICommand c) c.CanExecuteChanged += m.OnCanExecuteChanged; m.OnCanExecuteChanged(m, EventArgs.Empty); });
-        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create("CommandParameter", typeof(object), typeof(MenuItem), null,
-            propertyChanged: (b, o, n) => ((MenuItem)b).OnCanExecuteChanged(b, EventArgs.Empty));
-        public static readonly BindableProperty IsDestructiveProperty = BindableProperty.Create("IsDestructive", typeof(bool), typeof(MenuItem), false);
-        public static readonly BindableProperty IsEnabledProperty = BindableProperty.Create("IsEnabled", typeof(bool), typeof(MenuItem), true);
+        public static readonly BindableProperty CommandProperty = BindableProperty.Create("Command", typeof(ICommand), typeof(MenuItem), null);
+        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create("CommandParameter", typeof(object), typeof(MenuItem), null);
 
         public string Text { get => (string)GetValue(TextProperty); set => SetValue(TextProperty, value); }
         public FileImageSource Icon { get => (FileImageSource)GetValue(IconProperty); set => SetValue(IconProperty, value); }
         public ICommand Command { get => (ICommand)GetValue(CommandProperty); set => SetValue(CommandProperty, value); }
         public object CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
-        public bool IsDestructive { get => (bool)GetValue(IsDestructiveProperty); set => SetValue(IsDestructiveProperty, value); }
-        public bool IsEnabled => (bool)GetValue(IsEnabledProperty);
 
         public event EventHandler Clicked;
-
-        void OnCanExecuteChanged(object sender, EventArgs e) => SetValue(IsEnabledProperty, Command?.CanExecute(CommandParameter) ?? true);
 
         protected virtual void OnClicked() => Clicked?.Invoke(this, EventArgs.Empty);
 
@@ -242,35 +228,11 @@ namespace Xamarin.Forms
 
     public class ToolbarItem : MenuItem
     {
-        public static readonly BindableProperty OrderProperty = BindableProperty.Create("Order", typeof(ToolbarItemOrder), typeof(ToolbarItem), ToolbarItemOrder.Default);
-        public static readonly BindableProperty PriorityProperty = BindableProperty.Create("Priority", typeof(int), typeof(ToolbarItem), 0);
-
         public ToolbarItem() { }
-
-        public ToolbarItem(string name, string icon, Action activated, ToolbarItemOrder order = ToolbarItemOrder.Default, int priority = 0)
-        {
-            Text = name;
-            if (!string.IsNullOrEmpty(icon)) Icon = icon;
-            if (activated != null) Clicked += (s, e) => activated();
-            Order = order;
-            Priority = priority;
-        }
-
-        public string Name { get => Text; set => Text = value; }
-        public ToolbarItemOrder Order { get => (ToolbarItemOrder)GetValue(OrderProperty); set => SetValue(OrderProperty, value); }
-        public int Priority { get => (int)GetValue(PriorityProperty); set => SetValue(PriorityProperty, value); }
     }
 
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(Page page) { Page = page ?? throw new ArgumentNullException(nameof(page)); }
-        public Page Page { get; }
-    }
-
-    public class PoppedToRootEventArgs : NavigationEventArgs
-    {
-        public PoppedToRootEventArgs(Page page, IEnumerable<Page> poppedPages) : base(page) { PoppedPages = poppedPages; }
-        public IEnumerable<Page> PoppedPages { get; }
     }
 
     public class NavigationPage : Page
@@ -278,15 +240,12 @@ namespace Xamarin.Forms
         public static readonly BindableProperty BackButtonTitleProperty = BindableProperty.CreateAttached("BackButtonTitle", typeof(string), typeof(Page), null);
         public static readonly BindableProperty HasNavigationBarProperty = BindableProperty.CreateAttached("HasNavigationBar", typeof(bool), typeof(Page), true);
         public static readonly BindableProperty HasBackButtonProperty = BindableProperty.CreateAttached("HasBackButton", typeof(bool), typeof(NavigationPage), true);
-        public static readonly BindableProperty TitleIconProperty = BindableProperty.CreateAttached("TitleIcon", typeof(FileImageSource), typeof(NavigationPage), null);
         public static readonly BindableProperty BarBackgroundColorProperty = BindableProperty.Create("BarBackgroundColor", typeof(Color), typeof(NavigationPage), Color.Default);
         public static readonly BindableProperty BarTextColorProperty = BindableProperty.Create("BarTextColor", typeof(Color), typeof(NavigationPage), Color.Default);
         static readonly BindablePropertyKey CurrentPagePropertyKey = BindableProperty.CreateReadOnly("CurrentPage", typeof(Page), typeof(NavigationPage), null);
         public static readonly BindableProperty CurrentPageProperty = CurrentPagePropertyKey.BindableProperty;
 
         readonly List<Page> stack = new List<Page>();
-
-        public NavigationPage() { }
 
         public NavigationPage(Page root)
         {
@@ -308,14 +267,9 @@ namespace Xamarin.Forms
         public override IEnumerable<Element> LogicalChildren => stack.ToList();
         internal override IEnumerable<Page> VisibleChildPages => CurrentPage == null ? Enumerable.Empty<Page>() : new[] { CurrentPage };
 
-        public static string GetBackButtonTitle(BindableObject page) => (string)page.GetValue(BackButtonTitleProperty);
         public static void SetBackButtonTitle(BindableObject page, string value) => page.SetValue(BackButtonTitleProperty, value);
-        public static bool GetHasNavigationBar(BindableObject page) => (bool)page.GetValue(HasNavigationBarProperty);
         public static void SetHasNavigationBar(BindableObject page, bool value) => page.SetValue(HasNavigationBarProperty, value);
         public static bool GetHasBackButton(Page page) => (bool)page.GetValue(HasBackButtonProperty);
-        public static void SetHasBackButton(Page page, bool value) => page.SetValue(HasBackButtonProperty, value);
-        public static FileImageSource GetTitleIcon(BindableObject bindable) => (FileImageSource)bindable.GetValue(TitleIconProperty);
-        public static void SetTitleIcon(BindableObject bindable, FileImageSource value) => bindable.SetValue(TitleIconProperty, value);
 
         void PushPage(Page page)
         {
@@ -337,7 +291,7 @@ namespace Xamarin.Forms
         public Task PushAsync(Page page, bool animated)
         {
             PushPage(page);
-            Pushed?.Invoke(this, new NavigationEventArgs(page));
+            Pushed?.Invoke(this, new NavigationEventArgs());
             return Task.CompletedTask;
         }
 
@@ -355,36 +309,8 @@ namespace Xamarin.Forms
                 CurrentPage.SendAppearing();
             }
             RemoveChild(page);
-            Popped?.Invoke(this, new NavigationEventArgs(page));
+            Popped?.Invoke(this, new NavigationEventArgs());
             return Task.FromResult(page);
-        }
-
-        public Task PopToRootAsync() => PopToRootAsync(true);
-
-        public Task PopToRootAsync(bool animated)
-        {
-            if (stack.Count <= 1) return Task.CompletedTask;
-            var popped = stack.Skip(1).ToList();
-            var top = CurrentPage;
-            stack.RemoveRange(1, stack.Count - 1);
-            SetValue(CurrentPagePropertyKey, stack[0]);
-            if (HasAppeared)
-            {
-                top.SendDisappearing();
-                stack[0].SendAppearing();
-            }
-            foreach (var p in popped) RemoveChild(p);
-            PoppedToRoot?.Invoke(this, new PoppedToRootEventArgs(RootPage, popped));
-            return Task.CompletedTask;
-        }
-
-        public void InsertPageBefore(Page page, Page before)
-        {
-            if (page == null) throw new ArgumentNullException(nameof(page));
-            if (!stack.Contains(before)) throw new ArgumentException("before must be a child of the NavigationPage", nameof(before));
-            if (stack.Contains(page)) throw new ArgumentException("Cannot insert page which is already in the navigation stack");
-            stack.Insert(stack.IndexOf(before), page);
-            Adopt(page);
         }
 
         public void RemovePage(Page page)
@@ -408,22 +334,15 @@ namespace Xamarin.Forms
         }
     }
 
-    public enum MasterBehavior { Default = 0, Popover = 1, Split = 2, SplitOnLandscape = 3, SplitOnPortrait = 4 }
-
     public class MasterDetailPage : Page
     {
         public static readonly BindableProperty IsGestureEnabledProperty = BindableProperty.Create("IsGestureEnabled", typeof(bool), typeof(MasterDetailPage), true);
-        public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create("IsPresented", typeof(bool), typeof(MasterDetailPage), false,
-            propertyChanged: (b, o, n) => ((MasterDetailPage)b).IsPresentedChanged?.Invoke(b, EventArgs.Empty));
-        public static readonly BindableProperty MasterBehaviorProperty = BindableProperty.Create("MasterBehavior", typeof(MasterBehavior), typeof(MasterDetailPage), MasterBehavior.Default);
+        public static readonly BindableProperty IsPresentedProperty = BindableProperty.Create("IsPresented", typeof(bool), typeof(MasterDetailPage), false);
 
         Page master, detail;
 
         public bool IsGestureEnabled { get => (bool)GetValue(IsGestureEnabledProperty); set => SetValue(IsGestureEnabledProperty, value); }
         public bool IsPresented { get => (bool)GetValue(IsPresentedProperty); set => SetValue(IsPresentedProperty, value); }
-        public MasterBehavior MasterBehavior { get => (MasterBehavior)GetValue(MasterBehaviorProperty); set => SetValue(MasterBehaviorProperty, value); }
-
-        public event EventHandler IsPresentedChanged;
 
         public Page Master
         {
@@ -449,7 +368,6 @@ namespace Xamarin.Forms
         {
             if (slot == value) return;
             var old = slot;
-            OnPropertyChanging(name);
             if (old != null)
             {
                 if (HasAppeared) old.SendDisappearing();
@@ -472,14 +390,10 @@ namespace Xamarin.Forms
             }
             return detail != null && detail.SendBackButtonPressed();
         }
-
-        public virtual bool ShouldShowToolbarButton() => true;
     }
 
     public abstract class MultiPage<T> : Page where T : Page
     {
-        public static readonly BindableProperty SelectedItemProperty = BindableProperty.Create("SelectedItem", typeof(object), typeof(MultiPage<>), null, BindingMode.TwoWay);
-
         readonly ObservableCollection<T> children = new ObservableCollection<T>();
         T current;
 
@@ -501,8 +415,6 @@ namespace Xamarin.Forms
 
         public IList<T> Children => children;
 
-        public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
-
         public T CurrentPage
         {
             get => current;
@@ -510,7 +422,6 @@ namespace Xamarin.Forms
             {
                 if (current == value) return;
                 var old = current;
-                OnPropertyChanging();
                 current = value;
                 OnPropertyChanged();
                 if (HasAppeared)
@@ -518,13 +429,8 @@ namespace Xamarin.Forms
                     old?.SendDisappearing();
                     value?.SendAppearing();
                 }
-                OnCurrentPageChanged();
             }
         }
-
-        public event EventHandler CurrentPageChanged;
-
-        protected virtual void OnCurrentPageChanged() => CurrentPageChanged?.Invoke(this, EventArgs.Empty);
 
         public override IEnumerable<Element> LogicalChildren => children.ToList();
         internal override IEnumerable<Page> VisibleChildPages => current == null ? Enumerable.Empty<Page>() : new Page[] { current };

@@ -20,13 +20,10 @@ namespace Xamarin.Forms
         }
 
         public Color(double r, double g, double b) : this(r, g, b, 1) { }
-        public Color(double value) : this(value, value, value, 1) { }
 
         Color(bool isDefault) { this.isDefault = isDefault; R = G = B = A = -1; }
 
         static double Clamp(double v) => v < 0 ? 0 : v > 1 ? 1 : v;
-
-        public bool IsDefault => isDefault;
 
         public static Color Default => new Color(true);
         public static readonly Color Transparent = new Color(1, 1, 1, 0);
@@ -34,36 +31,11 @@ namespace Xamarin.Forms
         public static readonly Color Black = new Color(0, 0, 0);
         public static readonly Color Gray = FromRgb(128, 128, 128);
         public static readonly Color Red = new Color(1, 0, 0);
-        public static readonly Color Green = FromRgb(0, 128, 0);
-        public static readonly Color Blue = new Color(0, 0, 1);
-        public static readonly Color Yellow = new Color(1, 1, 0);
-        public static readonly Color Silver = FromRgb(192, 192, 192);
-        public static readonly Color Accent = FromRgb(51, 153, 255);
 
         public static Color FromRgb(int r, int g, int b) => FromRgba(r, g, b, 255);
         public static Color FromRgba(int r, int g, int b, int a) => new Color(r / 255.0, g / 255.0, b / 255.0, a / 255.0);
-        public static Color FromRgb(double r, double g, double b) => new Color(r, g, b);
-        public static Color FromRgba(double r, double g, double b, double a) => new Color(r, g, b, a);
-
-        public static Color FromHex(string hex)
-        {
-            hex = hex.TrimStart('#');
-            if (hex.Length == 3 || hex.Length == 4)
-            {
-                var e = "";
-                foreach (var c in hex) e += new string(c, 2);
-                hex = e;
-            }
-            uint v = uint.Parse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
-            if (hex.Length == 6) v |= 0xFF000000;
-            return FromRgba((int)((v >> 16) & 0xFF), (int)((v >> 8) & 0xFF), (int)(v & 0xFF), (int)(v >> 24));
-        }
 
         public Color MultiplyAlpha(double alpha) => new Color(R, G, B, A * alpha);
-
-        public double Hue { get { ToHsl(out var h, out _, out _); return h; } }
-        public double Saturation { get { ToHsl(out _, out var s, out _); return s; } }
-        public double Luminosity { get { ToHsl(out _, out _, out var l); return l; } }
 
         public Color WithLuminosity(double luminosity)
         {
@@ -126,7 +98,6 @@ namespace Xamarin.Forms
         public double Height { get; set; }
         public Size(double width, double height) { Width = width; Height = height; }
         public static readonly Size Zero = new Size();
-        public bool IsZero => Width == 0 && Height == 0;
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "{{Width={0} Height={1}}}", Width, Height);
     }
 
@@ -140,16 +111,10 @@ namespace Xamarin.Forms
         public Rectangle(double x, double y, double width, double height) { X = x; Y = y; Width = width; Height = height; }
         public Rectangle(Point loc, Size sz) : this(loc.X, loc.Y, sz.Width, sz.Height) { }
 
-        public static Rectangle Zero => new Rectangle();
-
         public double Top { get => Y; set => Y = value; }
-        public double Left { get => X; set => X = value; }
         public double Bottom { get => Y + Height; set => Height = value - Y; }
         public double Right { get => X + Width; set => Width = value - X; }
-        public Point Location { get => new Point(X, Y); set { X = value.X; Y = value.Y; } }
         public Size Size { get => new Size(Width, Height); set { Width = value.Width; Height = value.Height; } }
-        public Point Center => new Point(X + Width / 2, Y + Height / 2);
-        public bool Contains(Point p) => p.X >= X && p.X <= Right && p.Y >= Y && p.Y <= Bottom;
 
         public static bool operator ==(Rectangle a, Rectangle b) => a.X == b.X && a.Y == b.Y && a.Width == b.Width && a.Height == b.Height;
         public static bool operator !=(Rectangle a, Rectangle b) => !(a == b);
@@ -215,7 +180,7 @@ namespace Xamarin.Forms
     }
 
     [Flags]
-    public enum FontAttributes { None = 0, Bold = 1, Italic = 2 }
+    public enum FontAttributes { None = 0, Bold = 1 }
 
     public enum NamedSize { Default = 0, Micro = 1, Small = 2, Medium = 3, Large = 4 }
 
@@ -228,37 +193,20 @@ namespace Xamarin.Forms
         public bool UseNamedSize => FontSize <= 0;
         public bool IsDefault => FontFamily == null && FontSize == 0 && NamedSize == NamedSize.Default && FontAttributes == FontAttributes.None;
 
-        public static Font Default => default(Font);
-
         public static Font OfSize(string name, double size) => new Font { FontFamily = name, FontSize = size };
-        public static Font OfSize(string name, NamedSize size) => new Font { FontFamily = name, NamedSize = size };
-        public static Font SystemFontOfSize(double size) => new Font { FontSize = size };
         public static Font SystemFontOfSize(NamedSize size) => new Font { NamedSize = size };
-        public static Font SystemFontOfSize(double size, FontAttributes attributes) => new Font { FontSize = size, FontAttributes = attributes };
-        public static Font SystemFontOfSize(NamedSize size, FontAttributes attributes) => new Font { NamedSize = size, FontAttributes = attributes };
-        public static Font BoldSystemFontOfSize(double size) => SystemFontOfSize(size, FontAttributes.Bold);
-        public static Font BoldSystemFontOfSize(NamedSize size) => SystemFontOfSize(size, FontAttributes.Bold);
 
         public Font WithSize(double size) { var f = this; f.FontSize = size; f.NamedSize = NamedSize.Default; return f; }
-        public Font WithSize(NamedSize size) { var f = this; f.FontSize = 0; f.NamedSize = size; return f; }
-        public Font WithAttributes(FontAttributes attributes) { var f = this; f.FontAttributes = attributes; return f; }
 
         public override string ToString() => string.Format(CultureInfo.InvariantCulture, "FontFamily: {0}, FontSize: {1}, NamedSize: {2}, FontAttributes: {3}", FontFamily, FontSize, NamedSize, FontAttributes);
     }
 
     public class Easing
     {
-        readonly Func<double, double> func;
-        public Easing(Func<double, double> easingFunc) { func = easingFunc ?? throw new ArgumentNullException(nameof(easingFunc)); }
-        public double Ease(double v) => func(v);
+        public Easing(Func<double, double> easingFunc) { }
 
-        public static readonly Easing Linear = new Easing(x => x);
-        public static readonly Easing SinOut = new Easing(x => Math.Sin(x * Math.PI * 0.5));
         public static readonly Easing SinIn = new Easing(x => 1.0 - Math.Cos(x * Math.PI * 0.5));
         public static readonly Easing SinInOut = new Easing(x => -Math.Cos(Math.PI * x) / 2.0 + 0.5);
-        public static readonly Easing CubicIn = new Easing(x => x * x * x);
-        public static readonly Easing CubicOut = new Easing(x => Math.Pow(x - 1.0, 3.0) + 1.0);
-        public static readonly Easing CubicInOut = new Easing(x => x < 0.5 ? Math.Pow(x * 2.0, 3.0) / 2.0 : (Math.Pow((x - 1) * 2.0, 3.0) + 2.0) / 2.0);
         public static readonly Easing BounceOut = new Easing(p =>
         {
             if (p < 1 / 2.75f) return 7.5625f * p * p;
@@ -267,10 +215,6 @@ namespace Xamarin.Forms
             p -= 2.625f / 2.75f;
             return 7.5625f * p * p + .984375f;
         });
-        public static readonly Easing BounceIn = new Easing(p => 1.0f - BounceOut.Ease(1 - p));
-        public static readonly Easing SpringIn = new Easing(x => x * x * ((1.70158f + 1) * x - 1.70158f));
-        public static readonly Easing SpringOut = new Easing(x => (x - 1) * (x - 1) * ((1.70158f + 1) * (x - 1) + 1.70158f) + 1);
 
-        public static implicit operator Easing(Func<double, double> func) => new Easing(func);
     }
 }

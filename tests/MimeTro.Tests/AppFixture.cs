@@ -27,6 +27,9 @@ namespace MimeTro.Tests
 
         public ConsolePlatform Phone { get; }
 
+        // Another member, calling the backend stand-in directly.
+        public Backend Member() => new Backend(server.Urls.First());
+
         public static string NewEmail() => "t" + Guid.NewGuid().ToString("N").Substring(0, 12) + "@example.com";
 
         public bool OnSplash => Phone.Items.Any(i => i.Text == "LOGIN") && Phone.Items.Any(i => i.Text == "SIGN UP");

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using Autofac;
 using Autofac.Features.ResolveAnything;
 using MimeTro.Core;
@@ -61,6 +62,8 @@ namespace MimeTro.Console
             var container = BuildContainer(settings, phone);
             Resolver.ResetResolver();
             Resolver.SetResolver(new AutofacResolver(container));
+            // A start in the same process (tests) gives the app the new container's context, not the last start's.
+            typeof(AppContext).GetField("context", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             return container;
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for the MimeTro backend: sign-up, login, token check, logout, password reset and devices.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
@@ -27,13 +28,16 @@ namespace MimeTro.Server
                 u["email"] = email;
                 u["role"] = b.Str("role");
                 s.Users.Add(u);
-                var family = new FamilyRec { Id = s.Next(), Name = string.IsNullOrWhiteSpace(u["last_name"]) ? u["first_name"] : u["last_name"] };
-                s.Families.Add(family);
-                s.Join(u, family.Id, true);
-                if (s.Invites.Remove(email, out var invited))
-                    foreach (var familyId in invited.Distinct())
-                        s.Join(u, familyId, false);
-                return s.UserJson(u, family.Id, NewToken(s, u));
+                // An invited email joins the mobs that invited it; anyone else starts a mob of their own.
+                if (!s.Invites.Remove(email, out var invited))
+                {
+                    var family = new FamilyRec { Id = s.Next(), Name = string.IsNullOrWhiteSpace(u["last_name"]) ? u["first_name"] : u["last_name"] };
+                    s.Families.Add(family);
+                    invited = new List<int> { family.Id };
+                }
+                foreach (var familyId in invited.Distinct())
+                    s.Join(u, familyId, familyId == invited[0]);
+                return s.UserJson(u, invited[0], NewToken(s, u));
             });
 
             open.MapPost("/security/login", async (HttpContext c) =>
@@ -50,8 +54,11 @@ namespace MimeTro.Server
             open.MapPost("/security/reset", async (HttpContext c) =>
             {
                 var email = (await Body(c)).Str("email")?.Trim();
-                if (!s.Users.Any(u => !u.Deleted && string.Equals(u["email"], email, StringComparison.OrdinalIgnoreCase)))
-                    throw new Fail("That email address is not known.");
+                var u = s.Users.FirstOrDefault(x => !x.Deleted && string.Equals(x["email"], email, StringComparison.OrdinalIgnoreCase))
+                    ?? throw new Fail("That email address is not known.");
+                // A new password, sent by email: here the email is written to the console.
+                u.Password = Guid.NewGuid().ToString("N").Substring(0, 8);
+                Console.WriteLine("Email to {0}: Your new MimeTro password is {1}", u["email"], u.Password);
                 return (object)true;
             });
 

@@ -38,6 +38,28 @@ namespace MimeTro.Tests
             return bob;
         }
 
+        // The onboarding slides, one swipe apart, then Continue on the last: Home.
+        void SwipeThroughToHome(params string[] slides)
+        {
+            for (var i = 0; i < slides.Length; i++)
+            {
+                if (i > 0)
+                    Phone.Swipe();
+                Phone.WaitFor(slides[i], AppFixture.Patience);
+            }
+            Phone.Tap("Continue");
+            Phone.WaitFor("MESSAGE BOARD", AppFixture.Patience);
+        }
+
+        // On Choose a Mob: the mob, then its Our Mob, until the member is listed.
+        void ChooseThenOpenOurMob(string mob, string member)
+        {
+            Phone.Tap(mob);
+            Phone.WaitFor("MESSAGE BOARD", AppFixture.Patience);
+            Phone.Tap("OUR MOB");
+            Phone.WaitFor(member, AppFixture.Patience);
+        }
+
         void OpenForgotPassword(string name)
         {
             Phone.Tap("LOGIN");
@@ -54,13 +76,7 @@ namespace MimeTro.Tests
 
             app.SignIn(username, "kid123");
 
-            Phone.WaitFor("Use messages to talk to your mob", AppFixture.Patience);
-            Phone.Swipe();
-            Phone.WaitFor("Tell everyone your favourite things and wishes", AppFixture.Patience);
-            Phone.Swipe();
-            Phone.WaitFor("Stick photos on the fridge - and loads more!", AppFixture.Patience);
-            Phone.Tap("Continue");
-            Phone.WaitFor("MESSAGE BOARD", AppFixture.Patience);
+            SwipeThroughToHome("Use messages to talk to your mob", "Tell everyone your favourite things and wishes", "Stick photos on the fridge - and loads more!");
             Assert.NotNull(Phone.Find("Tim"));
             Assert.Null(Phone.Find("Invite other adults or add the kids"));
         }
@@ -120,11 +136,8 @@ namespace MimeTro.Tests
             Assert.NotNull(Phone.Find("Testers"));
             Assert.Contains("Joined", Phone.Screen());
 
-            Phone.Tap("Other");
+            ChooseThenOpenOurMob("Other", "Bob");
 
-            Phone.WaitFor("MESSAGE BOARD", AppFixture.Patience);
-            Phone.Tap("OUR MOB");
-            Phone.WaitFor("Bob", AppFixture.Patience);
             Assert.NotNull(Phone.Find("Ann"));
         }
 
@@ -142,11 +155,8 @@ namespace MimeTro.Tests
 
             Phone.Menu();
             Phone.Tap("CHANGE MOB");
-            Phone.Tap("Testers");
+            ChooseThenOpenOurMob("Testers", "Ann");
 
-            Phone.WaitFor("MESSAGE BOARD", AppFixture.Patience);
-            Phone.Tap("OUR MOB");
-            Phone.WaitFor("Ann", AppFixture.Patience);
             Assert.Null(Phone.Find("Bob"));
         }
 
@@ -186,15 +196,8 @@ namespace MimeTro.Tests
             Phone.Menu();
             Phone.Tap("ONBOARDING");
 
-            Phone.WaitFor("Invite family members and make a Mob in this app", AppFixture.Patience);
-            Phone.Swipe();
-            Phone.WaitFor("Use Messages to talk to the whole mob", AppFixture.Patience);
-            Phone.Swipe();
-            Phone.WaitFor("Share events and keep track of the kids in the Diary", AppFixture.Patience);
-            Phone.Swipe();
-            Phone.WaitFor("Stick photos on the fridge - and loads more!", AppFixture.Patience);
-            Phone.Tap("Continue");
-            Phone.WaitFor("MESSAGE BOARD", AppFixture.Patience);
+            SwipeThroughToHome("Invite family members and make a Mob in this app", "Use Messages to talk to the whole mob",
+                "Share events and keep track of the kids in the Diary", "Stick photos on the fridge - and loads more!");
         }
 
         [Fact]

@@ -88,6 +88,7 @@ namespace MimeTro.Core
             }
 
             repeatPicker.PropertyChanged += (sender, e) => ToggleRepeater();
+            ToggleRepeater();
         }
 
         protected override void OnAppearing()

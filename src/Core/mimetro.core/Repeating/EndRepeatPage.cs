@@ -50,6 +50,7 @@ namespace MimeTro.Core
             repeatPicker.PropertyChanged += (sender, e) => ToggleEndDate();
             repeatPicker.SetItems(ViewModel.RepeatValues);
             repeatPicker.Text = ViewModel.Repeat;
+            ToggleEndDate();
         }
 
         void ToggleEndDate()

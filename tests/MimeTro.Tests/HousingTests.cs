@@ -82,6 +82,21 @@ namespace MimeTro.Tests
 
         string Long(int day) => month.AddDays(day - 1).ToString("dddd, d MMMM");
 
+        string Iso(int day) => month.AddDays(day - 1).ToString("yyyy-MM-dd");
+
+        // Edit Housing → Add Repeating Event, starting on the day.
+        void AddRepeating(int start)
+        {
+            app.Phone.Tap("Add Repeating Event");
+            app.Phone.Pick("Starts", Iso(start));
+        }
+
+        void Save(string waitFor = "Currently assigning housing dates for")
+        {
+            app.Phone.Tap("save.png");
+            app.Phone.WaitFor(waitFor, AppFixture.Patience);
+        }
+
         // --- J24: view housing ---
 
         [Fact]
@@ -121,9 +136,8 @@ namespace MimeTro.Tests
             Assert.Contains("Kim is assigned to Bob on " + Long(9) + ", would you like to change it?", app.Phone.PendingAlert);
             app.Phone.Answer("Yes");
             Assert.Equal(new[] { 9, 10 }, Marked());
-            app.Phone.Tap("save.png");
+            Save("Show when");
 
-            app.Phone.WaitFor("Show when", AppFixture.Patience);
             Assert.Equal(new[] { 9, 10 }, Marked());
             Assert.Equal(new[] { ann.Id, ann.Id }, DayParents());
 
@@ -146,11 +160,94 @@ namespace MimeTro.Tests
             Assert.Contains("Kim is already assigned and staying with you on " + Long(9) + ". Would you like to change this?", app.Phone.PendingAlert);
             app.Phone.Answer("Yes");
             Assert.Empty(Marked());
-            app.Phone.Tap("save.png");
-
-            app.Phone.WaitFor("Show when", AppFixture.Patience);
+            Save("Show when");
             Assert.Empty(Marked());
             Assert.Empty(DayParents());
+        }
+
+        // --- J26: repeating arrangements with End Repeat ---
+
+        [Fact]
+        public void ARepeatingArrangementIsMarkedUpToItsEndRepeatAndOpensAgainToEdit()
+        {
+            OpenHousing();
+            EditHousing();
+            AddRepeating(3);
+            app.Phone.Pick("Repeat", "Every Week");
+            app.Phone.Tap("End Repeat");
+            Assert.Equal("On date", app.Phone.Items.Single(i => i.Text == "End Repeat").Value);
+            app.Phone.Pick("Date", Iso(17));
+            app.Phone.Back();
+            Save();
+
+            Assert.Equal(new[] { 3, 10, 17 }, Marked("*"));
+            Assert.Equal(R(17), (string)Recurring().Single()["recurring_end_date"]);
+
+            TapDay(10);
+            app.Phone.WaitFor("Delete Event", AppFixture.Patience);
+            Assert.Contains(month.AddDays(16).ToString("d MMMM"), app.Phone.Screen());
+        }
+
+        [Fact]
+        public void SavingARepeatIsRefusedForNeverAndOverTheOtherAdultsDays()
+        {
+            Day(bob, 9);
+            Weekly(bob, 4, 18);
+            OpenHousing();
+            EditHousing();
+            AddRepeating(9);
+
+            app.Phone.Tap("save.png");
+            Assert.Contains("Select a different repeat value.", app.Phone.PendingAlert);
+            app.Phone.Answer("OK");
+
+            app.Phone.Pick("Repeat", "Every Day");
+            app.Phone.Tap("save.png");
+            Assert.Contains("Kim is assigned to Bob on " + Long(9) + ".", app.Phone.PendingAlert);
+            app.Phone.Answer("OK");
+
+            app.Phone.Pick("Starts", Iso(11));
+            app.Phone.Tap("save.png");
+            Assert.Contains("Kim is assigned to Bob on " + Long(11) + ", repeating every week.", app.Phone.PendingAlert);
+            Assert.Contains("Starts: " + Long(4), app.Phone.PendingAlert);
+            app.Phone.Answer("OK");
+            Assert.Single(Recurring());
+        }
+
+        // --- J27: deleting a repeating arrangement ---
+
+        [Fact]
+        public void DeletingOnlyThisEventFreesThatDayAndKeepsTheOthers()
+        {
+            Weekly(ann, 3, 24);
+            OpenHousing();
+            EditHousing();
+            Assert.Equal(new[] { 3, 10, 17, 24 }, Marked("*"));
+
+            TapDay(10);
+            app.Phone.Tap("Delete Event");
+            app.Phone.Answer("Delete only this event");
+            app.Phone.WaitFor("Currently assigning housing dates for", AppFixture.Patience);
+
+            Assert.Equal(new[] { 3, 17, 24 }, Marked("*"));
+            Assert.Equal(new[] { R(3) + " - " + R(9), R(17) + " - " + R(24) },
+                Recurring().Select(r => r["start_date"] + " - " + r["recurring_end_date"]).OrderBy(x => DateTime.Parse(x.Split(" - ")[0])));
+        }
+
+        [Fact]
+        public void DeletingAllFutureEventsEndsTheRepeatTheDayBefore()
+        {
+            Weekly(ann, 3, 24);
+            OpenHousing();
+            EditHousing();
+
+            TapDay(17);
+            app.Phone.Tap("Delete Event");
+            app.Phone.Answer("Delete all future events");
+            app.Phone.WaitFor("Currently assigning housing dates for", AppFixture.Patience);
+
+            Assert.Equal(new[] { 3, 10 }, Marked("*"));
+            Assert.Equal(R(16), (string)Recurring().Single()["recurring_end_date"]);
         }
     }
 }

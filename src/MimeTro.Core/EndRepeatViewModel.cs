@@ -71,8 +71,8 @@ namespace MimeTro.Core
 
             bool isRecurringEndSet = viewModel.EndRecurring < BaseViewModel.EndOfTime;
 
-            Repeat = isRecurringEndSet ? RepeatValues[1] : RepeatValues[0];
             endRecurring = isRecurringEndSet ? viewModel.EndRecurring : MinDate;
+            Repeat = isRecurringEndSet ? RepeatValues[1] : RepeatValues[0];
 
             logger.Debug("#Configure End Recurring: {0}; Min Date: {1}", EndRecurring, MinDate);
         }

@@ -185,7 +185,8 @@ namespace MimeTro.Tests
 
             TapDay(10);
             app.Phone.WaitFor("Delete Event", AppFixture.Patience);
-            Assert.Contains(month.AddDays(16).ToString("d MMMM"), app.Phone.Screen());
+            app.Phone.Tap("End Repeat");
+            Assert.Equal(Iso(17), app.Phone.Items.Single(i => i.Text == "Date").Value);
         }
 
         [Fact]

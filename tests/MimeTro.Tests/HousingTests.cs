@@ -51,7 +51,7 @@ namespace MimeTro.Tests
         // The parents each day of the child's weeks is with.
         int[] DayParents() => ann.Send("GET", "api/housing/" + kim + "/weeks").AsArray().SelectMany(w => w["days"].AsArray()).Select(d => (int)d["parent"]["id"]).ToArray();
 
-        // Signs in (as Ann unless told) → DIARY → Housing Events, on next month.
+        // Signs in (as Ann unless told; Bob chooses the mob he joined, listed after his own) → DIARY → Housing Events, on next month.
         void OpenHousing(string email = null)
         {
             app.SignIn(email ?? annEmail, "secret1");
@@ -142,7 +142,7 @@ namespace MimeTro.Tests
             Assert.Equal(new[] { ann.Id, ann.Id }, DayParents());
 
             app.EnsureSignedOut();
-            OpenHousing(bobEmail);  // Bob chooses the mob he joined, listed after his own
+            OpenHousing(bobEmail);
             TapAvatar(1);
             app.Phone.WaitFor("Ann");
             Assert.Equal(new[] { 9, 10 }, Marked());

@@ -85,6 +85,9 @@ namespace MimeTro.Server
                 }
                 else if (!s.Mobsters.Any(m => m.UserId == u.Id && m.FamilyId == familyId))
                     s.Join(u, familyId, s.Active(u) == null);
+                // No mail server here: the invitation is written out as it would be sent.
+                Console.WriteLine("Email to {0}: {1} invites you to join the {2} mob on MimeTro. {3} with this email address to join.",
+                    email, Me(c)["first_name"], s.Families.First(f => f.Id == familyId).Name, u == null ? "Sign up" : "Log in");
                 return (object)true;
             });
 

@@ -58,6 +58,7 @@ namespace MimeTro.Console
             Geocoder.Source = places;
             places.RegisterMapRenderer();
 
+            PushNotifications.Register(phone);
             var container = BuildContainer(settings, phone);
             Resolver.ResetResolver();
             Resolver.SetResolver(new AutofacResolver(container));

@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.PixelFormats;
@@ -23,8 +24,9 @@ namespace MimeTro.Server
         {
             var builder = WebApplication.CreateBuilder(args);
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
-            var app = builder.Build();
             var store = new Store();
+            builder.Services.AddSingleton(store);
+            var app = builder.Build();
             LoadSeed(store);
 
             app.MapGet("/content/{**path}", (string path) =>

@@ -30,6 +30,9 @@ namespace MimeTro.Tests
         // Another member, calling the backend stand-in directly.
         public Backend Member() => new Backend(server.Urls.First());
 
+        // What the backend stand-in holds.
+        public Store Store => (Store)server.Services.GetService(typeof(Store));
+
         public static string NewEmail() => "t" + Guid.NewGuid().ToString("N").Substring(0, 12) + "@example.com";
 
         public bool OnSplash => Phone.Items.Any(i => i.Text == "LOGIN") && Phone.Items.Any(i => i.Text == "SIGN UP");

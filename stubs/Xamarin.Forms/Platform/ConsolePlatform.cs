@@ -69,6 +69,9 @@ namespace Xamarin.Forms.Platform.Console
             }));
         }
 
+        // Commands the app's start adds (verb → handler of the rest of the line, run on the UI thread), as a phone's own services would act.
+        public Dictionary<string, Action<string>> Commands { get; } = new Dictionary<string, Action<string>>(StringComparer.OrdinalIgnoreCase);
+
         // The last phone made.
         public static ConsolePlatform Current { get; private set; }
 
@@ -284,7 +287,9 @@ namespace Xamarin.Forms.Platform.Console
                 case "answer": Answer(rest); break;
                 case "sleep": Sleep(); break;
                 case "resume": Resume(); break;
-                default: throw new ArgumentException("Unknown command \"" + verb + "\" (help lists them)");
+                default:
+                    if (Commands.TryGetValue(verb, out var command)) { Do(() => command(rest)); break; }
+                    throw new ArgumentException("Unknown command \"" + verb + "\" (help lists them)");
             }
             return true;
         }
@@ -379,7 +384,7 @@ namespace Xamarin.Forms.Platform.Console
                 var top = new List<string>();
                 if (nav != null && nav.StackDepth > 1 && NavigationPage.GetHasBackButton(nav.CurrentPage)) top.Add("< back");
                 if (md != null) top.Add(md.IsPresented ? "(menu shown)" : "= menu");
-                if (carousel != null) top.Add("page " + (carousel.Children.IndexOf(carousel.CurrentPage) + 1) + "/" + carousel.Children.Count);
+                if (carousel != null) top.Add((carousel.Title + " page ").TrimStart() + (carousel.Children.IndexOf(carousel.CurrentPage) + 1) + "/" + carousel.Children.Count);
                 if (!StatusBarHidden) top.Add(DateTime.Now.ToString("HH:mm"));
                 var title = string.IsNullOrEmpty(page.Title) ? "(" + page.GetType().Name + ")" : page.Title;
                 w.Line(0, "==== " + title + " ====  " + string.Join("  ", top), page);

@@ -131,7 +131,7 @@ public class HamburgerMenuPage : BaseView<HamburgerMenuViewModel> {
 		image1.GestureRecognizers.Add (
 			new TapGestureRecognizer {
 				NumberOfTapsRequired = 1,
-				Command = StraightJacket.PrimaryUIAction(() => ViewModel.NavigateToAbout.Execute("stepfamilies"))
+				Command = new Command(() => ViewModel.NavigateToAbout.Execute("stepfamilies"))
 		});
 
 		var image2 = new Image {
@@ -146,7 +146,7 @@ public class HamburgerMenuPage : BaseView<HamburgerMenuViewModel> {
 		image2.GestureRecognizers.Add (
 			new TapGestureRecognizer {
 				NumberOfTapsRequired = 1,
-				Command = StraightJacket.PrimaryUIAction(() => { 
+				Command = new Command(() => { 
 					ViewModel.NavigateToAbout.Execute("lanmenia");
 				})
 		});

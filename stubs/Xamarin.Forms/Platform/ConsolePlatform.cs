@@ -275,7 +275,7 @@ namespace Xamarin.Forms.Platform.Console
             switch (verb)
             {
                 case "": case "screen": break;
-                case "help": case "?": Print(Help); break;
+                case "help": case "?": Print(Help + string.Concat(Commands.Keys.Select(k => Environment.NewLine + "  " + k + " ...          (the app's start adds it; see the README)"))); break;
                 case "quit": case "exit": return false;
                 case "tap": if (numbered) Tap(n); else Tap(rest); break;
                 case "type": if (numbered) Type(n, value); else Type(rest.Substring(0, eq).Trim(), rest.Substring(eq + 1).Trim()); break;

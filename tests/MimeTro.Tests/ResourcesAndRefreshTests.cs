@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Text.Json.Nodes;
 using MimeTro.Core;
-using Xamarin.Forms;
 using XLabs.Ioc;
 using Xunit;
 using AppContext = MimeTro.Core.AppContext;
@@ -47,8 +46,7 @@ namespace MimeTro.Tests
 
             app.Phone.WaitFor("Plan the week", AppFixture.Patience);
             app.Phone.Tap("Plan the week");
-            var carousel = OnPhone(() => app.Phone.CurrentPage.Parent as CarouselPage);
-            Assert.Equal("Quick Tips", carousel?.Title);
+            Assert.Contains("Quick Tips page 2/2", app.Phone.Screen());
             Assert.NotNull(app.Phone.Find("Use the diary to show where the children stay."));
             app.Phone.Swipe(false);
             Assert.NotNull(app.Phone.Find("Invite the other adults and add your children and pets."));
@@ -70,15 +68,16 @@ namespace MimeTro.Tests
         [Fact]
         public void KidsResourcesAreInTheMenuOfParentsOnly()
         {
+            var child = "c" + email.Substring(1, 10);
             app.SignUp(email, Password);
-            Me().Send("POST", "api/children/add", new JsonObject { ["name"] = "Cody", ["username"] = "c" + email.Substring(1, 10), ["password"] = Password });
+            Me().Send("POST", "api/children/add", new JsonObject { ["name"] = "Cody", ["username"] = child, ["password"] = Password });
             app.Phone.Menu();
             app.Phone.Tap("KIDS RESOURCES");
             app.Phone.WaitFor("Wishes", AppFixture.Patience);
             Assert.Equal("Kids Resources", app.Phone.CurrentPage.Title);
             app.EnsureSignedOut();
 
-            app.SignIn("c" + email.Substring(1, 10), Password);
+            app.SignIn(child, Password);
             app.Phone.WaitFor("Skip", AppFixture.Patience);
             app.Phone.Tap("Skip");
             app.Phone.WaitFor("RESOURCES", AppFixture.Patience);

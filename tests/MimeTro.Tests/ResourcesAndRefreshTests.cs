@@ -124,13 +124,20 @@ namespace MimeTro.Tests
         }
 
         [Fact]
-        public void SigningUpSendsTheDeviceTokenToTheBackend()
+        public void SigningUpOrInSendsThePhonesDeviceTokenToTheBackend()
         {
             app.SignUp(email, Password);
 
             var device = app.Store.Devices.SingleOrDefault(d => d.Uid == AppSettings.UserDeviceToken);
             Assert.Equal(AppSettings.UserID, device.UserId);
             Assert.Equal("ios", device.Platform);
+
+            var otherEmail = AppFixture.NewEmail();
+            var other = app.Member().SignUp(otherEmail);
+            app.EnsureSignedOut();
+            app.SignIn(otherEmail, Password);
+            app.Phone.WaitFor("MESSAGE BOARD", AppFixture.Patience);
+            Assert.Equal(other.Id, app.Store.Devices.SingleOrDefault(d => d.Uid == AppSettings.UserDeviceToken).UserId);
         }
 
         [Fact]

@@ -1,6 +1,5 @@
 // Stand-in for the MimeTro backend: sign-up, login, token check, logout, password reset and devices.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
@@ -28,16 +27,13 @@ namespace MimeTro.Server
                 u["email"] = email;
                 u["role"] = b.Str("role");
                 s.Users.Add(u);
-                // An invited email joins the mobs that invited it; anyone else starts a mob of their own.
-                if (!s.Invites.Remove(email, out var invited))
-                {
-                    var family = new FamilyRec { Id = s.Next(), Name = string.IsNullOrWhiteSpace(u["last_name"]) ? u["first_name"] : u["last_name"] };
-                    s.Families.Add(family);
-                    invited = new List<int> { family.Id };
-                }
-                foreach (var familyId in invited.Distinct())
-                    s.Join(u, familyId, familyId == invited[0]);
-                return s.UserJson(u, invited[0], NewToken(s, u));
+                var family = new FamilyRec { Id = s.Next(), Name = string.IsNullOrWhiteSpace(u["last_name"]) ? u["first_name"] : u["last_name"] };
+                s.Families.Add(family);
+                s.Join(u, family.Id, true);
+                if (s.Invites.Remove(email, out var invited))
+                    foreach (var familyId in invited.Distinct())
+                        s.Join(u, familyId, false);
+                return s.UserJson(u, family.Id, NewToken(s, u));
             });
 
             open.MapPost("/security/login", async (HttpContext c) =>

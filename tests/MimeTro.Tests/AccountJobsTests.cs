@@ -207,8 +207,10 @@ namespace MimeTro.Tests
 
             app.SignUp(email, "secret1");
 
-            Phone.Tap("OUR MOB");
-            Phone.WaitFor("Bob", AppFixture.Patience);
+            app.EnsureSignedOut();
+            app.SignIn(email, "secret1");
+            Phone.WaitFor("Choose a Mob", AppFixture.Patience);
+            ChooseThenOpenOurMob("Other", "Bob");
         }
 
         [Fact]

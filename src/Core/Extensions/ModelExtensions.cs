@@ -517,9 +517,9 @@ namespace MimeTro.Core
 			else if (span.TotalHours > 2)
 				changed = string.Format("{0} hours ago", span.Hours);
 			else if (span.TotalMinutes > 2)
-				changed = string.Format("{0} minutes ago", span.Minutes);
+				changed = string.Format("{0} minutes ago", (int)span.TotalMinutes);
 			else if (span.TotalSeconds > 1)
-				changed = string.Format("{0} seconds ago", span.Seconds);
+				changed = string.Format("{0} seconds ago", (int)span.TotalSeconds);
 
 			return changed;
 		}

@@ -301,7 +301,8 @@ namespace Xamarin.Forms.Platform.Console
                 case Label label: texts.Add(label.Text ?? ""); return;
                 case Button button: texts.Add(button.Text ?? ""); return;
                 case Entry entry: texts.Add(string.IsNullOrEmpty(entry.Text) ? entry.Placeholder : entry.Text); return;
-                case Image image: if (image.Source != null) images.Add(ImageName(image.Source)); return;
+                // A picture from the backend is content, shown beside the texts; icons only name a row without texts.
+                case Image image: if (image.Source is UriImageSource) texts.Add("<" + ImageName(image.Source) + ">"); else if (image.Source != null) images.Add(ImageName(image.Source)); return;
             }
             foreach (var child in e.LogicalChildren) Collect(child, texts, images);
         }

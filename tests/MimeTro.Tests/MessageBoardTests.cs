@@ -28,11 +28,12 @@ namespace MimeTro.Tests
             bob.Send("POST", "api/mobsters/" + annsMob["id"] + "/change");
         }
 
-        // Ann signs in on the phone and opens the message board.
+        // Ann signs in on the phone and, once Home has refreshed, opens the message board.
         void OpenBoard()
         {
             app.SignIn(email, "secret1");
             app.Phone.WaitFor("MESSAGE BOARD", AppFixture.Patience);
+            Assert.True(app.Phone.WaitUntil(() => !app.Phone.Screen().Contains("(working...)"), AppFixture.Patience), app.Phone.Screen());
             app.Phone.Tap("MESSAGE BOARD");
             app.Phone.WaitFor("Message Board", AppFixture.Patience);
         }

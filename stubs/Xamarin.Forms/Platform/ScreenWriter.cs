@@ -117,7 +117,7 @@ namespace Xamarin.Forms.Platform.Console
                 case Picker picker:
                     var items = picker.Items.ToList();
                     var selected = picker.SelectedIndex >= 0 && picker.SelectedIndex < items.Count ? items[picker.SelectedIndex] : null;
-                    Choice(picker, indent, picker.Title ?? "picker", selected, string.Join(" | ", items), v => picker.SelectedIndex = IndexOf(items, v));
+                    Choice(picker, indent, picker.Title ?? "picker", selected, string.Join(" | ", items), picker.IsEnabled ? v => picker.SelectedIndex = IndexOf(items, v) : (Action<string>)null);
                     return;
                 case Switch toggle:
                     // A switch is named by the texts beside it.
@@ -185,7 +185,7 @@ namespace Xamarin.Forms.Platform.Console
         void Choice(Element e, int indent, string name, string value, string options, Action<string> set)
         {
             name = caption ?? name;
-            var shown = name + ": " + (value ?? "-") + " v" + (string.IsNullOrEmpty(options) ? "" : "  (" + options + ")");
+            var shown = name + ": " + (value ?? "-") + (set == null ? " (disabled)" : " v" + (string.IsNullOrEmpty(options) ? "" : "  (" + options + ")"));
             Add(e, indent, "pick", name, value, shown, null).SetAction = set;
         }
 

@@ -168,14 +168,18 @@ namespace Xamarin.Forms
             {
                 property.PropertyChanging?.Invoke(this, old, value);
                 slot.Value = value;
-                OnPropertyChanged(property.PropertyName);
-                property.PropertyChanged?.Invoke(this, old, value);
             }
-            if (fromBinding || slot.Binding == null) return;
-            var mode = slot.Binding.GetRealizedMode(property);
-            // Setting a value by hand ends a one-way binding; two-way bindings carry it back to their source.
-            if (mode == BindingMode.OneWay || mode == BindingMode.OneTime) RemoveBinding(property);
-            else slot.Binding.OnTargetChanged(this, property);
+            if (!fromBinding && slot.Binding != null)
+            {
+                var mode = slot.Binding.GetRealizedMode(property);
+                // Setting a value by hand ends a one-way binding; two-way bindings carry it back to their source
+                // before the change is announced, as Xamarin.Forms does.
+                if (mode == BindingMode.OneWay || mode == BindingMode.OneTime) RemoveBinding(property);
+                else slot.Binding.OnTargetChanged(this, property);
+            }
+            if (same) return;
+            OnPropertyChanged(property.PropertyName);
+            property.PropertyChanged?.Invoke(this, old, value);
         }
 
         public void SetBinding(BindableProperty targetProperty, BindingBase binding)

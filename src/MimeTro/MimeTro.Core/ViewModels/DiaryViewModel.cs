@@ -320,6 +320,7 @@ namespace MimeTro.Core
                 result.Add(lastOfMonth);
             }
 
+            result.RemoveAll(x => x.Date < item.StartDate.Date || x.Date > item.EndDate.Date);
             return result.Any();
         }
 

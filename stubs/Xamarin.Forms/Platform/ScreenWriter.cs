@@ -165,7 +165,7 @@ namespace Xamarin.Forms.Platform.Console
             }
         }
 
-        static bool IsShort(Element e) => e is Button b ? b.Text?.Length > 0 && b.Text.Length <= 4
+        static bool IsShort(Element e) => e is Button b ? b.Text?.Length > 0 && b.Text.Trim('[', ']').Length <= 4
             : e is Label l && TapOf(l) == null && l.Text?.Length > 0 && l.Text.Length <= 3;
 
         void Show(Element e, int indent, string shown, Action tap)

@@ -117,7 +117,7 @@ namespace Xamarin.Forms.Platform.Console
                 case Picker picker:
                     var items = picker.Items.ToList();
                     var selected = picker.SelectedIndex >= 0 && picker.SelectedIndex < items.Count ? items[picker.SelectedIndex] : null;
-                    Choice(picker, indent, picker.Title ?? "picker", selected, string.Join(" | ", items), v => picker.SelectedIndex = IndexOf(items, v));
+                    Choice(picker, indent, picker.Title ?? "picker", selected, string.Join(" | ", items), picker.IsEnabled ? v => picker.SelectedIndex = IndexOf(items, v) : (Action<string>)null);
                     return;
                 case Switch toggle:
                     // A switch is named by the texts beside it.
@@ -165,7 +165,7 @@ namespace Xamarin.Forms.Platform.Console
             }
         }
 
-        static bool IsShort(Element e) => e is Button b ? b.Text?.Length > 0 && b.Text.Length <= 4
+        static bool IsShort(Element e) => e is Button b ? b.Text?.Length > 0 && b.Text.Trim('[', ']').Length <= 4
             : e is Label l && TapOf(l) == null && l.Text?.Length > 0 && l.Text.Length <= 3;
 
         void Show(Element e, int indent, string shown, Action tap)
@@ -185,7 +185,7 @@ namespace Xamarin.Forms.Platform.Console
         void Choice(Element e, int indent, string name, string value, string options, Action<string> set)
         {
             name = caption ?? name;
-            var shown = name + ": " + (value ?? "-") + " v" + (string.IsNullOrEmpty(options) ? "" : "  (" + options + ")");
+            var shown = name + ": " + (value ?? "-") + (set == null ? " (disabled)" : " v" + (string.IsNullOrEmpty(options) ? "" : "  (" + options + ")"));
             Add(e, indent, "pick", name, value, shown, null).SetAction = set;
         }
 
@@ -301,7 +301,8 @@ namespace Xamarin.Forms.Platform.Console
                 case Label label: texts.Add(label.Text ?? ""); return;
                 case Button button: texts.Add(button.Text ?? ""); return;
                 case Entry entry: texts.Add(string.IsNullOrEmpty(entry.Text) ? entry.Placeholder : entry.Text); return;
-                case Image image: if (image.Source != null) images.Add(ImageName(image.Source)); return;
+                // A picture from the backend is content, shown beside the texts; icons only name a row without texts.
+                case Image image: if (image.Source is UriImageSource) texts.Add("<" + ImageName(image.Source) + ">"); else if (image.Source != null) images.Add(ImageName(image.Source)); return;
             }
             foreach (var child in e.LogicalChildren) Collect(child, texts, images);
         }

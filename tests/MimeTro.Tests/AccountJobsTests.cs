@@ -72,7 +72,7 @@ namespace MimeTro.Tests
         public void AChildSignsInByUsernameThroughTheChildOnboardingToHome()
         {
             var username = "kid" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            app.Member().SignUp(email).Send("POST", "api/children/add", new JsonObject { ["name"] = "Tim", ["username"] = username, ["password"] = "kid123" });
+            app.Member().SignUp(email).AddChild("Tim", username, "kid123");
 
             app.SignIn(username, "kid123");
 

@@ -23,6 +23,10 @@ namespace MimeTro.Tests
         public Backend SignIn(string name, string password) =>
             Keep(Send("POST", "api/security/login", new JsonObject { ["username"] = name, ["password"] = password }));
 
+        // Adds a child to this member's mob; the reply is the child.
+        public JsonNode AddChild(string name, string username, string password) =>
+            Send("POST", "api/children/add", new JsonObject { ["name"] = name, ["username"] = username, ["password"] = password });
+
         // Sends a JSON body (or none) and returns the reply; a failure throws with the server's message.
         public JsonNode Send(string method, string path, JsonNode body = null)
         {

@@ -23,7 +23,7 @@ namespace MimeTro.Tests
             this.app = app;
             app.EnsureSignedOut();
             bob = app.Member().SignUp(email);
-            kidId = (int)bob.Send("POST", "api/children/add", new JsonObject { ["name"] = "Kim", ["username"] = kid, ["password"] = "secret1" })["id"];
+            kidId = (int)bob.AddChild("Kim", kid, "secret1")["id"];
         }
 
         // Bob signs in on the phone and opens the diary.

@@ -30,7 +30,7 @@ namespace MimeTro.Tests
         }
 
         int AddChild(string name) =>
-            (int)ann.Send("POST", "api/children/add", new JsonObject { ["name"] = name, ["username"] = AppFixture.NewEmail().Split('@')[0], ["password"] = "secret1" })["id"];
+            (int)ann.AddChild(name, AppFixture.NewEmail().Split('@')[0], "secret1")["id"];
 
         // The date of the given day of next month, as the backend keeps it.
         string R(int day) => month.AddDays(day - 1).ToString("R");

@@ -30,7 +30,7 @@ namespace MimeTro.Tests
             this.app = app;
             app.EnsureSignedOut();
             parent = app.Member().SignUp(parentEmail);
-            parent.Send("POST", "api/children/add", new JsonObject { ["name"] = "Tim", ["username"] = username, ["password"] = "kidpass" });
+            parent.AddChild("Tim", username, "kidpass");
             child = app.Member().SignIn(username, "kidpass");
         }
 

@@ -36,10 +36,21 @@ namespace MimeTro.Tests
         }
 
         static JsonNode Child(Backend parent, string username, string name = "Tom") =>
-            parent.Send("POST", "api/children/add", new JsonObject { ["name"] = name, ["username"] = username, ["password"] = "kid1" });
+            parent.AddChild(name, username, "kid1");
 
         static void Pet(Backend parent) =>
             parent.Send("POST", "api/members/pet/add", new JsonObject { ["name"] = "Pluto", ["profile"] = new JsonObject { ["favorites"] = "Bones", ["what_we_love"] = "Wags" } });
+
+        // A parent's new child Tom signs in on the phone and skips the onboarding to Home.
+        void ChildSignedIn()
+        {
+            var username = Username();
+            Child(app.Member().SignUp(email), username);
+            app.SignIn(username, "kid1");
+            app.Phone.WaitFor("Skip", P);
+            app.Phone.Tap("Skip");
+            app.Phone.WaitFor("MESSAGE BOARD", P);
+        }
 
         static string Username() => "kid" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
@@ -208,12 +219,7 @@ namespace MimeTro.Tests
         [Fact]
         public void APetNeedsANameAndAChildMayOnlyAddAPet()
         {
-            var username = Username();
-            app.Member().SignUp(email).Send("POST", "api/children/add", new JsonObject { ["name"] = "Tom", ["username"] = username, ["password"] = "kid1" });
-            app.SignIn(username, "kid1");
-            app.Phone.WaitFor("Skip", P);
-            app.Phone.Tap("Skip");
-            app.Phone.WaitFor("MESSAGE BOARD", P);
+            ChildSignedIn();
             OurMob();
 
             app.Phone.Tap("add.png");
@@ -290,12 +296,7 @@ namespace MimeTro.Tests
         [Fact]
         public void AChildSignedInEditsTheirOwnStatus()
         {
-            var username = Username();
-            app.Member().SignUp(email).Send("POST", "api/children/add", new JsonObject { ["name"] = "Tom", ["username"] = username, ["password"] = "kid1" });
-            app.SignIn(username, "kid1");
-            app.Phone.WaitFor("Skip", P);
-            app.Phone.Tap("Skip");
-            app.Phone.WaitFor("MESSAGE BOARD", P);
+            ChildSignedIn();
             Open("default_avatar.png", "Vital Stats");
             Edit("Status");
 

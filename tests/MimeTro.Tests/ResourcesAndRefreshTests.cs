@@ -70,7 +70,7 @@ namespace MimeTro.Tests
         {
             var child = "c" + email.Substring(1, 10);
             app.SignUp(email, Password);
-            Me().Send("POST", "api/children/add", new JsonObject { ["name"] = "Cody", ["username"] = child, ["password"] = Password });
+            Me().AddChild("Cody", child, Password);
             app.Phone.Menu();
             app.Phone.Tap("KIDS RESOURCES");
             app.Phone.WaitFor("Wishes", AppFixture.Patience);
@@ -145,7 +145,7 @@ namespace MimeTro.Tests
         {
             app.SignUp(email, Password);
             var other = OtherMember();
-            var child = other.Send("POST", "api/children/add", new JsonObject { ["name"] = "Cody", ["username"] = "c" + email.Substring(1, 10), ["password"] = Password });
+            var child = other.AddChild("Cody", "c" + email.Substring(1, 10), Password);
             var childId = (int)child["id"];
             other.Send("POST", "api/fridge/" + other.Id + "/note/add", new JsonObject { ["text"] = "Milk is in the door" });
             other.Send("POST", "api/events/add", new JsonObject { ["title"] = "Swimming", ["start_date"] = "2026-12-20T10:00:00Z", ["end_date"] = "2026-12-20T11:00:00Z" });

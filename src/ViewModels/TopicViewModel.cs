@@ -75,7 +75,7 @@ namespace MimeTro.Core
 
         void ReloadTopics ()
         {
-            var topics = manager.Topics.Select(x => x.ToTopic()).OrderByDescending(x => x.ChangedOn).ToList();
+            var topics = manager.Topics.Select(x => x.ToTopic()).OrderBy(x => x.ChangedOn).ToList();
             foreach (var topic in topics)
             {
                 if (Topics.None(x => (x.TopicID == topic.TopicID)))

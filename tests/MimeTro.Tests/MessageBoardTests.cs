@@ -73,6 +73,22 @@ namespace MimeTro.Tests
             Assert.DoesNotContain("Bob alone", screen);
         }
 
+        [Fact]
+        public void ConversationsThatArriveWhileOneIsOpenAreListedNewestFirst()
+        {
+            StartTopic(bob, "Park trip", "Sunday?", bob.Id, ann.Id);
+            OpenConversation("Park trip");
+            StartTopic(bob, "Football", "Training at five", bob.Id, ann.Id);
+            Thread.Sleep(1100);
+            StartTopic(bob, "Dinner", "Pizza tonight?", bob.Id, ann.Id);
+
+            app.Phone.Back();
+
+            app.Phone.WaitFor("Football |", AppFixture.Patience);
+            var screen = app.Phone.Screen();
+            Assert.True(screen.IndexOf("Dinner") < screen.IndexOf("Football") && screen.IndexOf("Football") < screen.IndexOf("Park trip"), screen);
+        }
+
         // --- J29: start a conversation ---
 
         [Fact]

@@ -192,9 +192,8 @@ namespace MimeTro.Tests
 
             app.Phone.Type("Password", "kid1");
             app.Phone.Tap("save.png");
-            Assert.True(app.Phone.WaitUntil(() => app.Phone.PendingAlert != null, P));
-            app.Phone.Answer("OK");
             app.Phone.WaitFor("Sorry, someone else has that username. Please try something else like SuperAwesomeKid", P);
+            Assert.Null(app.Phone.PendingAlert);
         }
 
         // --- J10 Add a pet ---

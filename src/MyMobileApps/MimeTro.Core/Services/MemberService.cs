@@ -187,7 +187,9 @@ namespace MimeTro.Core
             }
             catch (FlurlHttpException ex)
             {
-                await HandleAPIError(logger, ex);
+                // AddMobUserViewModel tells the person that the username is taken
+                if (ex.Call.HttpStatus != System.Net.HttpStatusCode.BadRequest)
+                    await HandleAPIError(logger, ex);
             }
             return null;
         }

@@ -136,6 +136,9 @@ namespace MimeTro.Server
                 r.End = b.Str("end_date") ?? r.End;
                 r.Type = b.Int("recurring_type") ?? r.Type;
                 r.RecurringEnd = b.Str("recurring_end_date") ?? r.RecurringEnd;
+                // Ending before it starts leaves no days: the arrangement is gone.
+                if (DateTime.Parse(r.RecurringEnd, CultureInfo.InvariantCulture) < DateTime.Parse(r.Start, CultureInfo.InvariantCulture))
+                    s.Recurring.Remove(r);
                 return RecurringJson(r);
             });
 

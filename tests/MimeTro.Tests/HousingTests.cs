@@ -149,7 +149,7 @@ namespace MimeTro.Tests
         }
 
         [Fact]
-        public void TappingOnesOwnDayAsksAndYesFreesIt()
+        public void TappingOnesOwnSavedDayFreesItAndASecondTapBringsItBack()
         {
             Day(ann, 9);
             OpenHousing();
@@ -157,9 +157,11 @@ namespace MimeTro.Tests
             Assert.Equal(new[] { 9 }, Marked());
 
             TapDay(9);
-            Assert.Contains("Kim is already assigned and staying with you on " + Long(9) + ". Would you like to change this?", app.Phone.PendingAlert);
-            app.Phone.Answer("Yes");
+            Assert.Null(app.Phone.PendingAlert);
             Assert.Empty(Marked());
+            TapDay(9);
+            Assert.Equal(new[] { 9 }, Marked());
+            TapDay(9);
             Save("Show when");
             Assert.Empty(Marked());
             Assert.Empty(DayParents());
@@ -174,6 +176,7 @@ namespace MimeTro.Tests
             EditHousing();
             AddRepeating(3);
             app.Phone.Pick("Repeat", "Every Week");
+            Assert.Contains("End Repeat | " + month.AddDays(2).ToString("ddd, d MMMM"), app.Phone.Screen());
             app.Phone.Tap("End Repeat");
             Assert.Equal("On date", app.Phone.Items.Single(i => i.Text == "End Repeat").Value);
             app.Phone.Pick("Date", Iso(17));
@@ -249,6 +252,12 @@ namespace MimeTro.Tests
 
             Assert.Equal(new[] { 3, 10 }, Marked("*"));
             Assert.Equal(R(16), (string)Recurring().Single()["recurring_end_date"]);
+
+            TapDay(3);
+            app.Phone.Tap("Delete Event");
+            app.Phone.Answer("Delete all future events");
+            app.Phone.WaitFor("Currently assigning housing dates for", AppFixture.Patience);
+            Assert.Empty(Recurring());
         }
     }
 }

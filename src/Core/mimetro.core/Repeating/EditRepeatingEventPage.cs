@@ -89,6 +89,7 @@ namespace MimeTro.Core
 
             repeatPicker.PropertyChanged += (sender, e) => ToggleRepeater();
             ToggleRepeater();
+            ViewModel.PropertyChanged += (sender, e) => { if (e.PropertyName == nameof(ViewModel.EndRecurring)) endRepeatPicker.Text = ViewModel.EndRecurringMessage; };
         }
 
         protected override void OnAppearing()

@@ -338,7 +338,6 @@ namespace MimeTro.Core
 				User adult = accountManager.Users[_selectedAdultID];
 				User child = accountManager.Users[_selectedChildID];
 				var list = SelectedHousingDates.ToList();
-				string alreadyYours = string.Format("{0} is already assigned and staying with you on {1}. Would you like to change this?", child.first_name, date.ToString("dddd, d MMMM"));
 
 				// Determine the Start of the Week in relation to the selected date
 				int iDay = Convert.ToInt32(date.DayOfWeek);
@@ -352,7 +351,6 @@ namespace MimeTro.Core
 					if (existInThisWeek.StatusWeekDay == HousingStatus.None)
 					{
 						// Cancel - add a removal instance
-						if (!await App.Instance.Navigation.DisplayAlert("", alreadyYours, "Yes", "Cancel")) return;
 						Housing.Add(existInThisWeek.CloneWeekDay(HousingStatus.Remove));
 					}
 					else if (existInThisWeek.StatusWeekDay == HousingStatus.Remove)
@@ -411,7 +409,8 @@ namespace MimeTro.Core
 				// Older than today is disregarded since it will be a close to Previous Date selection not to trigger this logic.
 				else if (list.Any(x => x == date))
 				{
-					if (await App.Instance.Navigation.DisplayAlert("", alreadyYours, "Yes", "Cancel"))
+					string confirmationMessage = string.Format("{0} is already assigned and staying with you on {1}. Would you like to change this?", child.first_name, date.ToString("dddd, d MMMM"));
+					if (await App.Instance.Navigation.DisplayAlert("", confirmationMessage, "Yes", "Cancel"))
 					{
 						item.Adult = null;
 						Housing.Add(item);

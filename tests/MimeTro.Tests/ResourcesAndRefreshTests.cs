@@ -188,6 +188,25 @@ namespace MimeTro.Tests
         }
 
         [Fact]
+        public void OnAndroidResumingOnHomeBringsWhatOthersAddedMeanwhile()
+        {
+            app.SignUp(email, Password);
+            var other = OtherMember();
+            Xamarin.Forms.Device.RuntimePlatform = Xamarin.Forms.Device.Android;
+            try
+            {
+                app.Phone.Sleep();
+                other.Send("POST", "api/fridge/" + other.Id + "/note/add", new JsonObject { ["text"] = "Bins go out tonight" });
+                app.Phone.Resume();
+
+                Assert.True(app.Phone.WaitUntil(() => Resolver.Resolve<IFridgeManager>().Fridge.Any(f => f.text == "Bins go out tonight"), AppFixture.Patience));
+                app.Phone.Tap("FRIDGE");
+                app.Phone.WaitFor("Bins go out tonight", AppFixture.Patience);
+            }
+            finally { Xamarin.Forms.Device.RuntimePlatform = Xamarin.Forms.Device.iOS; }
+        }
+
+        [Fact]
         public void ResourcesHintShowsOnceThenThePrivacyBannerUntilTapped()
         {
             const string Hint = "Swap between Adult and Child tips", Banner = "These links leave MimeTro; nothing about you is shared.";

@@ -24,7 +24,7 @@ namespace Xamarin.Forms.Platform.Console
   back                the back button        menu     show or hide the menu
   swipe [back]        next (previous) page of a carousel
   answer X            answer the alert, action sheet or question shown (a button's text or number)
-  sleep | resume      send the app to the background and back
+  sleep | resume      send the app to the background and back (as Android, the page disappears and appears too)
   (empty line)        show the screen again  help     this text        quit     leave";
 
         sealed class Prompt
@@ -120,9 +120,17 @@ namespace Xamarin.Forms.Platform.Console
             });
         }
 
-        public void Sleep() => Do(() => App.SendSleep());
+        // Run as Android, the page shown also disappears on sleep and appears again on resume, as Xamarin.Forms 2.3 does there.
+        public void Sleep() => Do(() => { App.SendSleep(); if (Device.RuntimePlatform == Device.Android) ShownRoot().SendDisappearing(); });
 
-        public void Resume() => Do(() => App.SendResume());
+        public void Resume() => Do(() => { App.SendResume(); if (Device.RuntimePlatform == Device.Android) ShownRoot().SendAppearing(); });
+
+        // The top modal page, else the main page: the root of what is shown.
+        Page ShownRoot()
+        {
+            var modals = App.MainPage.Navigation.ModalStack;
+            return modals.Count > 0 ? modals[modals.Count - 1] : App.MainPage;
+        }
 
         // Runs work on the UI thread, then waits until what it started has settled.
         public void Do(Action action)

@@ -229,10 +229,9 @@ namespace Xamarin.Forms.Platform.Console
         {
             var menu = Chain().OfType<MasterDetailPage>().LastOrDefault(m => m.IsPresented);
             if (menu != null) { menu.IsPresented = false; return; }
-            var modals = App.MainPage.Navigation.ModalStack;
-            var root = modals.Count > 0 ? modals[modals.Count - 1] : App.MainPage;
+            var root = ShownRoot();
             if (root.SendBackButtonPressed()) return;
-            if (modals.Count > 0) root.Navigation.PopModalAsync();
+            if (root != App.MainPage) root.Navigation.PopModalAsync();
             else Print("(nothing to go back to)");
         });
 

@@ -227,7 +227,7 @@ namespace MimeTro.Core
             }
 
             State = AppContextState.Unknown;
-            return exception;
+            return exception ?? new Exception(string.Empty);
         }
 
         public async Task<bool> Register(string firstname, string lastname, string email, string password, string role)

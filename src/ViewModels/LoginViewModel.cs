@@ -100,6 +100,7 @@ namespace MimeTro.Core
                     {
                         await Navigation.PushModalAsync<ChooseMobsterViewModel> (animated: true);
                     }
+                    IsBusy = false;
                     return;
                 } 
                 else

@@ -142,6 +142,17 @@ namespace MimeTro.Tests
         }
 
         [Fact]
+        public void GoingBackFromChooseAMobLetsYouLogInAgain()
+        {
+            SignInToTwoMobs();
+
+            Phone.Back();
+            Phone.Tap("LOG IN");
+
+            Phone.WaitFor("MESSAGE BOARD", AppFixture.Patience);
+        }
+
+        [Fact]
         public void ChangeMobInTheMenuSwitchesToTheOtherMob()
         {
             SignInToTwoMobs();

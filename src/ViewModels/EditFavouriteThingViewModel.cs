@@ -85,11 +85,12 @@ namespace MimeTro.Core
             if (model.Images.Any ())
             {
                 var c = model.Images.Count;
-                var imageData = c > 3 ? model.Images.Skip (c - 3).Take(2).ToList() : model.Images.ToList ();
+                var imageData = c > 3 ? model.Images.Skip (c - 3).Take(3).ToList() : model.Images.ToList ();
                 foreach (var img in imageData)
                 {
                     ThingImages.Add (img.Key, img.Value);
                 }
+                ShowAddImages = ThingImages.Count <= 2;
             }
         }
 
@@ -183,6 +184,8 @@ namespace MimeTro.Core
 
                         MessagingCenter.Send(Api.ContentUrl(localFilename), "upload.image");
                     }
+                    else
+                        await App.Instance.MainPage.DisplayAlert ("", "Failed to save photo.", "Ok");
                 }
                 else
                     await App.Instance.MainPage.DisplayAlert ("", "Failed to save photo.", "Ok");

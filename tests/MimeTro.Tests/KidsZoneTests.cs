@@ -108,6 +108,13 @@ namespace MimeTro.Tests
             app.Phone.WaitFor("Drum songs", AppFixture.Patience);
             Assert.NotNull(app.Phone.Find("Music"));
             Assert.Equal(1, Pictures);
+
+            // its picture removed elsewhere: the zone drops it when it shows again
+            child.Send("POST", "api/children/" + child.Id + "/favorite/" + (int)Saved("favorites")[0]["id"] + "/update", new JsonObject { ["pictures"] = new JsonArray() });
+            app.Phone.Execute("notify mimetro.new_favorite_thing child_id=" + child.Id);
+            app.Phone.Tap("add.png");
+            app.Phone.Tap("header_close.png");
+            Assert.True(app.Phone.WaitUntil(() => Pictures == 0, AppFixture.Patience), app.Phone.Screen());
         }
 
         [Fact]

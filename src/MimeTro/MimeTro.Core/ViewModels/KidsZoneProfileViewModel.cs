@@ -217,7 +217,7 @@ namespace MimeTro.Core
 						}
 						else if (exising.Description != item.Description || exising.Category != item.Category ||  //#changed properties
 							exising.GalleryImages.Count < item.GalleryImages.Count ||  //#added images
-							(exising.GalleryImages.Any() && exising.GalleryImages.Last() != item.GalleryImages.Last()))  //#changed image
+							(exising.GalleryImages.Any() && exising.GalleryImages.Last() != item.GalleryImages.LastOrDefault()))  //#changed image
 						{
 							var index = FavouriteThings.IndexOf(exising);
 							logger.Debug("-replace-{0}", exising.ID +" "+ exising.GalleryImages.Count);

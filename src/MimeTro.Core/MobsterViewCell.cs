@@ -96,6 +96,7 @@ namespace MimeTro.Core
 
 		protected void ConfigureParticipants (List<UserModel> list)
 		{
+			profileStack.Children.Clear ();
 			if (list == null)
 				return;
 

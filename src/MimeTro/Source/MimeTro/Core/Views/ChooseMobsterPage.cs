@@ -40,7 +40,7 @@ namespace MimeTro.Core
                                 Constraint.RelativeToParent( (p) => { return 0; }), 
                                 Constraint.RelativeToParent( (p) => { return p.Height * 0.20; }),
                                 Constraint.RelativeToParent( (p) => { return p.Width; }),
-                                Constraint.RelativeToParent( (p) => { return p.Height; }));
+                                Constraint.RelativeToParent( (p) => { return p.Height * 0.80; }));
 
             this.Content = body;
         }

@@ -8,6 +8,7 @@ namespace MimeTro.Core
     {
 		Label titleLabel;
 		Label mainLabel;
+		StackLayout hstack;
 
         public override string ID { get { return "onboarding"; } }
 
@@ -37,7 +38,7 @@ namespace MimeTro.Core
 				Opacity = 0
 			};
 
-			StackLayout hstack = new StackLayout { 
+			hstack = new StackLayout { 
 				Orientation = StackOrientation.Horizontal,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				Padding = 10,
@@ -81,7 +82,9 @@ namespace MimeTro.Core
 		{
 			base.OnAppearing ();
 			await Task.Delay (1000);
+			await titleLabel.FadeTo (1);
 			await mainLabel.FadeTo (1);
+			await hstack.FadeTo (1);
 		}
 
 		protected Button RoundedButton<TViewModel>(string text, double width = 130) 

@@ -305,6 +305,7 @@ namespace MimeTro.Core
                 }
 
                 MessagingCenter.Send(latest, "refresh.avatar");
+                SelectedUser = latest;
             }
 
             Role = string.IsNullOrEmpty(user.role) ? " " : user.role; 

@@ -66,9 +66,8 @@ namespace MimeTro.Core
                             {
                                 await ShowMessage("Please enter a proper email address, something like this you@somewhere.com", Color.Red);
                             }
-                            else
+                            else if (await accountManager.Invite(Email))
                             {
-                                await accountManager.Invite(Email);
                                 await ShowMessage("Great! We'll send the email invitation.");
                                 await Navigation.PopAsync (animated: true);
                             }

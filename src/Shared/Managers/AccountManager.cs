@@ -141,9 +141,9 @@ namespace MimeTro.Core
         }
 
         // add member / pet
-        public async Task Invite(string email)
+        public async Task<bool> Invite(string email)
         {
-            await memberService.Invite(email);
+            return await memberService.Invite(email);
         }
 
         public async Task AddPet(string name, UserProfile profile)
@@ -406,7 +406,7 @@ namespace MimeTro.Core
                 if (user.favorites != null && data.favorites == null)
                     data.favorites = new List<FavouriteThing>(user.favorites.ToList()).ToArray();
 
-                if (!String.IsNullOrEmpty(user.status))
+                if (!String.IsNullOrEmpty(user.status) && data.status == null)
                     data.status = user.status;
 
                 Users[data.id] = data;

@@ -9,7 +9,7 @@ namespace MimeTro.Core {
 		void Clear();
 		Task Load();
 		Task FetchUsers();
-		Task Invite(string email);
+		Task<bool> Invite(string email);
 		Task AddPet(string name, UserProfile profile);
 		Task<User> GetUser(int id);
 		Task<bool> Delete(int id);

@@ -159,6 +159,9 @@ namespace MimeTro.Tests
             TapDay(9);
             Assert.Null(app.Phone.PendingAlert);
             Assert.Empty(Marked());
+            app.Phone.Tap(">");
+            app.Phone.Tap("<");
+            Assert.Empty(Marked());
             TapDay(9);
             Assert.Equal(new[] { 9 }, Marked());
             TapDay(9);

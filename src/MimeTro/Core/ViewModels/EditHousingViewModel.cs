@@ -201,11 +201,12 @@ namespace MimeTro.Core
 				var fixedWeekDays = manager.Housing.Where(x => x.Child.id == childID && x.WeekID.HasValue && !x.DayID.HasValue).ToList();
 				specialOccurences.AddRange(fixedWeekDays);
 
-				// May Already exist since it is loaded above (echo accoss the weeks, may not show unchanged entries, works for current week though)
+				// May Already exist since it is loaded above, so they take the place of the stored entries of their days (echo accoss the weeks, may not show unchanged entries, works for current week though)
 				// Current Week Entries
 				var currentWeekEntries = Housing.Where(x => x.StatusStandardDay != HousingStatus.None || x.StatusWeekDay != HousingStatus.None).ToList();
 				if (currentWeekEntries.Any())
 				{
+					specialOccurences.RemoveAll(x => currentWeekEntries.Any(c => c.HousingDate == x.HousingDate));
 					specialOccurences.AddRange(currentWeekEntries);
 				}
 				Housing.Clear();
@@ -233,7 +234,7 @@ namespace MimeTro.Core
 					}
 				}
 
-				var specialDates = specialOccurences.Where(x => x.IsStandardDay == false).Select(x => x.HousingDate.Date).ToList();
+				var specialDates = specialOccurences.Where(x => x.IsStandardDay == false && x.StatusWeekDay != HousingStatus.Remove).Select(x => x.HousingDate.Date).ToList();
 				repeatingDates.AddRange(specialDates);
 
 				// Output to Console for Analysis

@@ -615,6 +615,9 @@ namespace MimeTro.Core
 			catch (Exception ex)
 			{
 				logger.Error("{0} {1}", ex.Message, ex.StackTrace);
+				await App.Instance.Navigation.DisplayAlert("", "Failed to process command.", "OK");
+				IsBusy = false;
+				return;
 			}
 			IsBusy = false;
 			await Navigation.PopAsync(true);

@@ -97,6 +97,19 @@ namespace MimeTro.Tests
         }
 
         [Fact]
+        public void AnEventOverTheTurnOfTheMonthShowsOnItsDaysInBothMonths()
+        {
+            var month = next.AddMonths(1);
+            Post("Camp", month.AddDays(-2).AddHours(18), month.AddDays(1).AddHours(10));
+            OpenDiary();
+
+            Arrow(">", next);
+            Assert.Equal(new[] { month.AddDays(-2).Day, month.AddDays(-1).Day }, Marked());
+            Arrow(">", month);
+            Assert.Equal(new[] { 1, 2 }, Marked());
+        }
+
+        [Fact]
         public void AddingAWeeklyEventForOneInviteeShowsItOnEachOccurrenceUntilTheEndRepeat()
         {
             OpenDiary();

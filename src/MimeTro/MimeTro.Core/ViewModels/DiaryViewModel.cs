@@ -286,12 +286,12 @@ namespace MimeTro.Core
             result = new List<DateTime>();
 
             // outside the range of the dates.
-            if (item.StartDate.Date < start.Date || item.EndDate.Date > end.Date)
+            if (item.EndDate.Date < start.Date || item.StartDate.Date > end.Date)
             {
                 return false;
             }
 
-            for (DateTime current = item.StartDate; current <= end && current <= item.EndDate; current = current.AddDays(1))
+            for (DateTime current = item.StartDate.Date; current <= end && current <= item.EndDate; current = current.AddDays(1))
             {
                 result.Add(current);
             }

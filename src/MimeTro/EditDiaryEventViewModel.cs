@@ -246,11 +246,18 @@ namespace MimeTro.Core
 
 			IsBusy = true;
 
-			if (await App.Instance.MainPage.DisplayAlert ("", "Are you sure you want to delete this event?", "Yes", "No")) {
-				await calendarManager.DeleteEvent(this.EventID);
-				await this.Navigation.PopAsync (true);
-			} 
-
+			try
+			{
+				if (await App.Instance.MainPage.DisplayAlert ("", "Are you sure you want to delete this event?", "Yes", "No")) {
+					await calendarManager.DeleteEvent(this.EventID);
+					await this.Navigation.PopAsync (true);
+				}
+			}
+			catch (Exception ex)
+			{
+				logger.Error("{0} {1}",ex.Message,ex.StackTrace);
+				await App.Instance.MainPage.DisplayAlert("", "Failed to process command.", "OK");
+			}
 
 
 			IsBusy = false;

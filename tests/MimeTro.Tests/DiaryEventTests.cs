@@ -1,6 +1,11 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Builder;
+using MimeTro.Console;
+using MimeTro.Server;
+using Xamarin.Forms.Platform.Console;
 using Xunit;
 
 namespace MimeTro.Tests
@@ -205,6 +210,53 @@ namespace MimeTro.Tests
 
             Assert.Equal("Edit Event", Title);
             Assert.Single(Events(bob));
+        }
+
+        // Bob's event open to edit, on a phone with a backend of its own that can be stopped.
+        public sealed class WhileTheBackendIsDown : IDisposable
+        {
+            readonly string data = Path.Combine(Path.GetTempPath(), "mimetro-tests-" + Guid.NewGuid().ToString("N"));
+            readonly WebApplication server = ServerApp.StartAsync("http://127.0.0.1:0").GetAwaiter().GetResult();
+            readonly ConsolePlatform phone;
+
+            public WhileTheBackendIsDown()
+            {
+                var email = AppFixture.NewEmail();
+                var bob = new Backend(server.Urls.First()).SignUp(email);
+                var day = new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1).AddMonths(1).AddDays(7);
+                bob.Send("POST", "api/events/add", new JsonObject { ["title"] = "Dentist", ["start_date"] = Utc(day.AddHours(10)), ["end_date"] = Utc(day.AddHours(11)), ["participates"] = new JsonArray(bob.Id) });
+                phone = Startup.Launch(ConsoleSettings.Parse(new[] { "--api", server.Urls.First(), "--data", data }));
+                phone.Tap("LOGIN");
+                phone.Type("Email or username", email);
+                phone.Type("Password", "secret1");
+                phone.Tap("LOG IN");
+                phone.WaitFor("DIARY", AppFixture.Patience);
+                phone.Tap("DIARY");
+                phone.Tap(">");
+                phone.Tap(phone.Items.First(i => i.Kind == "tap" && i.Text?.Trim('[', ']', '•') == "8").Number);
+                phone.Tap("edit_pencil_grey.png");
+                phone.WaitFor("Delete Event", AppFixture.Patience);
+            }
+
+            [Fact]
+            public void AFailedDeleteSaysSoAndDeleteCanBeTappedAgain()
+            {
+                server.StopAsync().GetAwaiter().GetResult();
+                phone.Tap("Delete Event");
+                phone.Answer("Yes");
+
+                Assert.True(phone.WaitUntil(() => phone.PendingAlert?.Contains("Failed to process command.") == true, AppFixture.Patience), phone.Screen());
+                phone.Answer("OK");
+                phone.Tap("Delete Event");
+                Assert.Contains("Are you sure you want to delete this event?", phone.PendingAlert);
+            }
+
+            public void Dispose()
+            {
+                phone.Dispose();
+                server.StopAsync().GetAwaiter().GetResult();
+                try { Directory.Delete(data, true); } catch (IOException) { }
+            }
         }
     }
 }

@@ -344,6 +344,7 @@ namespace MimeTro.Core
 		    catch (Exception ex)
 		    {
                 logger.Error("{0} {1}",ex.Message,ex.StackTrace);
+                await App.Instance.MainPage.DisplayAlert("", "Failed to process command.", "OK");
 		    }
 
 

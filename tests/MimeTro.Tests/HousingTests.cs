@@ -121,6 +121,20 @@ namespace MimeTro.Tests
             Assert.Empty(Marked());
         }
 
+        [Fact]
+        public void ReturningToTheDiaryShowsTheDaysSavedMeanwhile()
+        {
+            OpenHousing();
+            Assert.Empty(Marked());
+            Day(ann, 12);
+
+            app.Phone.Tap("edit_pencil.png");
+            app.Phone.WaitFor("Currently assigning housing dates for", AppFixture.Patience);
+            app.Phone.Back();
+            app.Phone.WaitFor("Show when", AppFixture.Patience);
+            Assert.Equal(new[] { 12 }, Marked());
+        }
+
         // --- J25: edit single days ---
 
         [Fact]

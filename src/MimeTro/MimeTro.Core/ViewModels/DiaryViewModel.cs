@@ -546,15 +546,15 @@ namespace MimeTro.Core
             try
             {
                 await this.calendarManager.FetchEvents();
+                if (this.accountManager.Children.Any())
+                {
+                    await this.calendarManager.FetchHousing(this.accountManager.Children);
+                }
+
                 if (this.shouldReloadData)
                 {
                     this.LoadEventsOrHousingForMonth();
                     this.LoadEventsData();
-                }
-
-                if (this.accountManager.Children.Any())
-                {
-                    await this.calendarManager.FetchHousing(this.accountManager.Children);
                 }
             }
             catch (Exception ex)

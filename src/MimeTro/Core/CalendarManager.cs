@@ -170,7 +170,7 @@ namespace MimeTro.Core
 		public async Task DeleteEvent (int eventID)
 		{
 			var deleteService = await eventService.Remove (eventID);
-			var deleteLocal = Events.Remove (eventID);
+			var deleteLocal = deleteService && Events.Remove (eventID);
 			logger.Debug ("#DeleteEvent Delete event #{0} - Service: {1}; Local: {2}",
 				eventID, deleteService ? "Success" : "Failed", deleteLocal ? "Success" : "Failed");
 
@@ -536,7 +536,7 @@ namespace MimeTro.Core
 				recurringID, deleted ? "Success" : "Failed");
 
 			var index = Housing.FindIndex (x => x.RecurringID.HasValue && x.RecurringID.Value == recurringID);
-			if (index >= 0)
+			if (deleted && index >= 0)
 				Housing.RemoveAt (index);
 
 			await SaveHousingChanges ();

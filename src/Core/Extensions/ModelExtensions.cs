@@ -31,7 +31,7 @@ namespace MimeTro.Core
         /// <param name="startDate">The date to start looking at.</param>
         /// <param name="endDate">The date to stop looking at.</param>
         /// <param name="interval">The number of days between recurring housing dates.</param>
-        /// <param name="firstOfMonth">Only return values after this date.</param>
+        /// <param name="firstOfMonth">Only return values on or after this date.</param>
         /// <param name="lastOfMonth">Only return values before and equal to this date.</param>
         /// <returns>True if any dates are returned, false otherwise.</returns>
         public static bool TryParseRepeatOccurences(
@@ -62,6 +62,7 @@ namespace MimeTro.Core
                 startDate = startDate.AddDays(interval);
             }
 
+            result.RemoveAll(x => x < firstOfMonth || x > lastOfMonth);
             return result.Any();
         }
 

@@ -45,6 +45,8 @@ namespace MimeTro.Core
 
             Title = "End Repeat";
 
+            if (endRepeatPicker != null)
+                ((TableSection)tableView.Root[0]).Remove(endRepeatPicker);
             endRepeatPicker = DatePickerCell("Date", "EndRecurring", "MinDate", ViewModel.MaxDate);
 
             repeatPicker.PropertyChanged += (sender, e) => ToggleEndDate();

@@ -249,6 +249,7 @@ namespace MimeTro.Tests
                 phone.Answer("OK");
                 phone.Tap("Delete Event");
                 Assert.Contains("Are you sure you want to delete this event?", phone.PendingAlert);
+                phone.Answer("No");
             }
 
             public void Dispose()

@@ -151,6 +151,21 @@ namespace MimeTro.Tests
         }
 
         [Fact]
+        public void AMessageTheBackendRefusesStaysInTheTextBox()
+        {
+            var topic = StartTopic(bob, "Football", "Training at five", bob.Id, ann.Id);
+            OpenConversation("Football");
+            bob.Send("DELETE", "api/topics/" + topic + "/remove");
+
+            app.Phone.Type("text", "I will bring the ball");
+            app.Phone.Tap("Send");
+
+            Assert.True(app.Phone.WaitUntil(() => app.Phone.PendingAlert?.Contains("No such topic.") == true, AppFixture.Patience), app.Phone.Screen());
+            app.Phone.Answer("OK");
+            Assert.Contains("text: I will bring the ball", app.Phone.Screen());
+        }
+
+        [Fact]
         public void SendingProfanityShowsTheBannerAndSendsNothing()
         {
             var topic = StartTopic(bob, "Football", "Training at five", bob.Id, ann.Id);

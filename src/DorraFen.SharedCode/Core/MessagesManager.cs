@@ -138,28 +138,33 @@ namespace MimeTro.Core
 
 			isFetchingMessages = true;
 
-			var topic = await service.GetMessages(id);
-			if (topic != null && topic.messages != null && topic.messages.Length > 0)
+			try
 			{
-				logger.Debug("FetchMessages count={0}", topic.messages.Length);
-
-				var index = Topics.FindIndex(x => x.id == id);
-				if (index >= 0)
+				var topic = await service.GetMessages(id);
+				if (topic != null && topic.messages != null && topic.messages.Length > 0)
 				{
-					var updatedTopic = Topics[index];
-					updatedTopic.subject = topic.subject;
-					updatedTopic.messages = topic.messages ?? new Message[0];
-					Topics[index] = updatedTopic;
-				}
-				else
-				{
-					Topics.Add(topic);
-				}
+					logger.Debug("FetchMessages count={0}", topic.messages.Length);
 
-				await SaveChanges();
+					var index = Topics.FindIndex(x => x.id == id);
+					if (index >= 0)
+					{
+						var updatedTopic = Topics[index];
+						updatedTopic.subject = topic.subject;
+						updatedTopic.messages = topic.messages ?? new Message[0];
+						Topics[index] = updatedTopic;
+					}
+					else
+					{
+						Topics.Add(topic);
+					}
+
+					await SaveChanges();
+				}
 			}
-
-			isFetchingMessages = false;
+			finally
+			{
+				isFetchingMessages = false;
+			}
 		}
 
 		public async Task<Message> AddMessage(int id, string text, byte[] image)

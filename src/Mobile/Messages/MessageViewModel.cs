@@ -68,12 +68,13 @@ namespace MimeTro.Core
 
 			IsBusy = true;
 
-            if (cancellationToken == null)
+            if (cancellationToken == null || cancellationToken.IsCancellationRequested)
                 cancellationToken = new CancellationTokenSource();
+            var token = cancellationToken.Token;
 
             try
             {
-                cancellationToken.Token.ThrowIfCancellationRequested();
+                token.ThrowIfCancellationRequested();
 
                 await manager.FetchMessages(selectedTopicID);
                 LoadMessages(selectedTopicID);
@@ -88,7 +89,7 @@ namespace MimeTro.Core
                     logger.Debug("OnViewAppearing waiting...");
                     GC.Collect ();
 					
-					await Task.Delay(TimeSpan.FromSeconds(10), cancellationToken.Token);
+					await Task.Delay(TimeSpan.FromSeconds(10), token);
                     
 					await manager.FetchMessages(selectedTopicID);
                     LoadMessages(selectedTopicID);
@@ -103,7 +104,8 @@ namespace MimeTro.Core
             {
                 logger.Error("{0} {1}", ex.Message, ex.StackTrace);
             }
-            cancellationToken = null;
+            if (cancellationToken?.Token == token)
+                cancellationToken = null;
 
 			IsBusy = false;
         }
@@ -247,8 +249,8 @@ namespace MimeTro.Core
 					var model = message.ToMessageItemModel(AppContext.Current.User.UserID);
 					Messages.Add(model);
 					MessagingCenter.Send(model, "messages.loaded");
+					TextMessage = "";
 				}
-                TextMessage = "";
 			}
 			catch (Exception ex)
 			{

@@ -160,7 +160,7 @@ namespace MimeTro.Core
                         Command = ViewModel.HideBanner
                     });
                 }
-                await bannerLayout.FadeTo(1, 250);
+                bannerLayout.FadeTo(1, 250);
             }
 
             MessagingCenter.Subscribe<MessageItemModel>(this, "messages.loaded", (item) =>

@@ -132,6 +132,7 @@ namespace MimeTro.Core
 
         protected void ConfigureAvatars( TopicItemModel model )
         {
+            profileStack.Children.Clear();
             if( model == null )
             {
                 return;

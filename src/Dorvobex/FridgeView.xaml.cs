@@ -333,6 +333,8 @@ namespace MimeTro.Core
             catch (Exception error)
             {
                 logger.Error("{0} {1}", error.Message, error.StackTrace);
+
+                await App.Instance.MainPage.DisplayAlert("Add note failed", "An error occurred while adding a picture, please try again", "Ok");
             }
 
             progressHud.Hide();

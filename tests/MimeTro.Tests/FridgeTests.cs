@@ -1,9 +1,12 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.Json.Nodes;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.PixelFormats;
+using MimeTro.Core;
 using Xunit;
 
 namespace MimeTro.Tests
@@ -41,6 +44,16 @@ namespace MimeTro.Tests
         {
             var me = app.Member().SignIn(email, "secret1");
             return me.Send("GET", "api/fridge/" + me.Id).AsArray();
+        }
+
+        // A loopback port nobody listens on: the phone has no way to the backend.
+        static int ClosedPort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         int Shown(string text) => app.Phone.Items.Count(i => i.Text == text);
@@ -116,6 +129,13 @@ namespace MimeTro.Tests
             app.Phone.Answer("Choose from library");
             app.Phone.Answer(path);
             app.Phone.WaitFor("Add a picture");
+            app.Phone.Type("Add a caption", "Our cat");
+            var live = Api.BaseUri;
+            Api.Configure(live.Scheme, live.Host, ClosedPort());
+            try { app.Phone.Tap("image add_dark"); }
+            finally { Api.Configure(live.Scheme, live.Host, live.Port); }
+            Assert.Contains("An error occurred while adding a picture, please try again", app.Phone.PendingAlert);
+            app.Phone.Answer("Ok");
             app.Phone.Type("Add a caption", "Our cat");
             app.Phone.Tap("image add_dark");
 

@@ -45,7 +45,7 @@ namespace MimeTro.Core
 				if (image == null)
 					return null;
 
-				return image.First().ImageUri();
+				return image.FirstOrDefault().ImageUri();
 			}
 		}
 	}
@@ -68,7 +68,7 @@ namespace MimeTro.Core
 				if (image == null)
 					return null;
 
-				return image.First().ImageUri();
+				return image.FirstOrDefault().ImageUri();
 			}
 		}
 	}

@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using Flurl.Http;
 using Flurl;
@@ -27,6 +28,9 @@ namespace MimeTro.Core
             }
             catch (FlurlHttpException ex) {
                 await HandleAPIError(logger, ex);
+            }
+            catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException) {
+                logger.Error("{0} {1}", ex.Message, ex.StackTrace);
             }
             return false;
         }

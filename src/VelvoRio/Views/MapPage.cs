@@ -61,7 +61,7 @@ namespace MimeTro.Core
 
                 map.Pins.Add(pin);
 
-                if (map.VisibleRegion.Radius.Kilometers > 30)
+                if (map.VisibleRegion == null || map.VisibleRegion.Radius.Kilometers > 30)
                 {
                     var center = MapSpan.FromCenterAndRadius(
                         item.ToMapsPosition(),

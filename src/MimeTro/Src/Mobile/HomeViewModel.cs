@@ -85,8 +85,9 @@ namespace MimeTro.Core
 				logger.Error("{0} {1}", ex.Message, ex.StackTrace);
 			}
 
-			if (cancellationToken == null)
+			if (cancellationToken == null || cancellationToken.IsCancellationRequested)
 				cancellationToken = new CancellationTokenSource();
+			var token = cancellationToken.Token;
 
 			try
 			{
@@ -94,7 +95,7 @@ namespace MimeTro.Core
 				GC.Collect ();
 				logger.Debug("OnViewAppearing... ##### {0} bytes #####", GC.GetTotalMemory(false));
 
-				await ProcessQueues(cancellationToken.Token);
+				await ProcessQueues(token);
 			}
 			catch (OperationCanceledException)
 			{ }
@@ -102,7 +103,8 @@ namespace MimeTro.Core
 			{
 				logger.Error("{0} {1}", ex.Message, ex.StackTrace);
 			}
-			cancellationToken = null;
+			if (cancellationToken?.Token == token)
+				cancellationToken = null;
 		}
 		async Task ProcessQueues(CancellationToken token)
 		{

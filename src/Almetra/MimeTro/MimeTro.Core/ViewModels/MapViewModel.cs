@@ -90,7 +90,14 @@ namespace MimeTro.Core
             var position = new GeoPosition("Current Location", null, e.Position.Latitude, e.Position.Longitude);
             logger.Debug("Geolocator_PositionChanged... Latitude={0} Longitude={1}", position.Latitude, position.Longitude);
             MessagingCenter.Send(position, "geolocator.position");
-            position.Address = await GetAddressForPositionAsync(position);
+            try
+            {
+                position.Address = await GetAddressForPositionAsync(position);
+            }
+            catch (Exception ex)
+            {
+                logger.Error("{0} {1}", ex.Message, ex.StackTrace);
+            }
             logger.Debug("Geolocator_PositionChanged... Address={0}", position.Address);
             AppSettings.Location = position;
         }

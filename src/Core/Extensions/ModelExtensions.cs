@@ -287,7 +287,7 @@ namespace MimeTro.Core
         public static Picture GetPicture(this Picture[] pictures, int width = 150)
         {
             if (pictures == null) return null;
-            return !pictures.Any(x => x.width >= width) ? pictures.Last() : pictures.Last(x => x.width >= width);
+            return !pictures.Any(x => x.width >= width) ? pictures.LastOrDefault() : pictures.Last(x => x.width >= width);
         }
 
         #endregion
@@ -297,8 +297,7 @@ namespace MimeTro.Core
         public static string Decoder(string value) {
 			string result = Regex.Replace(value, @"\\u(1F[0-9A-Fa-f]{3})",
 				m => char.ConvertFromUtf32(Convert.ToInt32(m.Groups[1].Value, 16)));
-			const string t = "😁";
-			return result + t;
+			return result;
 		}
 
         #endregion
@@ -346,7 +345,7 @@ namespace MimeTro.Core
                 double extra = Math.Abs(item.Text.Length / 30d) + 1d;
                 item.LayoutHeightRequest += (extra*20) + 40;
             }
-            else if (model.image != null)
+            else if (model.image != null && model.image.Any())
             {
                 var pic = model.image.GetPicture();
                 item.PictureUri = pic.ImageUri();
@@ -501,8 +500,10 @@ namespace MimeTro.Core
 
 		static string GetFormattedTimespan(string value, out DateTime dtvalue){
 			dtvalue = DateTime.Now;
-			if (!DateTime.TryParse(value, out dtvalue))
+			DateTime parsed;
+			if (!DateTime.TryParse(value, out parsed))
 				return string.Empty;
+			dtvalue = parsed;
 			return GetFormattedTimespan(dtvalue);
 		}
 
@@ -510,7 +511,7 @@ namespace MimeTro.Core
 
 			string changed = string.Empty;
 			var span = DateTime.Now.Subtract(value);
-			if (span.TotalDays > 1)
+			if (span.TotalDays > 2)
 				changed = string.Format("{0} days ago", span.Days);
 			else if (span.TotalHours > 24)
 				changed = "Yesterday";
@@ -619,7 +620,7 @@ namespace MimeTro.Core
                 var list = (total > 3) ? thing.pictures.Skip(total - 3).Take(3).ToList() : thing.pictures.ToList();
                 foreach (var pic in list)
                 {
-                    var uri = !Screen.IsPlusSize ?  pic.picture.GetImageUri(300) : pic.picture?.First().ImageUri();
+                    var uri = !Screen.IsPlusSize ?  pic.picture.GetImageUri(300) : pic.picture?.FirstOrDefault().ImageUri();
                     var imgUri = Device.OnPlatform(uri, pic.picture.GetImageUri(150), pic.picture.GetImageUri(150));
                     if (!string.IsNullOrEmpty(imgUri))
                     {

@@ -15,7 +15,7 @@ namespace MimeTro.Core
                 if (!BeginPrimaryUIAction ()) {
                     return;
                 }
-                action.Invoke ();
+                try { action.Invoke (); } catch { EndPrimaryUIAction (); throw; }
                 EndPrimaryUIAction ();
             });
         }
@@ -28,7 +28,7 @@ namespace MimeTro.Core
                 if (!BeginPrimaryUIAction ()) {
                     return;
                 }
-                action.Invoke (obj);
+                try { action.Invoke (obj); } catch { EndPrimaryUIAction (); throw; }
                 EndPrimaryUIAction ();
             });
         }
@@ -46,7 +46,7 @@ namespace MimeTro.Core
                     await ShowLoading ();
                 }
 
-                await action.Invoke();
+                try { await action.Invoke(); } catch { EndPrimaryUIAction (); throw; }
 
                 if (showWaiting) {
                     await EndLoading ();
@@ -69,7 +69,7 @@ namespace MimeTro.Core
                     await ShowLoading ();
                 }
 
-                await action.Invoke(obj);
+                try { await action.Invoke(obj); } catch { EndPrimaryUIAction (); throw; }
 
                 if (showWaiting) {
                     await EndLoading ();
@@ -88,7 +88,7 @@ namespace MimeTro.Core
                     return;
                 }
 
-                await action.Invoke ();
+                try { await action.Invoke (); } catch { EndPrimaryUIAction (); throw; }
                 EndPrimaryUIAction ();
             }, canExecute);
         }
@@ -101,7 +101,7 @@ namespace MimeTro.Core
                 if ( !BeginPrimaryUIAction () ) {
                     return;
                 }
-                await action.Invoke (obj);
+                try { await action.Invoke (obj); } catch { EndPrimaryUIAction (); throw; }
                 EndPrimaryUIAction ();
             }, canExecute);
         }

@@ -14,7 +14,7 @@ namespace MimeTro.Core {
         }
 
         public static void Do(object source, params CaseInfo[] cases) {
-            Switch (source.GetType (), cases);
+            Switch (source.GetType (), Array.ConvertAll (cases, c => new CaseInfo { IsDefault = c.IsDefault, Target = c.Target, Action = x => c.Action (source) }));
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace MimeTro.Core
 
             if (str != null)
             {
-                return !string.IsNullOrEmpty(str);
+                return invert ? string.IsNullOrEmpty(str) : !string.IsNullOrEmpty(str);
             }
 
             if (invert)

@@ -271,8 +271,11 @@ namespace MimeTro.Core
                         orientation = src.Exif.Orientation;
                         Logger.Debug("BaseViewModel", "GetSelectedMedia Width:{0} Height:{1}", src.Exif.Width, src.Exif.Height);
                     }
-                    var data = ReadFully(src.Source);
+                    byte[] data;
+                    using (var source = src.Source)
+                        data = ReadFully(source);
                     Logger.Debug("BaseViewModel", "GetSelectedMedia {0} bytes | {1}", data.Length, src.Path);
+                    src.Dispose();
                     var trans = App.Instance.Platform.ScaleAndRotateImage(data, orientation);
                     if (trans != null)
                     {
@@ -305,8 +308,7 @@ namespace MimeTro.Core
 
         protected StreamImageSource ConvertToStreamImageSource(byte[] data)
         {
-            MemoryStream ms = new MemoryStream(data);
-            return (StreamImageSource)ImageSource.FromStream(() => ms);
+            return (StreamImageSource)ImageSource.FromStream(() => new MemoryStream(data));
         }
 
         protected static DateTime MaxEndDate(DateTime endDate)

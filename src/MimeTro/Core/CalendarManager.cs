@@ -106,11 +106,13 @@ namespace MimeTro.Core
 				return;
 
 			var arrangements = new List<HousingArrangement> ();
+			var fetched = false;
 			foreach (var child in children) {
 				
 				logger.Debug ("FetchHousing... ");
 				var recurring = await housingService.GetRecurring (child.id);
 				if (recurring != null) {
+					fetched = true;
 					logger.Debug ("FetchHousing childid={0} recurring={1}", child.id, recurring.Count);
 					var housingRecurring = recurring.Select (x => x.ToHousing ());
 
@@ -131,7 +133,7 @@ namespace MimeTro.Core
 				}
 			}
 
-			if (arrangements.Any ()) {
+			if (arrangements.Any () || fetched) {
 				housingExpiry.LastUpdated = DateTime.Now;
 				Housing.Clear ();
 				Housing.AddRange (arrangements);

@@ -297,13 +297,6 @@ namespace MimeTro.Core
             {
                 logger.Debug("LoadUser Sending refresh.avatar...");
 
-                // stream can be used only once, so rewind because we reused it
-                if(latest.AvatarUri == "use-stream-image")
-                {
-                    (latest.AvatarImage as StreamImageSource).Stream(CancellationToken.None).Result
-                        .Seek(0, System.IO.SeekOrigin.Begin);
-                }
-
                 MessagingCenter.Send(latest, "refresh.avatar");
                 SelectedUser = latest;
             }

@@ -71,9 +71,6 @@ namespace MimeTro.Core
 					{
 						logger.Debug("OnViewAppearing... {0}|{1}", CurrentUser.AvatarUri, AppContext.Current.User.AvatarUri);
 
-						if (AppContext.Current.User.AvatarUri == "use-stream-image")
-							((StreamImageSource)AppContext.Current.User.AvatarImage).Stream(System.Threading.CancellationToken.None).Result.Seek(0, System.IO.SeekOrigin.Begin);
-						
 						CurrentUser = AppContext.Current.User;
 
 						MessagingCenter.Send(CurrentUser, "refresh.avatar");

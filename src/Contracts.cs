@@ -1,6 +1,5 @@
 namespace MimeTro.Core
 {
-    // MyMob.Core.IScreenService
     public interface IScreenService
     {
         double Width { get; }
@@ -9,7 +8,7 @@ namespace MimeTro.Core
         bool IsPlusSize { get; }
 
     }
-    // MyMob.Core.ISecurityService
+
     public interface ISecurityService
     {
         System.Threading.Tasks.Task Login(string username, string password, System.Action<System.Exception, User> callback);
@@ -19,7 +18,7 @@ namespace MimeTro.Core
         System.Threading.Tasks.Task<bool> Logout();
         System.Threading.Tasks.Task<bool> RegisterDevice(string uid, string platform);
     }
-    // MyMob.Core.IService<T>
+
     public interface IService<T>
     {
         System.Threading.Tasks.Task<System.Collections.Generic.List<T>> All();
@@ -27,7 +26,7 @@ namespace MimeTro.Core
         System.Threading.Tasks.Task<T> Update(T model);
         System.Threading.Tasks.Task<bool> Remove(int id);
     }
-    // MyMob.Core.ISettingsManager
+
     public interface ISettingsManager
     {
         SettingsInfo Settings { get; }
@@ -40,7 +39,7 @@ namespace MimeTro.Core
         System.Collections.Generic.List<ResourceItemModel> ResourcesForUserType(UserType userType);
         System.Collections.Generic.List<ResourceItemModel> HintsForUserType(UserType userType);
     }
-    // MyMob.Core.ISettingsService
+
     public interface ISettingsService
     {
         SettingsInfo Settings { get; }
@@ -48,7 +47,7 @@ namespace MimeTro.Core
         System.Threading.Tasks.Task<System.Collections.Generic.List<ResourceCategory>> GetResources();
         System.Threading.Tasks.Task<System.Collections.Generic.List<TipCategory>> GetHints();
     }
-    // MyMob.Core.NotificationTemplates
+
     public static class NotificationTemplates
     {
         public const string ChildStatusUpdated = "child_status_updated";
@@ -63,7 +62,7 @@ namespace MimeTro.Core
         public const string RemovedEvent = "removed_event";
         public const string EventUpdated = "updated_event";
     }
-    // MyMob.Core.UserType
+
     public enum UserType : int
     {
         Parent,

@@ -69,8 +69,7 @@ namespace MimeTro.Core
 
 		public static AppContextHints HintsForUser(int id)
 		{
-			var hints = Settings.GetValueOrDefault<int>(HintsKeyPrefix + id, 0);
-            return (AppContextHints)hints;
+			return (AppContextHints)Settings.GetValueOrDefault<int>(HintsKeyPrefix + id, 0);
 		}
 
 		public static void SetHintsForUser(int id, AppContextHints value)
@@ -80,8 +79,7 @@ namespace MimeTro.Core
 
         public static AppContextBanners BannersForUser(int id)
         {
-			var hints = Settings.GetValueOrDefault<int>(BannersKeyPrefix + id, 0);
-			return (AppContextBanners)hints;
+			return (AppContextBanners)Settings.GetValueOrDefault<int>(BannersKeyPrefix + id, 0);
         }
 
         public static void SetBannersForUser(int id, AppContextBanners value)

@@ -115,28 +115,28 @@ namespace MimeTro.Core
 
 		List<TipCategory> FlattenList(List<TipCategory> hints)
 		{
-			var List = new List<TipCategory>();
+			var list = new List<TipCategory>();
 
 			foreach (var hint in hints)
 			{
 				if (hint.children.Any())
 					hint.hints = FlattenHints(hint).ToArray();
 
-				List.Add(hint);
+				list.Add(hint);
 			}
 
-			return List;
+			return list;
 		}
 
 		List<TipItem> FlattenHints(TipCategory category)
 		{
-			var List = new List<TipItem>();
+			var list = new List<TipItem>();
 			if (category.children.Any())
 			{
 				foreach (var child in category.children)
-					List.AddRange(FlattenHints(child));
+					list.AddRange(FlattenHints(child));
 
-				return List;
+				return list;
 			}
 
 			if (!category.hints.None())
@@ -144,7 +144,7 @@ namespace MimeTro.Core
 				return category.hints.ToList();
 			}
 
-			return List;
+			return list;
 		}
 
 		public List<ResourceItemModel> ResourcesForUserType(UserType userType)

@@ -39,14 +39,14 @@ namespace MimeTro.Core
 
         public async Task<List<ResourceCategory>> GetResources()
         {
-            var hint = await GetJsonAsync<ResourceCategory[]>("resources/");
-            return hint?.ToList();
+            var resources = await GetJsonAsync<ResourceCategory[]>("resources/");
+            return resources?.ToList();
         }
 
         public async Task<List<TipCategory>> GetHints()
         {
-            var hint = await GetJsonAsync<TipCategory[]>("resources/hints");
-            return hint?.ToList();
+            var hints = await GetJsonAsync<TipCategory[]>("resources/hints");
+            return hints?.ToList();
         }
 
         async Task GetProfanity()

@@ -14,8 +14,8 @@ namespace MimeTro.Core
 				Text = name,
 				TextColor = Colours.DarkText
 			};
-			var chb = new Switch {HorizontalOptions = LayoutOptions.End, IsToggled = isSelected};
-			chb.Toggled += (sender, e) => {
+			var toggleSwitch = new Switch {HorizontalOptions = LayoutOptions.End, IsToggled = isSelected};
+			toggleSwitch.Toggled += (sender, e) => {
 				var self = Toggled;
 				if (self != null)
 					self (sender, e);
@@ -28,11 +28,10 @@ namespace MimeTro.Core
 			};
 
 			if (!String.IsNullOrEmpty (image)) {
-				var i = CreateImage(image,color);
-				view.Children.Add (i);
+				view.Children.Add (CreateImage(image,color));
 			}
 			view.Children.Add (lbl);
-			view.Children.Add (chb);
+			view.Children.Add (toggleSwitch);
 			View = view;
 		}
 

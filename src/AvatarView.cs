@@ -39,10 +39,10 @@ namespace MimeTro.Core
         {
             get
             {
-				return (ExtendedCircleImage)GetValue(ProfileProperty);
+				return (ExtendedCircleImage)GetValue(CircleImageProperty);
             }
-            set { SetValue(ProfileProperty, value); }
+            set { SetValue(CircleImageProperty, value); }
         }
-		public static readonly BindableProperty ProfileProperty = BindableProperty.Create<AvatarView, ExtendedCircleImage>(p => p.CircleImage, new ExtendedCircleImage());
+		public static readonly BindableProperty CircleImageProperty = BindableProperty.Create<AvatarView, ExtendedCircleImage>(p => p.CircleImage, new ExtendedCircleImage());
     }
 }

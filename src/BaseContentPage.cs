@@ -13,7 +13,7 @@ namespace MimeTro.Core
 				Text = text, 
 			};
 
-			button.Clicked += async (e, i) =>
+			button.Clicked += async (sender, e) =>
 			{ 
 				var page = ViewFactory.CreatePage (typeof(TViewModel), null) as Page; 
 				await this.Navigation.PushModalAsync(page); 

@@ -333,11 +333,11 @@ namespace MimeTro.Core
                 Source = "games_pattern.png", 
                 Aspect = Aspect.AspectFill, 
                 Opacity = 0.5 };
-            var title_label = HeaderTitleLabel(title);
+            var titleLabel = HeaderTitleLabel(title);
 
             if (!String.IsNullOrEmpty(bindTitleText))
             {
-                title_label.SetBinding(Label.TextProperty, bindTitleText);
+                titleLabel.SetBinding(Label.TextProperty, bindTitleText);
             }
 
             var headerLayout = new RelativeLayout
@@ -356,11 +356,11 @@ namespace MimeTro.Core
                 () => 0,
                 () => 0);
 
-            headerLayout.Children.Add(title_label,
-                Constraint.RelativeToParent(p => (p.Width - title_label.Width) / 2), 
+            headerLayout.Children.Add(titleLabel,
+                Constraint.RelativeToParent(p => (p.Width - titleLabel.Width) / 2), 
                 Constraint.RelativeToParent (p => 50));
 
-            headerLayout.UpdateConstraints(title_label);
+            headerLayout.UpdateConstraints(titleLabel);
 
             return headerLayout;
         }
@@ -491,7 +491,7 @@ namespace MimeTro.Core
         public RelativeLayout TextLine(string placeholder, string binding, bool openLink, bool callPhone)
         {
             var wholeLayout = new RelativeLayout { HorizontalOptions = LayoutOptions.FillAndExpand };
-            var ting = new Label { FontFamily = FontFamily.Condensed, FontSize = FontSize.MediumLarge, Text = placeholder, TextColor = Colours.DarkText };
+            var titleLabel = new Label { FontFamily = FontFamily.Condensed, FontSize = FontSize.MediumLarge, Text = placeholder, TextColor = Colours.DarkText };
             var textLabel = new Label { FontFamily = FontFamily.Light, FontSize = FontSize.Medium, TextColor = Colours.DarkText, LineBreakMode = LineBreakMode.TailTruncation, HorizontalTextAlignment = TextAlignment.End };
 
             textLabel.SetBinding(Label.TextProperty, binding);
@@ -516,7 +516,7 @@ namespace MimeTro.Core
                 });
             }
 
-            wholeLayout.Children.Add(ting, () => 20, () => 10);
+            wholeLayout.Children.Add(titleLabel, () => 20, () => 10);
             wholeLayout.Children.Add(textLabel, 
                 Constraint.RelativeToParent(p => p.Width - textLabel.Width - 20), 
                 Constraint.RelativeToParent(p => 10),
@@ -525,7 +525,7 @@ namespace MimeTro.Core
 
             wholeLayout.Children.Add(LayoutExtensions.GreyLine(), 
                 Constraint.RelativeToParent(p => 0),
-                Constraint.RelativeToView(ting, (p, v) => v.Y + v.Height + 10),
+                Constraint.RelativeToView(titleLabel, (p, v) => v.Y + v.Height + 10),
                 Constraint.RelativeToParent(p => p.Width));
 
             return wholeLayout;

@@ -70,7 +70,7 @@ namespace MimeTro.Core
            
             // avoid repeat error spam
             if (message == lastAlertMessage) {
-                if (lastAlertTick + (10000 * 1000) > DateTime.Now.Ticks)
+                if (lastAlertTick + TimeSpan.TicksPerSecond > DateTime.Now.Ticks)
                     return;
             }
 

@@ -21,9 +21,9 @@ namespace MimeTro.Core
             DateTime end;
             if (TryParse(item.end_date, out end))
                 model.HousingEndDate = end;
-            DateTime recurreventEnd;
-            if (TryParse(item.recurring_end_date, out recurreventEnd))
-                model.RecurringEndDate = recurreventEnd;
+            DateTime recurringEnd;
+            if (TryParse(item.recurring_end_date, out recurringEnd))
+                model.RecurringEndDate = recurringEnd;
             return model;
         }
 
@@ -116,8 +116,7 @@ namespace MimeTro.Core
             int dayInterval = (int)item.Recurring;
 
             DateTime startDate = item.HousingDate.Date;
-            var dtvalue = item.HousingEndDate ?? item.HousingDate;
-            DateTime endDate = dtvalue.Date;
+            DateTime endDate = (item.HousingEndDate ?? item.HousingDate).Date;
             int numberDays = (endDate - startDate).Days + 1;
             DateTime recurrenceEndDate = item.RecurringEndDate.HasValue ? item.RecurringEndDate.Value.Date : DateTime.MaxValue;
 
@@ -152,8 +151,8 @@ namespace MimeTro.Core
         public static bool TryParseRepeatMonth(DateTime firstOfMonth, DateTime lastOfMonth, DateTime startDate, DateTime endDate, out DateTime result)
         {
             result = DateTime.MinValue;
-            var inverval = startDate.Day - 1;
-            var dt = firstOfMonth.AddDays(inverval);
+            var dayOffset = startDate.Day - 1;
+            var dt = firstOfMonth.AddDays(dayOffset);
             if (dt >= startDate && dt <= lastOfMonth && dt <= endDate)
                 result = dt;
             return result > DateTime.MinValue;
@@ -460,7 +459,7 @@ namespace MimeTro.Core
 			int authorID = 0;
 			string avatarUri = string.Empty;
 			var colour = Xamarin.Forms.Color.White;
-		    var participients = new List<UserModel>();
+		    var participants = new List<UserModel>();
 
             if (item.author != null && item.author.id > 0)
 			{
@@ -475,7 +474,7 @@ namespace MimeTro.Core
             if (item.allowed_participates != null && item.allowed_participates.Any())
             {
                 var list = item.allowed_participates.Where(x => x.id > 0).Select(x => AppContext.Current.GetUserModel(x.id)).ToList();
-                participients.AddRange(list);
+                participants.AddRange(list);
             }
 
 			DateTime dt;
@@ -490,7 +489,7 @@ namespace MimeTro.Core
 				    AuthorID = authorID,
 				    AvatarUri = !string.IsNullOrEmpty(avatarUri) ? avatarUri : null,
 				    ItemColour = colour,
-                    Participants = participients
+                    Participants = participants
 				};
 		}
 
@@ -697,8 +696,7 @@ namespace MimeTro.Core
 		    var members = new List<UserModel>();
             if (model.family != null && model.family.members != null)
             {
-                List<UserModel> list;
-                list = model.family.members.Where(x => x.first_name != "Deleted")
+                var list = model.family.members.Where(x => x.first_name != "Deleted")
 				                          .Select(x => x.ToUserModel())
 				                          .ToList();
                 members.AddRange(list);

@@ -25,7 +25,7 @@ namespace MimeTro.Core
 
 			};
 			this.avatarcell.SetBinding(EditAvatarCell.ImageSourceProperty, "SelectedUser.AvatarImage");
-			avatarcell.Tapped += (e,i) => ViewModel.ChangeAvatar.Execute(null);
+			avatarcell.Tapped += (sender, e) => ViewModel.ChangeAvatar.Execute(null);
 
 			this.tableView = new TableView
             {

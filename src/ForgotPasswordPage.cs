@@ -30,7 +30,7 @@ namespace MimeTro.Core
 
             var emailEntry = EntryTextField("Email address", "Email", false, Keyboard.Email);
             emailEntry.SetBinding( Entry.IsEnabledProperty, "ShowSendButton");
-            emailEntry.Completed += (object e, EventArgs i) => {
+            emailEntry.Completed += (object sender, EventArgs e) => {
                 if( ViewModel != null ) {
                     ViewModel.ForgotPassword.Execute( null );
                 }

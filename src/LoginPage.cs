@@ -43,15 +43,15 @@ namespace MimeTro.Core
 			var loginButton = RoundedButton ("LOG IN", 200d, "Login");
 			loginButton.SetBinding (Button.IsEnabledProperty, "IsBusy", converter: converter);
 
-			emailEntry.Completed += (e, i) => {
+			emailEntry.Completed += (sender, e) => {
 				passwordEntry.Focus ();
 			};
 
-			passwordEntry.Completed += (e, i) => {
+			passwordEntry.Completed += (sender, e) => {
 				loginButton.Command.Execute (null);
 			};
 
-			loginButton.Clicked += (e, i) => passwordEntry.Unfocus ();
+			loginButton.Clicked += (sender, e) => passwordEntry.Unfocus ();
 
 			var loginIndicator = new ActivityIndicator {
 				IsRunning = true

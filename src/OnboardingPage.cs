@@ -92,7 +92,7 @@ namespace MimeTro.Core
 		{
 			var button = (Button)BaseView<OnboardingViewModel>.RoundedButton (text, width);
 
-			button.Clicked += async (e, i) => {
+			button.Clicked += async (sender, e) => {
 				NavigationPage page = new NavigationPage(ViewFactory.CreatePage (typeof(TViewModel)) as Page );
 
 				await Navigation.PushModalAsync (page);

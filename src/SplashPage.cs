@@ -88,7 +88,7 @@ namespace MimeTro.Core
         {
             var button = (Button)RoundedButton(text, width);
 
-            button.Clicked += async (e, i) =>
+            button.Clicked += async (sender, e) =>
                                     {
                                         var page = new NavigationPage(XLabs.Forms.Mvvm.ViewFactory.CreatePage(typeof(TViewModel)) as Page);
                                         await Navigation.PushModalAsync(page);

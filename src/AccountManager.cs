@@ -299,8 +299,8 @@ namespace MimeTro.Core
                 var uploaded = await memberService.UploadFavouriteImage(id, image);
                 if (uploaded != null)
                 {
-                    foreach (var image1 in uploaded.picture)
-                        logger.Debug("{0} {1}", uploaded.id, image1.uri);
+                    foreach (var picture in uploaded.picture)
+                        logger.Debug("{0} {1}", uploaded.id, picture.uri);
 
                     if (!favouriteThingImages.ContainsKey(uploaded.id))
                         favouriteThingImages.Add(uploaded.id, uploaded);

@@ -148,7 +148,7 @@ namespace MimeTro.Core
 		{
 			base.OnAppearing();
 
-			if(ViewModel.ShowHint && ViewModel.Usertype == UserType.Parent && hintLayout != null)
+			if(ViewModel.ShowHint && ViewModel.UserType == UserType.Parent && hintLayout != null)
 			{
 				if(hintLayout.GestureRecognizers.None()) // only add this event gesture once
 				{

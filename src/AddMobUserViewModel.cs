@@ -29,7 +29,7 @@ namespace MimeTro.Core
 
         public Command AddUser { get; private set; }
 
-        public UserType Usertype { get; set; }
+        public UserType UserType { get; set; }
         public string Email { get; set; }
         public string FirstName { get; set; }
         public string Username { get; set; }
@@ -58,7 +58,7 @@ namespace MimeTro.Core
 
             try
             {
-                switch (Usertype)
+                switch (UserType)
                 {
                     case UserType.Parent:
                         {
@@ -102,10 +102,10 @@ namespace MimeTro.Core
                                 IsBusy = false;
                                 return;
                             }                   
-                            var p = new UserProfile () {
+                            var profile = new UserProfile () {
                                 favorites = Favourites, what_we_love = WhatWeLove
                             };
-                            await accountManager.AddPet (FirstName, p);
+                            await accountManager.AddPet (FirstName, profile);
                             await Navigation.PopAsync (animated: true);
                         }
                         break;
@@ -121,7 +121,7 @@ namespace MimeTro.Core
 
         public override async void OnViewDisappearing()
         {
-            if (ShowHint && Usertype == UserType.Parent)
+            if (ShowHint && UserType == UserType.Parent)
             {
                 ShowHint = false;
                 await AppContext.Current.PresentedOnboardingHint(AppContextHints.OurMobInviteAdultBelowEmail);

@@ -117,7 +117,7 @@ namespace MimeTro.Core
                 (vm, pg) =>
                 {
                     pg.Configure(userType);
-                    vm.Usertype = userType;
+                    vm.UserType = userType;
                 }) as Page;
 
             await Navigation.PushAsync(page);

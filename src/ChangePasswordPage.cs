@@ -20,7 +20,7 @@ namespace MimeTro.Core
 
 			var layout = new RelativeLayout ();
 
-            var label2 = new Label{ FontSize = FontSize.MicroSmall, Text = "Want to change your password to something that's easy to remember? Try combining two words, like \"DogPizza\".", TextColor = Colours.DarkText };
+            var adviceLabel = new Label{ FontSize = FontSize.MicroSmall, Text = "Want to change your password to something that's easy to remember? Try combining two words, like \"DogPizza\".", TextColor = Colours.DarkText };
 
             var entry = EntryTextField("Password","Password",true);
             entry.SetBinding(IsEnabledProperty, "ShowChangeButton");
@@ -53,7 +53,7 @@ namespace MimeTro.Core
                 Spacing = 0,
                 Children =
                 {
-                    label2,
+                    adviceLabel,
 
                     Spacer(20), 
 

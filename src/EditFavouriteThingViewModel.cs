@@ -84,8 +84,8 @@ namespace MimeTro.Core
 
             if (model.Images.Any ())
             {
-                var c = model.Images.Count;
-                var imageData = c > 3 ? model.Images.Skip (c - 3).Take(3).ToList() : model.Images.ToList ();
+                var count = model.Images.Count;
+                var imageData = count > 3 ? model.Images.Skip (count - 3).Take(3).ToList() : model.Images.ToList ();
                 foreach (var img in imageData)
                 {
                     ThingImages.Add (img.Key, img.Value);

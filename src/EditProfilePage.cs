@@ -145,12 +145,12 @@ namespace MimeTro.Core
 
 			var buttons = ConfigureExtraButtons();
 
-            var emailAddressCell = EntryCellText("Username", "Username", keyboard: Keyboard.Email);
-            emailAddressCell.IsEnabled = false;
+            var usernameCell = EntryCellText("Username", "Username", keyboard: Keyboard.Email);
+            usernameCell.IsEnabled = false;
 
 			tableView.Root.Add(new TableSection("Account Info")
 				{
-                    emailAddressCell,
+                    usernameCell,
                     buttons
 				});
 		}

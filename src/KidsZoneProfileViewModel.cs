@@ -18,7 +18,7 @@ namespace MimeTro.Core
 		private string _role;
 		private string _status;
 		private ImageSource _avatarImage;
-		private bool _canShowFavourites;
+		private bool _showFavourites;
 		private bool _showSpinner;
 		private bool _showAddFavouriteIconHint;
 		private bool shouldReloadData;
@@ -94,11 +94,11 @@ namespace MimeTro.Core
 		{
 			get
 			{
-				return _canShowFavourites;
+				return _showFavourites;
 			}
 			set
 			{
-				SetProperty(ref _canShowFavourites, value);
+				SetProperty(ref _showFavourites, value);
 			}
 		}
 
@@ -209,19 +209,19 @@ namespace MimeTro.Core
 				{
 					foreach (ThingItemModel item in items)
 					{
-						ThingItemModel exising = FavouriteThings.SingleOrDefault(x => x.ID == item.ID);
-						if (exising == null)
+						ThingItemModel existing = FavouriteThings.SingleOrDefault(x => x.ID == item.ID);
+						if (existing == null)
 						{
 							logger.Debug("-add-{0}", item.ID);
 							FavouriteThings.Add(item);
 						}
-						else if (exising.Description != item.Description || exising.Category != item.Category ||  //#changed properties
-							exising.GalleryImages.Count < item.GalleryImages.Count ||  //#added images
-							(exising.GalleryImages.Any() && exising.GalleryImages.Last() != item.GalleryImages.LastOrDefault()))  //#changed image
+						else if (existing.Description != item.Description || existing.Category != item.Category ||  //#changed properties
+							existing.GalleryImages.Count < item.GalleryImages.Count ||  //#added images
+							(existing.GalleryImages.Any() && existing.GalleryImages.Last() != item.GalleryImages.LastOrDefault()))  //#changed image
 						{
-							var index = FavouriteThings.IndexOf(exising);
-							logger.Debug("-replace-{0}", exising.ID +" "+ exising.GalleryImages.Count);
-							FavouriteThings.Remove(exising);
+							var index = FavouriteThings.IndexOf(existing);
+							logger.Debug("-replace-{0}", existing.ID +" "+ existing.GalleryImages.Count);
+							FavouriteThings.Remove(existing);
 							FavouriteThings.Insert(index, item);
 						}
 					}
@@ -251,8 +251,8 @@ namespace MimeTro.Core
 				IList<WishItemModel> items = selectedUser.wishes.ToWishes(canEditWish);
 				if (Wishes.Any())
 				{
-					int[] IDs = Wishes.Select(x => x.ID).ToArray();
-					foreach (WishItemModel item in items.Where(x => !IDs.Contains(x.ID)))
+					int[] ids = Wishes.Select(x => x.ID).ToArray();
+					foreach (WishItemModel item in items.Where(x => !ids.Contains(x.ID)))
 					{
 						WishItemModel lastInCategory = Wishes.Last(x => x.Category.Equals(item.Category, StringComparison.CurrentCultureIgnoreCase));
 						int index = Wishes.IndexOf(lastInCategory);

@@ -18,8 +18,8 @@ namespace MimeTro.Core
 
 			var header = HeaderLayout ("Log In", Colours.Blue, "Close");
 
-			var l = new RelativeLayout ();
-			l.Children.Add (header,
+			var layout = new RelativeLayout ();
+			layout.Children.Add (header,
 				Constraint.Constant (0), Constraint.Constant (0),
 				Constraint.RelativeToParent (p => p.Width), null);
 
@@ -32,7 +32,7 @@ namespace MimeTro.Core
 			};
 			forgotPassword.SetBinding (Button.CommandProperty, "ForgotPassword");
 
-			var converter = new InvertBoolenConverter ();
+			var converter = new InvertBooleanConverter ();
 
 			var emailEntry = EntryTextField ("Email or username", "Username", false, Keyboard.Email);
 			emailEntry.SetBinding (Entry.IsEnabledProperty, "IsBusy", converter: converter);
@@ -102,13 +102,13 @@ namespace MimeTro.Core
 
 			scroll.Content = stack;
 
-			l.Children.Add (scroll,
+			layout.Children.Add (scroll,
 				Constraint.RelativeToParent (p => 0),
 				Constraint.RelativeToParent (p => header.Height),
 				Constraint.RelativeToParent (p => p.Width),
 				Constraint.RelativeToParent (p => p.Height - header.Height));
 
-			Content = l;
+			Content = layout;
 		}
 
 		protected override void OnAppearing ()
@@ -122,7 +122,7 @@ namespace MimeTro.Core
 			return base.OnBackButtonPressed ();
 		}
 
-		private class InvertBoolenConverter : IValueConverter
+		private class InvertBooleanConverter : IValueConverter
 		{
 			public object Convert (object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 			{

@@ -48,7 +48,7 @@ namespace MimeTro.Core
                     return null;
 
                 // null fields leave the stored values as they are
-                var fc = new
+                var body = new
                 {
                     id = model.id,
                     first_name = model.first_name,
@@ -65,7 +65,7 @@ namespace MimeTro.Core
                     profile = model.profile
                 };
 
-                return await (await Api.UrlWithToken("members/{0}/update", model.id).PostJsonAsync(fc)).DeserializeJson<User>();
+                return await (await Api.UrlWithToken("members/{0}/update", model.id).PostJsonAsync(body)).DeserializeJson<User>();
             }
             catch (FlurlHttpException ex)
             {
@@ -106,12 +106,12 @@ namespace MimeTro.Core
         {
             try
             {
-                var fc = new
+                var body = new
                 {
                     name = name,
                     profile = profile != null ? new { favorites = profile.favorites, what_we_love = profile.what_we_love } : null
                 };
-                var response = await Api.UrlWithToken("members/pet/add").PostJsonAsync(fc);
+                var response = await Api.UrlWithToken("members/pet/add").PostJsonAsync(body);
                 return response.IsSuccessStatusCode;
             }
             catch (FlurlHttpException ex)
@@ -182,8 +182,8 @@ namespace MimeTro.Core
         {
             try
             {
-                var fc = new { name = name, username = username, password = password };
-                return await (await Api.UrlWithToken("children/add").PostJsonAsync(fc)).DeserializeJson<User>();
+                var body = new { name = name, username = username, password = password };
+                return await (await Api.UrlWithToken("children/add").PostJsonAsync(body)).DeserializeJson<User>();
             }
             catch (FlurlHttpException ex)
             {
@@ -225,8 +225,8 @@ namespace MimeTro.Core
         {
             try
             {
-                var fc = new { category = category, text = text };
-                return await (await Api.UrlWithToken("children/{0}/wish/add", id).PostJsonAsync(fc)).DeserializeJson<Wish>();
+                var body = new { category = category, text = text };
+                return await (await Api.UrlWithToken("children/{0}/wish/add", id).PostJsonAsync(body)).DeserializeJson<Wish>();
             }
             catch (FlurlHttpException ex)
             {
@@ -253,8 +253,8 @@ namespace MimeTro.Core
         {
             try
             {
-                var fc = new { category = category, text = text, pictures = imageIDs };
-                return await (await Api.UrlWithToken("children/{0}/favorite/add", id).PostJsonAsync(fc)).DeserializeJson<FavouriteThing>();
+                var body = new { category = category, text = text, pictures = imageIDs };
+                return await (await Api.UrlWithToken("children/{0}/favorite/add", id).PostJsonAsync(body)).DeserializeJson<FavouriteThing>();
             }
             catch (FlurlHttpException ex)
             {
@@ -285,8 +285,8 @@ namespace MimeTro.Core
         {
             try
             {
-                var fc = new { text = text, pictures = imageIDs };
-                return await (await Api.UrlWithToken("children/{0}/favorite/{1}/update", id, favid).PostJsonAsync(fc)).DeserializeJson<FavouriteThing>();
+                var body = new { text = text, pictures = imageIDs };
+                return await (await Api.UrlWithToken("children/{0}/favorite/{1}/update", id, favid).PostJsonAsync(body)).DeserializeJson<FavouriteThing>();
             }
             catch (FlurlHttpException ex)
             {

@@ -72,17 +72,17 @@ namespace MimeTro.Core
 				//
 				//2.) update
 				//
-				foreach (UserModel exising in items.Intersect(Members, new UserModelComparer()))
+				foreach (UserModel existing in items.Intersect(Members, new UserModelComparer()))
 				{
-					UserModel m = Members.SingleOrDefault(x => x.UserID == exising.UserID);
-					if (m.AvatarUri != exising.AvatarUri || //only avatar got changed
-						m.FirstName != exising.FirstName || //name changed
-						m.Status != exising.Status 	//Status changed
+					UserModel m = Members.SingleOrDefault(x => x.UserID == existing.UserID);
+					if (m.AvatarUri != existing.AvatarUri || //only avatar got changed
+						m.FirstName != existing.FirstName || //name changed
+						m.Status != existing.Status 	//Status changed
 						)
 					{
 						var index = Members.IndexOf(m);
 						Members.Remove(m);
-						Members.Insert(index, exising);
+						Members.Insert(index, existing);
 					}
 				}
 				//

@@ -12,11 +12,11 @@ namespace MimeTro.Core
 
             var header = HeaderLayout("Terms & Conditions", Colours.UserOrange, "Close", "header_back.png");
 
-            var absolute = new RelativeLayout();
+            var layout = new RelativeLayout();
 
-            absolute.Children.Add(header, Constraint.Constant(0), Constraint.Constant(0), Constraint.RelativeToParent(p => p.Width));
+            layout.Children.Add(header, Constraint.Constant(0), Constraint.Constant(0), Constraint.RelativeToParent(p => p.Width));
 
-            var termslabel = new RelativeLayout
+            var termsLayout = new RelativeLayout
             {
                 HorizontalOptions = LayoutOptions.CenterAndExpand
             };
@@ -43,15 +43,15 @@ namespace MimeTro.Core
             var pp = LabelTerms("Privacy Policy", true, "http://www.app.example/privacy.html");
             var cookie = LabelTerms(" including our cookie use.");
 
-            termslabel.Children.Add(acceptTermsButton, () => 0, () => 0, () => 50, () => 40);
+            termsLayout.Children.Add(acceptTermsButton, () => 0, () => 0, () => 50, () => 40);
 
-            termslabel.Children.Add(label, Constraint.RelativeToView(acceptTermsButton, (p, v) => v.X + v.Width + 10), Constraint.RelativeToView(acceptTermsButton, (p, v) => v.Y - 5));
-            termslabel.Children.Add(second, Constraint.RelativeToView(label, (p, v) => v.X), Constraint.RelativeToView(label, (p, v) => v.Y + v.Height + 4));
-            termslabel.Children.Add(tc, Constraint.RelativeToView(second, (p, v) => v.X + v.Width), Constraint.RelativeToView(second, (p, v) => v.Y));
-            termslabel.Children.Add(and, Constraint.RelativeToView(tc, (p, v) => v.X + v.Width), Constraint.RelativeToView(tc, (p, v) => v.Y));
+            termsLayout.Children.Add(label, Constraint.RelativeToView(acceptTermsButton, (p, v) => v.X + v.Width + 10), Constraint.RelativeToView(acceptTermsButton, (p, v) => v.Y - 5));
+            termsLayout.Children.Add(second, Constraint.RelativeToView(label, (p, v) => v.X), Constraint.RelativeToView(label, (p, v) => v.Y + v.Height + 4));
+            termsLayout.Children.Add(tc, Constraint.RelativeToView(second, (p, v) => v.X + v.Width), Constraint.RelativeToView(second, (p, v) => v.Y));
+            termsLayout.Children.Add(and, Constraint.RelativeToView(tc, (p, v) => v.X + v.Width), Constraint.RelativeToView(tc, (p, v) => v.Y));
 
-            termslabel.Children.Add(pp, Constraint.RelativeToView(second, (p, v) => v.X), Constraint.RelativeToView(second, (p, v) => v.Y + v.Height + 4));
-            termslabel.Children.Add(cookie, Constraint.RelativeToView(pp, (p, v) => v.X + v.Width), Constraint.RelativeToView(pp, (p, v) => v.Y));
+            termsLayout.Children.Add(pp, Constraint.RelativeToView(second, (p, v) => v.X), Constraint.RelativeToView(second, (p, v) => v.Y + v.Height + 4));
+            termsLayout.Children.Add(cookie, Constraint.RelativeToView(pp, (p, v) => v.X + v.Width), Constraint.RelativeToView(pp, (p, v) => v.Y));
 
             var activity = new ActivityIndicator
             {
@@ -73,16 +73,16 @@ namespace MimeTro.Core
                 }
             };
 
-            absolute.Children.Add(vstack, Constraint.RelativeToParent(p => 0), Constraint.RelativeToParent(p => header.Height + 30), Constraint.RelativeToParent(p => p.Width));
-            absolute.UpdateConstraints(vstack);
+            layout.Children.Add(vstack, Constraint.RelativeToParent(p => 0), Constraint.RelativeToParent(p => header.Height + 30), Constraint.RelativeToParent(p => p.Width));
+            layout.UpdateConstraints(vstack);
 
-            absolute.Children.Add(termslabel, Constraint.RelativeToParent(p => (p.Width - termslabel.Width) * 0.5), Constraint.RelativeToParent(p => p.Height - 140));
-            absolute.UpdateConstraints(termslabel);
+            layout.Children.Add(termsLayout, Constraint.RelativeToParent(p => (p.Width - termsLayout.Width) * 0.5), Constraint.RelativeToParent(p => p.Height - 140));
+            layout.UpdateConstraints(termsLayout);
 
-            absolute.Children.Add(activity, Constraint.RelativeToParent(p => (p.Width - activity.Width) * 0.5), Constraint.RelativeToParent(p => p.Height - 50));
-            absolute.UpdateConstraints(activity);
+            layout.Children.Add(activity, Constraint.RelativeToParent(p => (p.Width - activity.Width) * 0.5), Constraint.RelativeToParent(p => p.Height - 50));
+            layout.UpdateConstraints(activity);
 
-            this.Content = absolute;
+            this.Content = layout;
         }
 
         protected Label LabelSummary(string text)

@@ -53,10 +53,10 @@ namespace MimeTro.Core
    			labels.Children.Add (catLabel);
    			labels.Children.Add (descriptionLabel);
 
-   			var content = new Image  ();
-			content.BackgroundColor = Colours.Grey;
-			content.Source = "add_favourite.jpg";
-   			content.SetBinding (Image.SourceProperty, "CategoryImage");
+   			var categoryImage = new Image  ();
+			categoryImage.BackgroundColor = Colours.Grey;
+			categoryImage.Source = "add_favourite.jpg";
+   			categoryImage.SetBinding (Image.SourceProperty, "CategoryImage");
 
    			var editFav = new Button () {
    				BackgroundColor = Color.Transparent,
@@ -88,7 +88,7 @@ namespace MimeTro.Core
                 Constraint.RelativeToParent (p => p.Width)
             );
    			layout.Children.Add (
-   				content,
+   				categoryImage,
    				Constraint.RelativeToParent (p => 0),
    				Constraint.RelativeToParent (p => 0),
    				Constraint.RelativeToParent (p => 80),
@@ -96,10 +96,10 @@ namespace MimeTro.Core
    			);
    			layout.Children.Add (
    				labels,
-   				Constraint.RelativeToView (content, (p, v) => v.X + v.Width ),
+   				Constraint.RelativeToView (categoryImage, (p, v) => v.X + v.Width ),
    				Constraint.RelativeToParent(p => 10),
    				Constraint.RelativeToParent(p => p.Width * 0.6f),
-   				Constraint.RelativeToView (content, (p, v) => v.Height )
+   				Constraint.RelativeToView (categoryImage, (p, v) => v.Height )
    			);
    			LayoutExtensions.UpdateConstraints (layout, labels);
 

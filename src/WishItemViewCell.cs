@@ -138,11 +138,11 @@ namespace MimeTro.Core
                 ItemColour = model.ItemColour
             };
 
-            var mpage = ViewFactory.CreatePage<EditWishViewModel, EditWishPage>((vm, pg) => {
+            var page = ViewFactory.CreatePage<EditWishViewModel, EditWishPage>((vm, pg) => {
                 vm.Configure(wishCopy);
             }) as Page;
 
-            await App.Instance.Navigation.Navigation.PushModalAsync(mpage);               
+            await App.Instance.Navigation.Navigation.PushModalAsync(page);               
         }
     }
 }

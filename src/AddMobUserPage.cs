@@ -28,7 +28,7 @@ namespace MimeTro.Core
 
 
 			var toolbarItem = new ToolbarItem();
-			toolbarItem.Icon = (FileImageSource)"save.png";
+			toolbarItem.Icon = "save.png";
 			toolbarItem.SetBinding(MenuItem.CommandProperty, new Binding(nameof(ViewModel.AddUser)));
 			ToolbarItems.Add(toolbarItem); 
 

@@ -107,7 +107,7 @@ namespace MimeTro.Core
         {
             get
             {
-                return platform ?? (platform = XLabs.Ioc.Resolver.Resolve<IPlatformStyles>());
+                return platform ?? (platform = Resolver.Resolve<IPlatformStyles>());
             }
         }
 

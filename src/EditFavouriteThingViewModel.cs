@@ -153,7 +153,7 @@ namespace MimeTro.Core
 
             try
             {
-                var result = await ((VisualElement) App.Instance.MainPage)
+                var result = await App.Instance.MainPage
                     .Navigation.ModalStack.Last ()
                     .DisplayActionSheet (null, "Cancel", null, "Take photo", "Choose from library");
 

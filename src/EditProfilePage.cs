@@ -35,7 +35,7 @@ namespace MimeTro.Core
 			};
 
             var saveButton = new ToolbarItem();
-            saveButton.Icon = (FileImageSource)"save.png";
+            saveButton.Icon = "save.png";
             saveButton.SetBinding<EditProfileViewModel>(MenuItem.CommandProperty, vm => vm.UpdateProfile);
 
             ToolbarItems.Add(saveButton);
@@ -225,7 +225,7 @@ namespace MimeTro.Core
 			MessagingCenter.Subscribe<UserModel>(this, "refresh.avatar", user => {
 				Logger.Debug("EditProfilePage", "OnAppearing... refresh.avatar {0}", user.AvatarUri);
 				avatarcell.ImageSource = user.AvatarImage;
-			}, null);
+			});
 
             if (ViewModel.ShowHint)
             {

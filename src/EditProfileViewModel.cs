@@ -286,7 +286,6 @@ namespace MimeTro.Core
 				SchoolClassTeacher = user.profile.school_class_teacher;
 				SchoolAddress = user.profile.school_address;
 				SchoolPhone = user.profile.school_phone;
-				SchoolYear = user.profile.school_year;
 				SchoolEmail = user.profile.school_email;
 
 				MedicalDoctorName = user.profile.medical_info_doctor_name;
@@ -497,7 +496,7 @@ namespace MimeTro.Core
 				bool isCurrentSelectedUser = SelectedUser.UserID == AppContext.Current.User.UserID;
 				if (isCurrentSelectedUser || SelectedUser.IsPet)
 				{
-					Page rootPage = (Page)App.Instance.Navigation;
+					Page rootPage = App.Instance.Navigation;
 					if (await rootPage.DisplayAlert(string.Empty, "Are you sure you want to delete this account?", "OK", "Cancel"))
 					{
 						await accountManager.Delete(SelectedUser.UserID);

@@ -13,7 +13,7 @@ namespace MimeTro.Core
 			var headerLayout = HeaderLayout("Add a wish", Color.White, "Close");
 			headerLayout.SetBinding(BackgroundColorProperty, "ItemColour");
 			var next = new MimeTroExtendedButton{
-				Image = (FileImageSource)"save.png",
+				Image = "save.png",
 				WidthRequest = 60,
 				HeightRequest = 60,
 				BackgroundColor = Color.Transparent
@@ -72,7 +72,7 @@ namespace MimeTro.Core
 		{
 			base.OnAppearing();
 
-			Core.App.Instance.Platform.SetStatusBarHidden(true);
+			App.Instance.Platform.SetStatusBarHidden(true);
 		}
 
 	}

@@ -102,7 +102,7 @@ namespace MimeTro.Core
 
 			var limit = Screen.IsPlusSize ? 6 : 5;
 
-			foreach (UserModel user in Enumerable.Take (list, limit)) {
+			foreach (UserModel user in list.Take (limit)) {
 
 				var image = new ExtendedCircleImage {
 					Aspect = Aspect.AspectFill,

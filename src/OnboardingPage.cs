@@ -90,7 +90,7 @@ namespace MimeTro.Core
 		protected Button RoundedButton<TViewModel>(string text, double width = 130) 
 			where TViewModel : class
 		{
-			var button = (Button)BaseView<OnboardingViewModel>.RoundedButton (text, width);
+			var button = RoundedButton (text, width);
 
 			button.Clicked += async (sender, e) => {
 				NavigationPage page = new NavigationPage(ViewFactory.CreatePage (typeof(TViewModel)) as Page );

@@ -95,7 +95,7 @@ namespace MimeTro.Core
 
             var label = new Label
                 {
-                    FontFamily = MimeTro.Core.FontFamily.Condensed,
+                    FontFamily = FontFamily.Condensed,
                     FontSize = FontSize.MediumLarge,
                     Text = placeholder,
                     TextColor = Colours.DarkText

@@ -30,7 +30,7 @@ namespace MimeTro.Core
             });					
 
             ShowHint = AppContext.Current.ShowOnboardingHint(AppContextHints.ProfileFirstTimeBelowEditIcon);
-            HintText = ModelExtensions.Text(AppContextHints.ProfileFirstTimeBelowEditIcon);
+            HintText = AppContextHints.ProfileFirstTimeBelowEditIcon.Text();
 
             // Only way to get back is to "Cancel" or "Save" - so we can reload the user at that point.
             NavigateToEditSelectedProfile = StraightJacket.PrimaryUIAction(async () =>
@@ -330,7 +330,6 @@ namespace MimeTro.Core
                 SchoolClassTeacher = profile.school_class_teacher;
                 SchoolAddress = profile.school_address;
                 SchoolPhone = profile.school_phone;
-                SchoolYear = profile.school_year;
                 SchoolEmail = profile.school_email;
 
                 MedicalDoctorName = profile.medical_info_doctor_name;

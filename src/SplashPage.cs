@@ -86,7 +86,7 @@ namespace MimeTro.Core
 
         private Button RoundedButton<TViewModel>(string text, double width = 130) where TViewModel : class
         {
-            var button = (Button)RoundedButton(text, width);
+            var button = RoundedButton(text, width);
 
             button.Clicked += async (sender, e) =>
                                     {

@@ -101,7 +101,7 @@ namespace MimeTro.Core
    				Constraint.RelativeToParent(p => p.Width * 0.6f),
    				Constraint.RelativeToView (categoryImage, (p, v) => v.Height )
    			);
-   			LayoutExtensions.UpdateConstraints (layout, labels);
+   			layout.UpdateConstraints (labels);
 
    			layout.Children.Add (editFav,
    				Constraint.RelativeToParent (p => p.Width - editFav.Width - 10),
@@ -109,7 +109,7 @@ namespace MimeTro.Core
    				Constraint.RelativeToParent (p => p.Width * 0.1f),
    				Constraint.RelativeToParent (p => p.Width * 0.1f)
    			);
-			LayoutExtensions.UpdateConstraints (layout, editFav);
+			layout.UpdateConstraints (editFav);
 
 
    			layout.Children.Add (gallery, 
@@ -144,7 +144,7 @@ namespace MimeTro.Core
 				null,
 				null
 			);
-			LayoutExtensions.UpdateConstraints (layout, scrollerActivity);
+			layout.UpdateConstraints (scrollerActivity);
 
    			View = layout;
 
@@ -175,8 +175,8 @@ namespace MimeTro.Core
    			var editPage = ViewFactory.CreatePage<EditFavouriteThingViewModel, EditFavouriteThingPage>(
    				(vm, pg) => 
    				{
-   					((EditFavouriteThingPage)pg).Configure(item, ThingItemModel.Categories);
-   					((EditFavouriteThingViewModel)vm).Configure(item, ThingItemModel.Categories);
+   					pg.Configure(item, ThingItemModel.Categories);
+   					vm.Configure(item, ThingItemModel.Categories);
    				}) as Page;
 
    			await App.Instance.MainPage.Navigation.PushModalAsync(editPage);

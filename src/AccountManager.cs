@@ -95,13 +95,13 @@ namespace MimeTro.Core
                             Users[childID].status = child.status;
                             if (child.favorites != null)
                             {
-                                Users[childID].favorites = new List<FavouriteThing>(child.favorites).ToArray();
+                                Users[childID].favorites = child.favorites.ToArray();
                                 foreach (var favImage in child.favorites.Where(x => x.pictures != null).SelectMany(x => x.pictures))
                                     favouriteThingImages.Add(favImage.id, favImage);
                             }
 
                             if (child.wishes != null)
-                                Users[childID].wishes = new List<Wish>(child.wishes).ToArray();
+                                Users[childID].wishes = child.wishes.ToArray();
                         }
                     }
 
@@ -401,10 +401,10 @@ namespace MimeTro.Core
             if (Users.TryGetValue(data.id, out user))
             {
                 if (user.wishes != null && data.wishes == null)
-                    data.wishes = new List<Wish>(user.wishes.ToList()).ToArray();
+                    data.wishes = user.wishes.ToArray();
 
                 if (user.favorites != null && data.favorites == null)
-                    data.favorites = new List<FavouriteThing>(user.favorites.ToList()).ToArray();
+                    data.favorites = user.favorites.ToArray();
 
                 if (!String.IsNullOrEmpty(user.status) && data.status == null)
                     data.status = user.status;

@@ -417,8 +417,7 @@ namespace MimeTro.Core
         #region Banners & Hints
         public bool ShowOnboardingHint(AppContextHints hint)
         {
-            var presented = !PresentedHints.HasFlag(hint);
-            return presented;
+            return !PresentedHints.HasFlag(hint);
         }
 
         public async Task PresentedOnboardingHint(AppContextHints hint)
@@ -429,8 +428,7 @@ namespace MimeTro.Core
 
         public bool ShowBanner(AppContextBanners banner)
         {
-            var presented = !PresentedBanners.HasFlag(banner);
-            return presented && Current.Settings.Banners.Any();
+            return !PresentedBanners.HasFlag(banner) && Current.Settings.Banners.Any();
         }
 
         public async Task PresentedBanner(AppContextBanners banner)

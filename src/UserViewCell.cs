@@ -41,8 +41,6 @@ namespace MimeTro.Core
    			mainStack.Children.Add (LayoutExtensions.Spacer (10));
    			mainStack.Children.Add (statusLabel);
 
-   			var vstack = mainStack;
-
    			this.avatarImage = new ExtendedCircleImage () {
    				Aspect = Aspect.AspectFill,
    				BorderColor = Color.White,
@@ -68,12 +66,12 @@ namespace MimeTro.Core
    				Constraint.RelativeToParent (p => p.Height * 0.75)
    			);
    			layout.Children.Add (
-   				vstack,
+   				mainStack,
    				Constraint.RelativeToView (avatarImage, (p, v) => v.X + v.Width),
-   				Constraint.RelativeToParent(p => (p.Height - vstack.Height) * 0.5),
+   				Constraint.RelativeToParent(p => (p.Height - mainStack.Height) * 0.5),
    				Constraint.RelativeToParent (p => p.Width - avatarImage.Width)
    			);
-   			LayoutExtensions.UpdateConstraints (layout, vstack);
+   			layout.UpdateConstraints (mainStack);
 
 			layout.Children.Add (
 				LayoutExtensions.GreyLine(),

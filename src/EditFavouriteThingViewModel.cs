@@ -85,7 +85,7 @@ namespace MimeTro.Core
             if (model.Images.Any ())
             {
                 var count = model.Images.Count;
-                var imageData = count > 3 ? model.Images.Skip (count - 3).Take(3).ToList() : model.Images.ToList ();
+                var imageData = count > ThingItemModel.MaxThingImages ? model.Images.Skip (count - ThingItemModel.MaxThingImages).Take(ThingItemModel.MaxThingImages).ToList() : model.Images.ToList ();
                 foreach (var img in imageData)
                 {
                     ThingImages.Add (img.Key, img.Value);

@@ -607,7 +607,7 @@ namespace MimeTro.Core
                     Category = thing.category,
                     Description = thing.text,
                     ShowEditFav = canEditFavourite,
-                    LayoutHeightRequest = 80
+                    LayoutHeightRequest = ThingItemModel.DefaultLayoutHeightRequest
                 };
 
             model.Images = new Dictionary<int, string>();
@@ -617,7 +617,7 @@ namespace MimeTro.Core
             if (thing.pictures != null && thing.pictures.Any())
             {
                 var total = thing.pictures.Length;
-                var list = (total > 3) ? thing.pictures.Skip(total - 3).Take(3).ToList() : thing.pictures.ToList();
+                var list = (total > ThingItemModel.MaxThingImages) ? thing.pictures.Skip(total - ThingItemModel.MaxThingImages).Take(ThingItemModel.MaxThingImages).ToList() : thing.pictures.ToList();
                 foreach (var pic in list)
                 {
                     var uri = !Screen.IsPlusSize ?  pic.picture.GetImageUri(300) : pic.picture?.FirstOrDefault().ImageUri();
@@ -637,7 +637,7 @@ namespace MimeTro.Core
                 {
                     model.ImageWidthRequest = Screen.Width;
                     model.ImageHeightRequest = Screen.Width;
-                    model.LayoutHeightRequest = 80 + model.ImageHeightRequest;
+                    model.LayoutHeightRequest = ThingItemModel.DefaultLayoutHeightRequest + model.ImageHeightRequest;
                 }
             }
 

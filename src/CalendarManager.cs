@@ -199,8 +199,8 @@ namespace MimeTro.Core
 						}
 
 						// After deleting a single week arrangement, remove the week id as well
-						var recordsWithSameWeek = Housing.None (x => x.WeekID == data.WeekID);
-						if (recordsWithSameWeek) {
+						var noRecordsWithSameWeek = Housing.None (x => x.WeekID == data.WeekID);
+						if (noRecordsWithSameWeek) {
 							await housingService.DeleteWeek (data.Child.id, data.WeekID.Value);
 						}
 					} else if (data.StatusWeekDay == HousingStatus.Update) {
@@ -393,9 +393,9 @@ namespace MimeTro.Core
 
 		private async Task SaveHousingChanges (HousingArrangement data)
 		{
-			var recurring = Housing.FindIndex (x => x.RecurringID == data.RecurringID);
-			if (recurring >= 0) {
-				Housing [recurring] = data;
+			var index = Housing.FindIndex (x => x.RecurringID == data.RecurringID);
+			if (index >= 0) {
+				Housing [index] = data;
 			} else {
 				Housing.Add (data);
 			}
@@ -464,9 +464,9 @@ namespace MimeTro.Core
 
 		private static string GenerateHousingKey (int adultID, int childID, DateTime? startWeek, int day)
 		{
-			var guid = string.Format ("{0}-{1}", adultID, childID);
+			var pair = string.Format ("{0}-{1}", adultID, childID);
 			var startWeekVal = startWeek.HasValue ? startWeek.Value : DateTime.MinValue;
-			return string.Format ("{0}_{1}_{2}", guid, startWeekVal.ToString ("yyyyMMdd"), day);
+			return string.Format ("{0}_{1}_{2}", pair, startWeekVal.ToString ("yyyyMMdd"), day);
 		}
 
 		#endregion

@@ -369,15 +369,15 @@ namespace MimeTro.Core
             base.OnDisappearing();
         }
         
-		async void ScrollView_Scrolled(ScrollView arg1, Rectangle arg2)
+		async void ScrollView_Scrolled(ScrollView scrollView, Rectangle bounds)
 		{
 			if (isScrolling)
 				return;
 
-				var y = arg1.ScrollY;
-                var direction = arg1.ScrollY > lastScrollY ? "down" : "up";
+				var y = scrollView.ScrollY;
+                var direction = scrollView.ScrollY > lastScrollY ? "down" : "up";
 				
-                var diff = arg1.ScrollY - lastScrollY;
+                var diff = scrollView.ScrollY - lastScrollY;
                 if (Math.Abs(diff) >= 5 && Math.Abs(diff) < 15)
 				{
 					if (direction == "down" && y > calendarEvents.Height/2 && y < calendarEvents.Height)
@@ -393,7 +393,7 @@ namespace MimeTro.Core
 						isScrolling = false;
 					}
 				}
-            lastScrollY = arg1.ScrollY;
+            lastScrollY = scrollView.ScrollY;
 		}
 
 		void ConfigureButtons()

@@ -403,8 +403,8 @@ namespace MimeTro.Core
                 foreach (var standardDay in standardDays.SelectMany(x => x.ExpandStandardDates(year, month)).ToList())
                 {
                     var startWeek = standardDay.AddDays(-Convert.ToInt32(standardDay.DayOfWeek));
-                    var matchingWeek = housingOnly.None(x => x.IsStandardDay == false && x.StartWeek.Date == startWeek);
-                    if (matchingWeek)
+                    var noMatchingWeek = housingOnly.None(x => x.IsStandardDay == false && x.StartWeek.Date == startWeek);
+                    if (noMatchingWeek)
                     {
                         results.Add(standardDay);
                     }
@@ -605,7 +605,7 @@ namespace MimeTro.Core
             }
 
 
-            var layoutHeightRequest = 90.0;
+            var layoutHeightRequest = DiaryEventItemModel.DefaultLayoutHeightRequest;
 
             if (!string.IsNullOrWhiteSpace(model.description))
             {

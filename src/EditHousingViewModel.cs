@@ -442,8 +442,8 @@ namespace MimeTro.Core
 				foreach (var standardDay in standardDays)
 				{
 					var standardDT = startWeek.AddDays(Convert.ToInt32(standardDay.Day)).Date;
-					var exist = !Housing.Any(x => x.IsStandardDay == false && x.HousingDate == standardDT);
-					if (exist) {
+					var missing = !Housing.Any(x => x.IsStandardDay == false && x.HousingDate == standardDT);
+					if (missing) {
 						// Create an instance because it is not Unique for the STandardDay
 						var standardItem = new HousingArrangement
 						{
@@ -497,11 +497,11 @@ namespace MimeTro.Core
 						// Dispose all
 						foreach (var dt in dates)
 						{
-							var outcomingItem = Housing.SingleOrDefault(x => x.Child.id == child.id && x.HousingDate.Date == dt);
-							if (outcomingItem != null)
+							var existingItem = Housing.SingleOrDefault(x => x.Child.id == child.id && x.HousingDate.Date == dt);
+							if (existingItem != null)
 							{
-								Housing.Add(outcomingItem.CloneWeekDay(HousingStatus.Remove));
-								Housing.Remove(outcomingItem);
+								Housing.Add(existingItem.CloneWeekDay(HousingStatus.Remove));
+								Housing.Remove(existingItem);
 							}
 						}
 					}
@@ -513,11 +513,11 @@ namespace MimeTro.Core
 						// Dispose all
 						foreach (var dt in dates)
 						{
-							var outcomingItem = Housing.SingleOrDefault(x => x.Child.id == child.id && x.HousingDate.Date == dt);
-							if (outcomingItem != null)
+							var existingItem = Housing.SingleOrDefault(x => x.Child.id == child.id && x.HousingDate.Date == dt);
+							if (existingItem != null)
 							{
-								Housing.Add(outcomingItem.CloneWeekDay(HousingStatus.None));
-								Housing.Remove(outcomingItem);
+								Housing.Add(existingItem.CloneWeekDay(HousingStatus.None));
+								Housing.Remove(existingItem);
 							}
 						}
 						list.AddRange(dates);

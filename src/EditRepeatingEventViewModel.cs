@@ -99,7 +99,7 @@ namespace MimeTro.Core
                 StartDate = selectedDate;
             }
 
-            // Build dictioinary of housing assignments, including recurring
+            // Build dictionary of housing assignments, including recurring
 
             housingDictionary.Clear();
 
@@ -137,23 +137,23 @@ namespace MimeTro.Core
 
             logger.Debug("#Configure ----- ----- ");
 
-            foreach (var arrangment in calendarManager.Housing.Where(x => !x.IsRecurring))
+            foreach (var arrangement in calendarManager.Housing.Where(x => !x.IsRecurring))
             {
-                DateTime key = arrangment.HousingDate.Date;
+                DateTime key = arrangement.HousingDate.Date;
 
-                logger.Debug("#Configure key:{0} child:{1}", key, arrangment.Child.id);
+                logger.Debug("#Configure key:{0} child:{1}", key, arrangement.Child.id);
 
                 if (housingDictionary.ContainsKey(key))
                 {
                     logger.Debug("#Configure key:{0} ##### \t\t {1} {2}", 
-                                 key, arrangment.WeekID.Value, arrangment.StartWeek.Date);
+                                 key, arrangement.WeekID.Value, arrangement.StartWeek.Date);
 
-                    housingDictionary[key].Add(arrangment);
+                    housingDictionary[key].Add(arrangement);
                 }
                 else
                 {
                     housingDictionary.Add(key, 
-                                          new List<HousingArrangement>() {arrangment});
+                                          new List<HousingArrangement>() {arrangement});
                 }
             }
 

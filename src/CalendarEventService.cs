@@ -54,7 +54,7 @@ namespace MimeTro.Core
 
 				int[] participates = model.participates != null ? (from row in model.participates select row.id).ToArray () : null;
 
-				var fc = new {
+				var body = new {
 					title = model.title,
 					description = model.description,
 					start_date = model.start_date,
@@ -66,7 +66,7 @@ namespace MimeTro.Core
 					participates = participates
 				};
 
-				return await (await Api.UrlWithToken("events/{0}/update", model.id).PostJsonAsync(fc)).DeserializeJson<CalendarEvent>();
+				return await (await Api.UrlWithToken("events/{0}/update", model.id).PostJsonAsync(body)).DeserializeJson<CalendarEvent>();
 			}
 			catch (FlurlHttpException ex)
 			{
@@ -102,7 +102,7 @@ namespace MimeTro.Core
 			{
 				int[] participates = model.participates != null ? (from row in model.participates select row.id).ToArray () : null;
 
-				var fc = new {
+				var body = new {
 					title = model.title,
 					description = model.description,
 					start_date = model.start_date,
@@ -114,7 +114,7 @@ namespace MimeTro.Core
 					participates = participates
 				};
 
-				return await (await Api.UrlWithToken("events/add").PostJsonAsync(fc)).DeserializeJson<CalendarEvent>();
+				return await (await Api.UrlWithToken("events/add").PostJsonAsync(body)).DeserializeJson<CalendarEvent>();
 			}
 			catch (FlurlHttpException ex)
 			{

@@ -433,7 +433,7 @@ namespace MimeTro.Core
 				}
 			}
 
-			return list.ToList ();
+			return list;
 		}
 
 		private static HousingArrangement ConvertToHousingArrangement (ArrangementDay arrangementDay, User child)

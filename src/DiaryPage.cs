@@ -210,7 +210,7 @@ namespace MimeTro.Core
 					Constraint.RelativeToParent(p => p.Width));
 			}
 
-            bannerLayout = BaseView<DiaryViewModel>.BannerLayout("BannerText", "ShowBanner", 100);
+            bannerLayout = BannerLayout("BannerText", "ShowBanner", 100);
 			eventsLayout.Children.Add(bannerLayout,
                 Constraint.RelativeToParent(p => 0),
                 Constraint.RelativeToView(calendarEvents, (p, v) => v.Y + v.Height),
@@ -255,7 +255,7 @@ namespace MimeTro.Core
                 Constraint.RelativeToParent(p => 0),
                 Constraint.RelativeToParent(p => p.Width * 0.5),
                 Constraint.RelativeToParent(p => 120));
-            LayoutExtensions.UpdateConstraints(contentLayout, hintAddIconLayout);
+            contentLayout.UpdateConstraints(hintAddIconLayout);
 
             hintEditIconLayout = OnboardingHintLayout("EditIconHintText", "ShowEditIconHint", false);
             contentLayout.Children.Add(hintEditIconLayout,
@@ -263,7 +263,7 @@ namespace MimeTro.Core
                 Constraint.RelativeToParent(p => 0),
                 Constraint.RelativeToParent(p => p.Width * 0.6f),
                 Constraint.RelativeToParent(p => 100));
-            LayoutExtensions.UpdateConstraints(contentLayout, hintEditIconLayout);
+            contentLayout.UpdateConstraints(hintEditIconLayout);
 
             hintTabsLayout = OnboardingHintLayout("TabsHintText", "ShowTabsHint", true);
 			contentLayout.Children.Add(hintTabsLayout,

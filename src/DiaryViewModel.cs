@@ -645,12 +645,11 @@ namespace MimeTro.Core
                 item.CategoryName = model.category.name;
 
                 var resolutionWidth = 256;
-                var image = model.category.icon.GetImageUri(resolutionWidth);
-                item.CategoryImage = image;
+                item.CategoryImage = model.category.icon.GetImageUri(resolutionWidth);
             }
 
             DateTime startDate, endDate;
-            if (ModelExtensions.TryParse(model.start_date, out startDate) && ModelExtensions.TryParse(model.end_date, out endDate))
+            if (model.start_date.TryParse(out startDate) && model.end_date.TryParse(out endDate))
             {
                 item.StartDate = startDate;
                 item.EndDate = endDate;

@@ -207,7 +207,7 @@ namespace MimeTro.Core
 		{
 			try
 			{
-				Logger.Debug("EditDiaryEventPage", "ToggleRepeater {0}", new object[] {repeatPicker.Text});
+				Logger.Debug("EditDiaryEventPage", "ToggleRepeater {0}", repeatPicker.Text);
 
 				TableSection repeater = tableView.Root[3];
 
@@ -231,7 +231,7 @@ namespace MimeTro.Core
 			} 
 			catch (System.Exception ex)
 			{
-				Logger.Error("EditDiaryEventPage", "{0} {1}", new object[] {ex.Message, ex.StackTrace});
+				Logger.Error("EditDiaryEventPage", "{0} {1}", ex.Message, ex.StackTrace);
 			}
 		}
 	}

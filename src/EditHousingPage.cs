@@ -94,7 +94,7 @@ namespace MimeTro.Core
 				yConstraint: Constraint.RelativeToView(calendarView, (p, v) => { return v.Y + v.Height + 10; })
 			);
 
-			LayoutExtensions.UpdateConstraints (container, summaryLabel);
+			container.UpdateConstraints (summaryLabel);
 
 			Label childNameLabel = new Label{
 				Text = "Any Child",
@@ -111,7 +111,7 @@ namespace MimeTro.Core
 				yConstraint: Constraint.RelativeToView(summaryLabel, (p, v) => { return v.Y + v.Height + 10; })
 			);
 
-			LayoutExtensions.UpdateConstraints (container, childNameLabel);
+			container.UpdateConstraints (childNameLabel);
 			
 			profileStackChildren = new StackLayout {
 				Orientation = StackOrientation.Horizontal
@@ -123,19 +123,19 @@ namespace MimeTro.Core
 				yConstraint: Constraint.RelativeToView(childNameLabel, (p, v) => { return v.Y + v.Height; })
 			);
 
-			LayoutExtensions.UpdateConstraints (container, profileStackChildren);
+			container.UpdateConstraints (profileStackChildren);
 
-			btnAddRepeatingEvent = BaseView<EditHousingViewModel>.RoundedButton("Add Repeating Event", 220, "AddRepeatingEvent");
+			btnAddRepeatingEvent = RoundedButton("Add Repeating Event", 220, "AddRepeatingEvent");
 
 			container.Children.Add(btnAddRepeatingEvent,
 				xConstraint: Constraint.RelativeToParent((p) => { return (p.Width - btnAddRepeatingEvent.Width) * 0.5; }), 
 				yConstraint: Constraint.RelativeToView(profileStackChildren, (p, v) => { return v.Y + v.Height + 10; })
 			);
 
-			LayoutExtensions.UpdateConstraints (container, btnAddRepeatingEvent);
+			container.UpdateConstraints (btnAddRepeatingEvent);
 
 			// Hint shown over the children icons
-			hintChildIconLayout = BaseView<EditHousingViewModel>.OnboardingHintLayout("ChildIconHintText", "ShowChildIconHint", true);
+			hintChildIconLayout = OnboardingHintLayout("ChildIconHintText", "ShowChildIconHint", true);
 
 			container.Children.Add(hintChildIconLayout,
 				xConstraint: Constraint.RelativeToParent((p) => { return p.Width * 0.1f;}),
@@ -162,14 +162,14 @@ namespace MimeTro.Core
 				})
 			);
 
-			hintTickIconLayout = BaseView<EditHousingViewModel>.OnboardingHintLayout("TickIconHintText", "ShowTickIconHint", false);
+			hintTickIconLayout = OnboardingHintLayout("TickIconHintText", "ShowTickIconHint", false);
 			calendarContainer.Children.Add(hintTickIconLayout, 
 				xConstraint: Constraint.RelativeToParent((p) => { return p.Width - hintTickIconLayout.Width - 10; }),
 				yConstraint: Constraint.RelativeToParent((p) => { return 0; }),
 				widthConstraint: Constraint.RelativeToParent((p) => { return p.Width * 0.5f; }),
 				heightConstraint: Constraint.RelativeToParent((p) => { return 120; })
 			);
-			LayoutExtensions.UpdateConstraints (calendarContainer, hintTickIconLayout);
+			calendarContainer.UpdateConstraints (hintTickIconLayout);
 
 			Content = calendarContainer;
 

@@ -267,8 +267,7 @@ namespace MimeTro.Core
 		{
 			if (housingDictionary.ContainsKey(dt))
 			{
-				var has = housingDictionary[dt].Any(x => x.IsRecurring && x.Adult.id == _selectedAdultID && x.Child.id == _selectedChildID);
-				if (has)
+				if (housingDictionary[dt].Any(x => x.IsRecurring && x.Adult.id == _selectedAdultID && x.Child.id == _selectedChildID))
 				{
 					return true;
 				}
@@ -482,7 +481,7 @@ namespace MimeTro.Core
 				var list = SelectedHousingDates.ToList();
 
 				// Set the entered day to Standard and Match all instances for this year and month.
-				var dates = ModelExtensions.ExpandStandardDates(day, _selectedMonth.Year, _selectedMonth.Month);
+				var dates = day.ExpandStandardDates(_selectedMonth.Year, _selectedMonth.Month);
 
 				// Check if this is a remove (canceled)
 				// Then dispose the given standard day

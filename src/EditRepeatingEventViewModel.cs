@@ -175,8 +175,7 @@ namespace MimeTro.Core
                 {
                     if (recurring == HousingRecurringType.Never)
                     {
-                        var page = App.Instance.Navigation;
-                        await page.DisplayAlert("", "Select a different repeat value.", "OK");
+                        await App.Instance.Navigation.DisplayAlert("", "Select a different repeat value.", "OK");
 
                         IsBusy = false;
                         return;
@@ -216,8 +215,7 @@ namespace MimeTro.Core
                         if (dup != null && ((IsNew == true) || ( dup.IsRecurring && dup.RecurringID != Model.RecurringID)))
                         {
                             var message = GetMessageForHousingArrangement(dup, assignmentDate);
-                            var page = App.Instance.Navigation;
-                            await page.DisplayAlert("", message, "OK");
+                            await App.Instance.Navigation.DisplayAlert("", message, "OK");
                             IsBusy = false;
                             return;
                         }
@@ -372,14 +370,11 @@ namespace MimeTro.Core
                 afterDate = selectedDate.AddMonths(1);
             }
 
-            var count = afterDate;
-            var end = model.RecurringEndDate;
-
             //Check if we are not creating the same arrangement where
             //the recurring end date is before, or the same as the new
             //arrangement's date
 
-            if (count >= end)
+            if (afterDate >= model.RecurringEndDate)
             {
                 return new HousingArrangement[] { before };
             }

@@ -31,8 +31,8 @@ namespace MimeTro.Core
         {
             try
             {
-                var fc = new { start_at = model.start_at, end_at = model.end_at };
-                return await (await Api.UrlWithToken("housing/{0}/week/add", childid).PostJsonAsync(fc)).DeserializeJson<ArrangementWeek>();
+                var body = new { start_at = model.start_at, end_at = model.end_at };
+                return await (await Api.UrlWithToken("housing/{0}/week/add", childid).PostJsonAsync(body)).DeserializeJson<ArrangementWeek>();
             }
             catch (FlurlHttpException ex)
             {
@@ -45,8 +45,8 @@ namespace MimeTro.Core
         {
             try
             {
-                var fc = new { start_at = model.start_at, end_at = model.end_at };
-                return await (await Api.UrlWithToken("housing/{0}/week/{1}/update", childid, model.id).PostJsonAsync(fc)).DeserializeJson<ArrangementWeek>();
+                var body = new { start_at = model.start_at, end_at = model.end_at };
+                return await (await Api.UrlWithToken("housing/{0}/week/{1}/update", childid, model.id).PostJsonAsync(body)).DeserializeJson<ArrangementWeek>();
             }
             catch (FlurlHttpException ex)
             {
@@ -73,8 +73,8 @@ namespace MimeTro.Core
         {
             try
             {
-                var fc = new { day = model.day, parent = model.parent != null ? model.parent.id : 0 };
-                return await (await Api.UrlWithToken("housing/week/{0}/day/add", weekid).PostJsonAsync(fc)).DeserializeJson<ArrangementDay>();
+                var body = new { day = model.day, parent = model.parent != null ? model.parent.id : 0 };
+                return await (await Api.UrlWithToken("housing/week/{0}/day/add", weekid).PostJsonAsync(body)).DeserializeJson<ArrangementDay>();
             }
             catch (FlurlHttpException ex)
             {
@@ -87,8 +87,8 @@ namespace MimeTro.Core
         {
             try
             {
-                var fc = new { day = model.day, parent = model.parent != null ? model.parent.id : 0 };
-                return await (await Api.UrlWithToken("housing/week/{0}/day/{1}/update", weekid, model.id).PostJsonAsync(fc)).DeserializeJson<ArrangementDay>();
+                var body = new { day = model.day, parent = model.parent != null ? model.parent.id : 0 };
+                return await (await Api.UrlWithToken("housing/week/{0}/day/{1}/update", weekid, model.id).PostJsonAsync(body)).DeserializeJson<ArrangementDay>();
             }
             catch (FlurlHttpException ex)
             {
@@ -128,7 +128,7 @@ namespace MimeTro.Core
         {
             try
             {
-                var fc = new
+                var body = new
                 {
                     parent = model.parent != null ? model.parent.id : 0,
                     child = model.child != null ? model.child.id : childid,
@@ -137,7 +137,7 @@ namespace MimeTro.Core
                     recurring_type = model.recurring_type,
                     recurring_end_date = model.recurring_end_date
                 };
-                return await (await Api.UrlWithToken("housing/{0}/recurring/add", childid).PostJsonAsync(fc)).DeserializeJson<HousingRecurring>();
+                return await (await Api.UrlWithToken("housing/{0}/recurring/add", childid).PostJsonAsync(body)).DeserializeJson<HousingRecurring>();
             }
             catch (FlurlHttpException ex)
             {
@@ -151,14 +151,14 @@ namespace MimeTro.Core
             try
             {
                 // the stored parent and child stay as they are
-                var fc = new
+                var body = new
                 {
                     start_date = model.start_date,
                     end_date = model.end_date,
                     recurring_type = model.recurring_type,
                     recurring_end_date = model.recurring_end_date
                 };
-                return await (await Api.UrlWithToken("housing/{0}/recurring/{1}/update", childid, model.id).PostJsonAsync(fc)).DeserializeJson<HousingRecurring>();
+                return await (await Api.UrlWithToken("housing/{0}/recurring/{1}/update", childid, model.id).PostJsonAsync(body)).DeserializeJson<HousingRecurring>();
             }
             catch (FlurlHttpException ex)
             {

@@ -113,7 +113,7 @@ namespace MimeTro.Core
 					return;
 				}
 
-				logger.Debug("AddTopicAsync Valdiate fields...");
+				logger.Debug("AddTopicAsync Validate fields...");
 
 				if (string.IsNullOrWhiteSpace(Subject) || (TopicID == 0 && string.IsNullOrWhiteSpace(Message)))
 				{

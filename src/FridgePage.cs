@@ -98,14 +98,14 @@ namespace MimeTro.Core
             this.Content = this.rootLayout;
 
             // add button
-            var buttonSettings = new ToolbarItem
+            var addButton = new ToolbarItem
                                  {
                                      Icon = "add"
                                  };
 
-            buttonSettings.SetBinding<FridgeViewModel>(MenuItem.CommandProperty, vm => vm.AddNewItemCommand);
+            addButton.SetBinding<FridgeViewModel>(MenuItem.CommandProperty, vm => vm.AddNewItemCommand);
 
-            this.ToolbarItems.Add(buttonSettings);
+            this.ToolbarItems.Add(addButton);
         }
 
         protected override async void OnAppearing()
@@ -483,7 +483,7 @@ namespace MimeTro.Core
 
             parentLayout.Children.Add(vlayout, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
 
-            parentLayout.SetBinding(VisualElement.IsVisibleProperty, $"{nameof(this.ViewModel.AddPictureViewModel)}", BindingMode.OneWay, new NonNullToBooleanConverter(false));
+            parentLayout.SetBinding(VisualElement.IsVisibleProperty, nameof(this.ViewModel.AddPictureViewModel), BindingMode.OneWay, new NonNullToBooleanConverter(false));
 
             return parentLayout;
         }
@@ -566,7 +566,7 @@ namespace MimeTro.Core
                 Constraint.RelativeToParent(p => p.Width * 0.75), 
                 Constraint.RelativeToParent(p => (p.Width * 0.75) / 1.3012820512820513));
 
-            parentLayout.SetBinding(VisualElement.IsVisibleProperty, $"{nameof(this.ViewModel.AddNoteViewModel)}", BindingMode.OneWay, new NonNullToBooleanConverter(false));
+            parentLayout.SetBinding(VisualElement.IsVisibleProperty, nameof(this.ViewModel.AddNoteViewModel), BindingMode.OneWay, new NonNullToBooleanConverter(false));
 
             return parentLayout;
         }
@@ -689,7 +689,7 @@ namespace MimeTro.Core
 
             parentLayout.Children.Add(scrollview, new Rectangle(0, 0.85, 1, 0.85f), AbsoluteLayoutFlags.All);
 
-            parentLayout.SetBinding(VisualElement.IsVisibleProperty, $"{nameof(this.ViewModel.AddMagnetViewModel)}", BindingMode.OneWay, new NonNullToBooleanConverter(false));
+            parentLayout.SetBinding(VisualElement.IsVisibleProperty, nameof(this.ViewModel.AddMagnetViewModel), BindingMode.OneWay, new NonNullToBooleanConverter(false));
 
             grid.SetBinding(BindableGrid.SelectedItemCommandProperty, nameof(this.ViewModel.MagnetSelectedCommand));
 
@@ -734,7 +734,7 @@ namespace MimeTro.Core
                                      RowSpacing = 15
                                  };
 
-            var imageAdd = new Image()
+            var imageNote = new Image()
                            {
                                Source = "add_note",
                                Aspect = Aspect.AspectFit,
@@ -752,7 +752,7 @@ namespace MimeTro.Core
                                   Aspect = Aspect.AspectFit
                               };
 
-            grid.Children.Add(imageAdd, 0, 0);
+            grid.Children.Add(imageNote, 0, 0);
 
             grid.Children.Add(imagePicture, 1, 0);
 
@@ -798,7 +798,7 @@ namespace MimeTro.Core
 
             addPictureTapGesture.SetBinding(TapGestureRecognizer.CommandProperty, nameof(this.ViewModel.AddPictureItemCommand));
 
-            imageAdd.GestureRecognizers.Add(addNoteTapGesture);
+            imageNote.GestureRecognizers.Add(addNoteTapGesture);
 
             imageMagnet.GestureRecognizers.Add(addMagnetTapGesture);
 

@@ -71,8 +71,8 @@ namespace MimeTro.Core
         {
             try
             {
-                var fc = new { subject = subject, message = message, participates = participates };
-                return await (await Api.UrlWithToken("topics/add").PostJsonAsync(fc)).DeserializeJson<Topic>();
+                var body = new { subject = subject, message = message, participates = participates };
+                return await (await Api.UrlWithToken("topics/add").PostJsonAsync(body)).DeserializeJson<Topic>();
             }
             catch (FlurlHttpException ex)
             {
@@ -85,8 +85,8 @@ namespace MimeTro.Core
         {
             try
             {
-                var fc = new { subject = subject, participates = participates };
-                var response = await Api.UrlWithToken("topics/{0}/update", id).PostJsonAsync(fc);
+                var body = new { subject = subject, participates = participates };
+                var response = await Api.UrlWithToken("topics/{0}/update", id).PostJsonAsync(body);
                 return response.IsSuccessStatusCode;
             }
             catch (FlurlHttpException ex)

@@ -14,7 +14,7 @@ namespace MimeTro.Core
 			Title = title;
 			BackgroundColor = Color.White;
 
-			var TitleLabel = new Label
+			var titleLabel = new Label
 			{
 				Text = title,
 				WidthRequest = Screen.Width * 0.8,
@@ -25,7 +25,7 @@ namespace MimeTro.Core
 				LineBreakMode = LineBreakMode.WordWrap
 			};
 
-			var DescriptionLabel = new Label
+			var descriptionLabel = new Label
 			{
 				Text = description,
 				WidthRequest = Screen.Width * 0.7,
@@ -35,7 +35,7 @@ namespace MimeTro.Core
 				LineBreakMode = LineBreakMode.WordWrap
 			};
 
-			var StackLayout = new StackLayout
+			var stackLayout = new StackLayout
 			{
 				Padding = new Thickness(45, 50),
 				Orientation = StackOrientation.Vertical,
@@ -43,11 +43,11 @@ namespace MimeTro.Core
 			   
 				Children =
 				{
-					TitleLabel, LayoutExtensions.Spacer(20), DescriptionLabel,
+					titleLabel, LayoutExtensions.Spacer(20), descriptionLabel,
                   
 				}
 			};
-			var ScrollView = new ScrollView { Content = StackLayout };
+			var scrollView = new ScrollView { Content = stackLayout };
 
 			var overlay = new Image
 			{
@@ -74,7 +74,7 @@ namespace MimeTro.Core
 					},
 
 	                {
-						ScrollView,
+						scrollView,
 						p => 0,
 						p => 0,
 						p => p.Width,

@@ -6,7 +6,7 @@ namespace MimeTro.Core
 	{
 		public ResourceTipViewCell()
 		{
-			var RelativeLayout = new RelativeLayout 
+			var layout = new RelativeLayout 
 			{
 				HorizontalOptions = LayoutOptions.FillAndExpand,
 				VerticalOptions = LayoutOptions.Start,
@@ -14,9 +14,9 @@ namespace MimeTro.Core
 				InputTransparent = false
 			};
 
-			RelativeLayout.SetBinding(RelativeLayout.HeightRequestProperty, "LayoutHeightRequest");
+			layout.SetBinding(RelativeLayout.HeightRequestProperty, "LayoutHeightRequest");
 
-			RelativeLayout.Children.Add(new BoxView
+			layout.Children.Add(new BoxView
 				                            {
 				BackgroundColor = Color.White,
 				IsEnabled = false,
@@ -26,7 +26,7 @@ namespace MimeTro.Core
 				p => p.Width, 
 				p => p.Height - 1);
 
-			var GroupName = new Label 
+			var groupLabel = new Label 
 			{
 				Text = "Group",
 				WidthRequest = Screen.Width,
@@ -38,21 +38,21 @@ namespace MimeTro.Core
 				IsEnabled = false,
 				InputTransparent = true
 			};
-			GroupName.SetBinding(Label.TextProperty, "GroupName");
-			var GroupHeader = new StackLayout
+			groupLabel.SetBinding(Label.TextProperty, "GroupName");
+			var groupHeader = new StackLayout
 			{
 				BackgroundColor = Colours.ResourcesGroupName,
 				IsEnabled = false,
 				InputTransparent = true,
 				Padding = new Thickness(10),
-				Children = { GroupName }
+				Children = { groupLabel }
 			};
-			GroupHeader.SetBinding(VisualElement.IsVisibleProperty, "ShowGroupName");
+			groupHeader.SetBinding(VisualElement.IsVisibleProperty, "ShowGroupName");
 
 
-			RelativeLayout.Children.Add(GroupHeader, p=> 0 , p=> 0, p => p.Width);
+			layout.Children.Add(groupHeader, p=> 0 , p=> 0, p => p.Width);
 
-			var TitleLabel = new Label 
+			var titleLabel = new Label 
 			{
 				Text = "Title",
 				WidthRequest = Screen.Width * 0.8,
@@ -63,20 +63,20 @@ namespace MimeTro.Core
 				InputTransparent = true,
 				LineBreakMode = LineBreakMode.WordWrap
 			};
-			TitleLabel.SetBinding(Label.TextProperty, "Title");
+			titleLabel.SetBinding(Label.TextProperty, "Title");
 
 			StackLayout stack = new StackLayout 
 			{
 				Children = 
 				{
-					TitleLabel,
+					titleLabel,
 				},
 				IsEnabled = false,
 				InputTransparent = true,
 				VerticalOptions = LayoutOptions.CenterAndExpand,
 			};
-			RelativeLayout.Children.Add(stack, Constraint.RelativeToParent(p=> p.Width * 0.1), Constraint.RelativeToView(GroupHeader, (p, v) => (p.Height - stack.Height) * 0.5 + (v.IsVisible ? v.Height * 0.5 : 0)));
-			RelativeLayout.UpdateConstraints(stack);
+			layout.Children.Add(stack, Constraint.RelativeToParent(p=> p.Width * 0.1), Constraint.RelativeToView(groupHeader, (p, v) => (p.Height - stack.Height) * 0.5 + (v.IsVisible ? v.Height * 0.5 : 0)));
+			layout.UpdateConstraints(stack);
 
 			Image arrow = new Image
 			{
@@ -85,13 +85,13 @@ namespace MimeTro.Core
 				InputTransparent = true
 			};
 
-			RelativeLayout.Children.Add(arrow, Constraint.RelativeToParent(p=> p.Width - p.Width * 0.1), Constraint.RelativeToView(GroupHeader, (p, v) => (p.Height - arrow.Height)*0.5 + (v.IsVisible ? v.Height*0.5 : 0)));
-			RelativeLayout.UpdateConstraints(arrow);
+			layout.Children.Add(arrow, Constraint.RelativeToParent(p=> p.Width - p.Width * 0.1), Constraint.RelativeToView(groupHeader, (p, v) => (p.Height - arrow.Height)*0.5 + (v.IsVisible ? v.Height*0.5 : 0)));
+			layout.UpdateConstraints(arrow);
 
 			// add grey line to bottom
-			RelativeLayout.Children.Add(LayoutExtensions.GreyLine(), p => 0, p => p.Height, p => p.Width);
+			layout.Children.Add(LayoutExtensions.GreyLine(), p => 0, p => p.Height, p => p.Width);
 
-			View = RelativeLayout;
+			View = layout;
 		}
 	}
 }

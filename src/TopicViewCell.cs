@@ -20,12 +20,12 @@ namespace MimeTro.Core
                 Label.TextProperty,
                 new Binding("Subject")
             );
-            var messageCountLabel = new Label {
+            var changedLabel = new Label {
                 FontFamily = FontFamily.Thin,
                 FontSize = FontSize.SmallMedium,
                 TextColor = Colours.DarkText,
             };
-            messageCountLabel.SetBinding(Label.TextProperty, new Binding("Changed"));
+            changedLabel.SetBinding(Label.TextProperty, new Binding("Changed"));
             var statusColour = new BoxView {
                 BackgroundColor = Color.White
             };
@@ -46,7 +46,7 @@ namespace MimeTro.Core
                 Spacing = 0,
                 Children = {
                     subjectLabel,
-                    messageCountLabel,
+                    changedLabel,
                     this.profileStack
                 }
             };

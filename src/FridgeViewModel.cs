@@ -218,21 +218,21 @@ namespace MimeTro.Core
 
             if (fridgeManager.Magnets.Any())
             {
-                ((Collection<MagnetItem>)FridgeMagnets).Clear();
+                FridgeMagnets.Clear();
 
                 foreach (var magnet in fridgeManager.Magnets)
                 {
-                    ((Collection<MagnetItem>)FridgeMagnets).Add(magnet);
+                    FridgeMagnets.Add(magnet);
                 }
             }
 
             if (fridgeManager.Fridge.Any())
             {
-                ((Collection<FridgeItem>)FridgeItems).Clear();
+                FridgeItems.Clear();
 
                 foreach (var fridgeItem in fridgeManager.Fridge)
                 {
-                    ((Collection<FridgeItem>)FridgeItems).Add(fridgeItem);
+                    FridgeItems.Add(fridgeItem);
                 }
             }
         }
@@ -393,15 +393,15 @@ namespace MimeTro.Core
                     return;
                 }
 
-                var cameraSelected = selected == "Take photo" ? true : false;
+                var cameraSelected = selected == "Take photo";
 
                 await Task.Delay(1);
 
-                var memoryStream = await GetSelectedMedia(cameraSelected);
+                var bytes = await GetSelectedMedia(cameraSelected);
 
-                if (memoryStream != null && memoryStream.Length > 0)
+                if (bytes != null && bytes.Length > 0)
                 {
-                    var image = ConvertToStreamImageSource(memoryStream);
+                    var image = ConvertToStreamImageSource(bytes);
 
                     DismissPopups();
 

@@ -19,10 +19,9 @@ namespace MimeTro.Core
 
 				App.Instance.Platform.SetStatusBarHidden(isHomePage);
 
-				var ret = default(Color);
-				var x = Colours.ParseBarBackgroundColor(CurrentPage.GetType(), out ret);
-				if(x)
-					BarBackgroundColor = ret;
+				Color barColor;
+				if(Colours.ParseBarBackgroundColor(CurrentPage.GetType(), out barColor))
+					BarBackgroundColor = barColor;
 
 				NavigationPage.SetBackButtonTitle (CurrentPage, "");
 		}

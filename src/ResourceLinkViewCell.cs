@@ -94,7 +94,7 @@ namespace MimeTro.Core
 			var linkIcon = new Button
 			{ 
 				BackgroundColor = Color.Transparent,
-				Image = (FileImageSource)"resources_arrow.png",
+				Image = "resources_arrow.png",
 				BorderRadius = 0,
 				BorderWidth = 0
 			};
@@ -104,7 +104,7 @@ namespace MimeTro.Core
 
 			var phoneIcon = new Button { 
 				BackgroundColor = Color.Transparent,
-				Image = (FileImageSource)"resources_phone.png",
+				Image = "resources_phone.png",
 				BorderRadius = 0,
 				BorderWidth = 0
 			};
